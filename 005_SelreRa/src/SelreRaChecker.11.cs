@@ -1,0 +1,6 @@
+namespace SelreRa
+{
+    public partial class SelreRaChecker
+    {
+    }
+}

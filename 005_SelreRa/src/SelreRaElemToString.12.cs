@@ -1,0 +1,6 @@
+namespace SelreRa
+{
+  public static partial class SelreRaElemToString
+  {
+  }
+}
