@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using CrPluginAPI;
 using CrPluginAPI.Abstract;
-using SelreRa.cryptopro;
 using SelreRa.qualified;
 using log4net;
 using Newtonsoft.Json.Linq;

@@ -23,9 +23,6 @@ namespace SelreRa
 {
     public partial class CryptoCadesChecker
     {
-        private readonly SelreRaChecker _selreRaChecker;
-
-        private readonly bool _isFull;
         /// <summary>
         /// Returns true only when the timestamp decodes and its signature check sets
         /// verification_status to 0. Any decode or verification error goes into cades.errors, and

@@ -1,12 +1,5 @@
-using SelreRa.Dto;
-using SelreRa.Enum;
 using SelreRa.Enums;
-using SelreRa.GOST;
-using SelreRa.Json;
-using SelreRa.Json.Dto;
 using SelreRa.Properties;
-using SelreRa.Server;
-using SelreRa.Settings;
 using CrPluginAPI;
 
 using Newtonsoft.Json.Linq;

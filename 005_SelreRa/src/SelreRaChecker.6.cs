@@ -1,11 +1,10 @@
 using SelreRa.Securty;
-using SelreRa.Securty.CAPI;
+using static SelreRa.Securty.CAPI;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using CrUtils = SelreRa.utils.SelreRaUtils;
 using Newtonsoft.Json.Linq;
 using System.Runtime.InteropServices;
-using Constants = CrPluginAPI.Shared.Constants;
 
 namespace SelreRa
 {

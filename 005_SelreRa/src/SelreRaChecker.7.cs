@@ -10,7 +10,7 @@ using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using log4net.Config;
 using log4net;
-using SelreRa.Securty.CAPI;
+using static SelreRa.Securty.CAPI;
 
 namespace SelreRa{
     public partial class SelreRaChecker{

@@ -2,9 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Net.Http;
 using CrPluginAPI;
-using CrPluginAPI.Common;
-using CrPluginAPI.Model.Constant;
-using CrPluginAPI.Model.Info;
 using Newtonsoft.Json;
 
 namespace SelreRa

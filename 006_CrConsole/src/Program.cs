@@ -110,7 +110,7 @@ cryptoplusde verifyhash -algorithm 1.2.643.2.2.9 -file text.txt -hash 9E7558DB6E
             {
             }
 
-            if (!createdNew)
+            if (!createdNew || IsPipeServerRunning())
                 return;
 
             Log.Warn("Crypto+DE не запущен. Выполняется запуск");
@@ -124,6 +124,23 @@ cryptoplusde verifyhash -algorithm 1.2.643.2.2.9 -file text.txt -hash 9E7558DB6E
             {
                 Log.Error("Ошибка запуска Crypto+DE", e);
                 throw new Exception("Не удалось запустить Crypto+DE");
+            }
+        }
+
+        /// <summary>
+        /// Под Mono именованный мьютекс виден только своему процессу: запущенный клиент узнаём по его каналу
+        /// </summary>
+        private static bool IsPipeServerRunning()
+        {
+            try
+            {
+                using (var probe = new NamedPipeClientStream(".", "CryptoPlusDe_NamedPipe", PipeDirection.InOut))
+                    probe.Connect(500);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 

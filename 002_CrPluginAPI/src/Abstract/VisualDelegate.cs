@@ -47,7 +47,7 @@ namespace CrPluginAPI.Abstract
         /// <summary>
         /// The timeout is passed through to handlers unchanged, with no range check.
         /// </summary>
-        public virtual void OnShowBaloonTip(string title, string message, ToolTipIcon icon, int timeout)
+        public virtual void OnShowBaloonTip(string title, string message, ToolTipIcon icon, int timeout = 0)
         {
             if (ShowBaloonTip != null)
                 ShowBaloonTip(title, message, icon, timeout);

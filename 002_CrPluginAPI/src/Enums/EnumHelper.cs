@@ -9,7 +9,7 @@ namespace CrPluginAPI.Enums
     /// </summary>
     public static class EnumHelper
     {
-        public static string GetEnumDescription(Enum value)
+        public static string GetEnumDescription(this Enum value)
         {
             // Combined flag values or undefined numbers produce a name with no matching field, so
             // fi is null and ToString() is returned.

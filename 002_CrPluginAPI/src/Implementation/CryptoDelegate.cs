@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Crplugin = CrPlugin;
+using Crplugin = CrPluginAPI.CrPlugin;
 using System.Linq;
 using System.Reflection;
-using CrPlugin;
+using static CrPluginAPI.CrPlugin;
 using CrPluginAPI.Abstract;
 using log4net;
 

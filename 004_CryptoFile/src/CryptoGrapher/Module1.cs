@@ -35,10 +35,10 @@ namespace CryptoGrapher
         [STAThread]
         public static void Main(string[] args)
         {
-            System.Text.RegularExpressions.Regex fRegEx = new System.Text.RegularExpressions.Regex(@"[.:\\]");
+            System.Text.RegularExpressions.Regex fRegEx = new System.Text.RegularExpressions.Regex(@"[.:\\/]");
             string Str;
             string sData1;
-            System.IO.StreamWriter fStream;
+            System.IO.StreamWriter fStream = null;
             System.IO.StreamReader rStream;
 
             foreach (string arg in args)
@@ -82,11 +82,11 @@ namespace CryptoGrapher
 
                 try
                 {
-                    if (System.IO.File.Exists(sPath + (sPath.Length > 0 ? "\\" : "") + "CUSTDISPLAY.TXT"))
+                    if (System.IO.File.Exists(System.IO.Path.Combine(sPath, "CUSTDISPLAY.TXT")))
                     {
-                        System.IO.File.Delete(sPath + (sPath.Length > 0 ? "\\" : "") + "CUSTDISPLAY.TXT");
+                        System.IO.File.Delete(System.IO.Path.Combine(sPath, "CUSTDISPLAY.TXT"));
                     }
-                    fStream = new System.IO.StreamWriter(sPath + (sPath.Length > 0 ? "\\" : "") + "CUSTDISPLAY.TXT", true);
+                    fStream = new System.IO.StreamWriter(System.IO.Path.Combine(sPath, "CUSTDISPLAY.TXT"), true);
                     rStream = new System.IO.StreamReader(FileName);
                     sData1 = "";
                     Str = "";
@@ -111,8 +111,11 @@ namespace CryptoGrapher
                     rStream.Close();
                     fStream.Close();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    fStream?.Close();
+                    Console.WriteLine("Unable to Encrypt/Decrypt: " + ex.Message);
+                    Environment.ExitCode = 1;
                 }
             }
         }

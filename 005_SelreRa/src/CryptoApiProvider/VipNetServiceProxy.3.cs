@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using SelreRa.CommonDisplay;
-using SelreRa.CrSignAPIv2;
-using SelreRa.CryptoApiProvider.DirectCrypt;
-using SelreRa.Exceptions;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
-using SelreRa.Models.utils;
 using SelreRa.utils;
 using Newtonsoft.Json.Linq;
 

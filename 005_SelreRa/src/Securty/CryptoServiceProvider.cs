@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using CAPI;
+using static SelreRa.Securty.CAPI;
 
 namespace SelreRa.Securty
 {

@@ -6,7 +6,6 @@ using CrPluginAPI;
 using SelreRa.Annotations;
 using Newtonsoft.Json.Linq;
 using log4net;
-using SelreRa.Securty.CONST;
 
 namespace SelreRa.qualified
 {

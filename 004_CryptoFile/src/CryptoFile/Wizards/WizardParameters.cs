@@ -2,7 +2,7 @@ namespace CryptoFile.Wizards
 {
     using System.Collections.Generic;
 
-    using CrPluginAPI.CrPlugin;
+    using static CrPluginAPI.CrPlugin;
 
     /// <summary>
     /// Pairs a parameters builder with the settings collected so far, keyed by cryptographic

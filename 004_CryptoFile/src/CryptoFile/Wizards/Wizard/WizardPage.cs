@@ -4,12 +4,17 @@ namespace CryptoFile.Wizards.Wizard
     using System.Text;
     using System.Windows.Forms;
 
-    using CrPluginAPI.CrPlugin;
+    using static CrPluginAPI.CrPlugin;
 
     public class WizardPage : UserControl, IWizardPage
     {
         public WizardPage()
             : this(new Dictionary<SelreRaOperationEnum, Dictionary<string, string>>(), null)
+        {
+        }
+
+        public WizardPage(Dictionary<SelreRaOperationEnum, Dictionary<string, string>> parameters)
+            : this(parameters, null)
         {
         }
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using CryptoFile.Wizards.Pages.Verify;
-using CrPluginAPI.CrPlugin;
+using static CrPluginAPI.CrPlugin;
 
 namespace CryptoFile.Wizards.Pages.DecryptVerify {
 	/// <summary>

@@ -1,4 +1,4 @@
-using CrPluginAPI.CrPlugin;
+using static CrPluginAPI.CrPlugin;
 using CryptoFile.Wizards.Wizard;
 using System.Windows.Forms;
 
@@ -81,43 +81,43 @@ namespace CryptoFile.Wizards.Pages.Init
 
             if (rdbSign.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.SignFile;
+                cryptoOperation = SelreRaOperationEnum.Sign;
             }
             else if (rdbVerify.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.VerifyFile;
+                cryptoOperation = SelreRaOperationEnum.Verify;
             }
             else if (rdbEncrypt.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.EncryptFile;
+                cryptoOperation = SelreRaOperationEnum.Encrypt;
             }
             else if (rdbDecrypt.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.DecryptFile;
+                cryptoOperation = SelreRaOperationEnum.Decrypt;
             }
             else if (rdbSignEncrypt.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.SignEncryptFile;
+                cryptoOperation = SelreRaOperationEnum.SignEncrypt;
             }
             else if (rdbDecryptVerify.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.DecryptVerifyFile;
+                cryptoOperation = SelreRaOperationEnum.DecryptVerify;
             }
             else if (rdbСounterSign.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.СounterSignCAdES;
+                cryptoOperation = SelreRaOperationEnum.CounterSign;
             }
             else if (rdbSignXml.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.SignWithXMLDSigXadesBes;
+                cryptoOperation = SelreRaOperationEnum.SignXml;
             }
             else if (rdbSignXmlSmev.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.SmevCreateSign;
+                cryptoOperation = SelreRaOperationEnum.XmlSmevSign;
             }
             else if (rdbVerifyXml.Checked)
             {
-                cryptoOperation = SelreRaOperationEnum.SmevVerifyXmlSign;
+                cryptoOperation = SelreRaOperationEnum.VerifyXml;
             }
             else
             {
@@ -139,10 +139,10 @@ namespace CryptoFile.Wizards.Pages.Init
         public override IWizardPage GetNextPage()
         {
             // This runs on every forward move, after SavePage may have cleared Parameters, so the
-            // SelectCert entry is rebuilt before the indexer below reads it.
-            _builder.Build(SelreRaOperationEnum.SelectCert);
+            // InitSession entry is rebuilt before the indexer below reads it.
+            _builder.Build(SelreRaOperationEnum.InitSession);
 
-            return new InitSessionPageFirst(_builder, Parameters[SelreRaOperationEnum.SelectCert]);
+            return new InitSessionPageFirst(_builder, Parameters[SelreRaOperationEnum.InitSession]);
         }
 
         #endregion

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using CryptoFile.Wizards.Pages.Sign;
 using CryptoFile.Wizards.Wizard;
-using CrPluginAPI.CrPlugin;
+using static CrPluginAPI.CrPlugin;
 
 namespace CryptoFile.Wizards.Pages.SignEncrypt {
 	/// <summary>

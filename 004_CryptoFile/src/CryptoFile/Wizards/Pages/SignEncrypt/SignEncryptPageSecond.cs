@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using CryptoFile.Wizards.Pages.Encrypt;
 using CryptoFile.Wizards.Wizard;
-using CrPluginAPI.CrPlugin;
+using static CrPluginAPI.CrPlugin;
 
 namespace CryptoFile.Wizards.Pages.SignEncrypt {
 	/// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using CryptoFile.Wizards.Wizard;
-using CrPluginAPI.CrPlugin;
+using static CrPluginAPI.CrPlugin;
 using System.Text;
 
 namespace CryptoFile.Wizards.Pages.SignXml

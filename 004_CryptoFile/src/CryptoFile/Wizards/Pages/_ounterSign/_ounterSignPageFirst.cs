@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using CryptoFile.Wizards.Pages.Sign;
-using CrPluginAPI.CrPlugin;
+using static CrPluginAPI.CrPlugin;
 
 namespace CryptoFile.Wizards.Pages.СounterSign {
 	/// <summary>
