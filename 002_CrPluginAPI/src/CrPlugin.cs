@@ -62,7 +62,7 @@ namespace CrPluginAPI
             ExecuteCommand = LDAP_STORAGE_REQUEST, ExportCert = LDAP_STORAGE_REQUEST
         }
 
-        public enum SignContentType { CONTENT_TYPE_FILE = 0, CONTENT_TYPE_BASE64 = 1 }
+        public enum SignContentType { CONTENT_TYPE_BASE64 = 0, CONTENT_TYPE_FILE = 2 }
 
         #endregion
 
@@ -212,6 +212,13 @@ namespace CrPluginAPI
 
         public virtual object CallMethodFromAnotherPlugin(string pluginName, OpenMethod method, Dictionary<string, object> parameters)
             => OnCallPluginMethod(pluginName, method, parameters);
+
+        /// <summary>
+        /// Делегаты вызывающего плагина для экземпляра, созданного CryptoDelegate
+        /// </summary>
+        public void SetActionDelegate(ActionDelegate actionDelegate) => ActionDelegate = actionDelegate;
+
+        public void SetVisualDelegate(Abstract.VisualDelegate visualDelegate) => VisualDelegate = visualDelegate;
 
         public virtual object CallMethodFromThisPlugin(OpenMethod method) => null;
 

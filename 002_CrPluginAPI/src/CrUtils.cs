@@ -45,9 +45,9 @@ namespace CrPluginAPI
     public static class CrParameters
     {
         /// <summary>
-        /// Тип контента (0 - file; 1 - base64)
+        /// Тип контента (0 - base64; 1 - url; 2 - file), как его читает SelreRa (ContentManager.LoadData)
         /// </summary>
-        public enum ContentType { FILE = 0, BASE64 = 1 }
+        public enum ContentType { BASE64 = 0, URL = 1, FILE = 2 }
     }
 }
 

@@ -278,10 +278,9 @@ namespace CrClient
                     var cl = new X509Certificate2Collection();
                     // The embedded PFX is expected to hold at least three certificates in a fixed
                     // order. Index 2 is the server certificate, index 0 is the intermediate CA and
-                    // index 1 is the root, as the code below uses them. Only Count < 2 is checked,
-                    // so a file with exactly two entries passes this check and fails at cl[2].
-                    cl.Import(Resources.localhost, "<pfx-password>", X509KeyStorageFlags.PersistKeySet);
-                    if (cl.Count < 2)
+                    // index 1 is the root, as the code below uses them.
+                    cl.ImportPfx(Resources.localhost, "<pfx-password>", X509KeyStorageFlags.PersistKeySet);
+                    if (cl.Count < 3)
                     {
                         Log.Error("Не удалось импортировать сертификат pfx.");
                         // нет смысла продолжать установку - импортировать сертификат в хранилище не выйдет
@@ -390,7 +389,7 @@ namespace CrClient
                 var caCollection = new X509Certificate2Collection();
                 // The same PFX is imported a second time just to obtain the two CA certificates.
                 // Index 0 goes to the intermediate store and index 1 to the root store.
-                caCollection.Import(Resources.localhost, "<pfx-password>", X509KeyStorageFlags.PersistKeySet);
+                caCollection.ImportPfx(Resources.localhost, "<pfx-password>", X509KeyStorageFlags.PersistKeySet);
                 if (caCollection.Count < 2)
                 {
                     Log.Error("Не удалось импортировать сертификат pfx.");
@@ -848,7 +847,7 @@ namespace CrClient
             if (!_pluginList.ContainsKey(pluginName))
             {
                 // Указанный плагин не загружен
-                return CheckStatus.PluginNotFound;
+                return CheckStatus.PluginMissing;
             }
             // Проверяем, указанная функция существует в загруженном плагине?
             List<string> requiredParameters;
@@ -857,7 +856,7 @@ namespace CrClient
                 // Если пытаются выполнить некорректный веб метод
                 if (!_pluginList[pluginName].GetWebFunctionList().ContainsKey(methodName))
                 {
-                    return CheckStatus.FunctionNotFound;
+                    return CheckStatus.MethodMissing;
                 }
                 // Ищем требуемые аргументы
                 requiredParameters = _pluginList[pluginName].GetWebFunctionList()[methodName];
@@ -867,7 +866,7 @@ namespace CrClient
                 // Если пытаются выполнить некорректный обычный метод
                 if (!_pluginList[pluginName].GetFunctionList().ContainsKey(methodName))
                 {
-                    return CheckStatus.FunctionNotFound;
+                    return CheckStatus.MethodMissing;
                 }
                 // Ищем требуемые аргументы
                 requiredParameters = _pluginList[pluginName].GetFunctionList()[methodName];
@@ -875,8 +874,8 @@ namespace CrClient
 
             // Проверяем были ли переданы все необходимые параметры?
             return requiredParameters.Any(par => !parameters.ContainsKey(par) || string.IsNullOrWhiteSpace(parameters[par]))
-                ? CheckStatus.RequiredParameterNotFound
-                : CheckStatus.AllIsWell;
+                ? CheckStatus.NotEnoughParameters
+                : CheckStatus.Ok;
         }
 
         /// <summary>
@@ -908,7 +907,7 @@ namespace CrClient
             try
             {
                 // выполняем
-                result = _pluginList[pluginName].OnExecute(method, parameters, isWeb);
+                result = _pluginList[pluginName].OnExecute(method, parameters, isWeb) as CrResult;
             }
             catch (Exception ex)
             {
@@ -1007,6 +1006,17 @@ namespace CrClient
             catch (Exception)
             {
                 // ignored
+            }
+            foreach (var plugin in _pluginList?.Values ?? Enumerable.Empty<CrPlugin>())
+            {
+                try
+                {
+                    plugin.OnStop();
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
             }
         }
 

@@ -9,6 +9,7 @@ using SelreRa.Securty;
 using SelreRa.utils;
 using log4net;
 using static System.Text.Encoding;
+using Convert = System.Convert;
 
 namespace SelreRa
 {

@@ -131,7 +131,7 @@ namespace SelreRa
                 Log.Error(msgError, e);
                 // Errors are reported as a balloon tip instead of being rethrown, so the caller
                 // never sees a failure from this method.
-                visualDelegate.OnShowBaloonTip(EnumHelper.GetEnumDescription(verifyModel.Operation), msgError, System.Windows.Forms.ToolTipIcon.Error);
+                visualDelegate.OnShowBaloonTip(EnumHelper.GetEnumDescription(verifyModel.Operation), msgError, System.Windows.Forms.ToolTipIcon.Error, 0);
             }
         }
 

@@ -23,6 +23,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Asn1.Ocsp;
+using SignerInfo = System.Security.Cryptography.Pkcs.SignerInfo;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Asn1.Smime;
 using SelreRa.Securty;

@@ -36,7 +36,7 @@ namespace SelreRa
 			{
 				try
 				{
-					var certificateValues = CertificateValues.GetInstance(attrValue.ToAsn1Object());
+					var certificateValues = CertificateValues.GetInstance(((Asn1Encodable)attrValue).ToAsn1Object());
 					var x509Certificates = certificateValues.GetCertificates();
 					foreach (var cert in x509Certificates)
 					{

@@ -61,7 +61,7 @@ namespace SelreRa
             JArray time_valid = new JArray();
             foreach (var cert in certs)
             {
-                var json = SelreRaElemToString.CertificateToJson(cert);
+                dynamic json = SelreRaElemToString.CertificateToJson(cert);
                 // Both bounds are strict, so a certificate whose NotBefore or NotAfter equals
                 // genTime counts as invalid.
                 bool valid = genTime != null && cert.NotBefore.ToUniversalTime() < genTime &&

@@ -22,6 +22,7 @@ using CrPluginAPI.Enums;
 using SelreRa.Securty;
 using SelreRa.utils;
 using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
+using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 
 namespace SelreRa
 {

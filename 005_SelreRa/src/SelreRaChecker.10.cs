@@ -86,7 +86,7 @@ namespace SelreRa
 			chain.Build(cert);
 			result.certificate_status = JsonCertStatusWithChain(cert, chain);
 			Log.InfoFormat("Режим проверки КЭП:{0}", QualifiedChecker.GetCheckQualVerifyValue((int)_conf.CheckQualifiedMode));
-			if (_conf.CheckQualifiedMode != CheckQualified.No)
+			if (_conf.CheckQualifiedMode != QualifiedMode.NoCheck)
 				result.qualified_status = QualifiedChecker.CheckQualifedCertificate(cert, chain, _conf.CheckQualifiedMode);
 			// Short mode returns here, so the extensions are never added.
 			if (!isFull)

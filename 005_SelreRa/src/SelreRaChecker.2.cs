@@ -22,8 +22,8 @@ namespace SelreRa
             bool verifyOnlyGost)
         {
             dynamic result = new JObject();
-            result.Result = new JObject();
-            result.Result.signatures = new JArray();
+            result.result = new JObject();
+            result.result.signatures = new JArray();
             result.certificates = new JArray();
 
             //Получаем подписи для проверки
@@ -54,26 +54,26 @@ namespace SelreRa
                 // viaBcSigners[i] is paired by position with signerInfo, so both lists must keep
                 // the same order and the same GOST filter. Otherwise the wrong BouncyCastle signer
                 // is checked, or the index runs past the end.
-                result.Result.signatures.Add(FullCheckSignerInfo(signerInfo, viaBcSigners[i], cert,
+                result.result.signatures.Add(FullCheckSignerInfo(signerInfo, viaBcSigners[i], cert,
                     signedCms.Detached, resultFormat, data, sign, i, null, verifyOnlyGost));
                 i++;
                 if (getCerts)
                 {
                     result.certificates.Add(new JObject(
-                        new JProperty("Certificate", Convert.ToBase64String(cert.RawData))));
+                        new JProperty("certificate", Convert.ToBase64String(cert.RawData))));
                 }
             }
 
             // This counts every signer, even when only GOST signatures were verified.
-            result.Result.signatures_number = signedCms.SignerInfos.Count;
-            result.Result.gost_signatures_number = signers.Count;
-            result.Result.verification_conditions = GetVerificationConditions();
+            result.result.signatures_number = signedCms.SignerInfos.Count;
+            result.result.gost_signatures_number = signers.Count;
+            result.result.verification_conditions = GetVerificationConditions();
 
             //Прошли ли проверку все подписи
             bool allOK = true;
             // If the verification conditions fail, the result is returned with no final_result
             // field at all.
-            if (!(bool)result.Result.verification_conditions.final_result)
+            if (!(bool)result.result.verification_conditions.final_result)
             {
                 return result;
             }
@@ -82,10 +82,10 @@ namespace SelreRa
             // A document with no signatures is never reported as authentic.
             if (signedCms.SignerInfos.Count == 0)
             {
-                result.Result.final_result = 0;
+                result.result.final_result = 0;
                 return result;
             }
-            foreach (dynamic signature in result.Result.signatures)
+            foreach (dynamic signature in result.result.signatures)
             {
                 // Only signature_status 0 counts as valid. Any other value makes final_result 0.
                 if (signature.signature_status == 0) continue;
@@ -94,7 +94,7 @@ namespace SelreRa
                 break;
             }
 
-            result.Result.final_result = allOK ? 1 : 0;
+            result.result.final_result = allOK ? 1 : 0;
 
             return result;
         }

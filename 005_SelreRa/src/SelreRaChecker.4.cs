@@ -17,7 +17,7 @@ namespace SelreRa
     {
         /// <summary>
         /// Builds the JSON status for one signer and recurses into its counter-signatures; nested
-        /// calls pass a dotted strIndex and a null signerInfoBc.
+        /// calls pass a dotted strIndex and the matching BouncyCastle counter-signer.
         /// </summary>
         public JObject FullCheckSignerInfo(SignerInfo info, SignerInformation signerInfoBc, X509Certificate2 signerCert, bool detached, int resultFormat, byte[] data,
             byte[] sign, int signerIndex, string strIndex, bool verifyOnlyGost)
@@ -56,13 +56,15 @@ namespace SelreRa
 
                 int checkIndex = 0;
 
-                var signerInfoList = info.CounterSignerInfos.Cast<SignerInfo>().Where(SelreRaUtils.IsGostSigner).ToList();
+                var allCounterSigners = info.CounterSignerInfos.Cast<SignerInfo>().ToList();
+                var bcCounterSigners = signerInfoBc.GetCounterSignatures().GetSigners().Cast<SignerInformation>().ToList();
+                var signerInfoList = allCounterSigners.Where(SelreRaUtils.IsGostSigner).ToList();
 
                 // When verifyOnlyGost is set, non-GOST counter-signers are skipped entirely and do
                 // not consume an index number.
                 var infos = verifyOnlyGost ? 
                     signerInfoList : //список состоит из только из госты подписей
-                    info.CounterSignerInfos.Cast<SignerInfo>().ToList();//список состоит из всех подписей, даже если не гост
+                    allCounterSigners;//список состоит из всех подписей, даже если не гост
 
                 foreach (SignerInfo counSignerInfo in infos)
                 {
@@ -87,7 +89,7 @@ namespace SelreRa
                         var cert = SelreRaParser.GetSignerInfoCert(counSignerInfo);
                         // A failure in one counter-signature is logged and dropped from the array,
                         // so the remaining counter-signatures are still reported.
-                        signStatusCounterSign = FullCheckSignerInfo(counSignerInfo, null, cert, detached, resultFormat, data, sign, checkIndex, strIndex2, verifyOnlyGost);
+                        signStatusCounterSign = FullCheckSignerInfo(counSignerInfo, bcCounterSigners[allCounterSigners.IndexOf(counSignerInfo)], cert, detached, resultFormat, data, sign, checkIndex, strIndex2, verifyOnlyGost);
                     }
                     catch (Exception ex)
                     {

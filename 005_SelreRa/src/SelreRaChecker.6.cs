@@ -15,7 +15,7 @@ namespace SelreRa
         /// them as a JArray. Each report is wrapped by GetCertJson using the managed chain element
         /// at the same index, so the unmanaged and managed element orders must match.
         /// </summary>
-        private object ReadCrlAndCertData(X509Chain chain, bool isFull)
+        private JArray ReadCrlAndCertData(X509Chain chain, bool isFull)
         {
             var jsonCrl = new JArray();
             var chainInfo = GetCertSimpleChain(chain);
@@ -32,7 +32,7 @@ namespace SelreRa
                     var chainPointer = Marshal.ReadIntPtr(structureChain);
                     var certChainElement = (CERT_CHAIN_ELEMENT)Marshal.PtrToStructure(chainPointer, typeof(CERT_CHAIN_ELEMENT));
                     Log.DebugFormat("certChainElement: {0}", certChainElement);
-                    var cert = new X509Certificate2(certChainElement.pCertContext);
+                    var cert = chain.ChainElements[i].Certificate;
                     Log.InfoFormat("Идет чтение данных о списках отзывов сертифката {0}", cert.Subject);
                     // CRL details are read only when the element has no error bits; any nonzero
                     // status goes to the error branch instead.

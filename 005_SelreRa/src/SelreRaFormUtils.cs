@@ -328,11 +328,11 @@ namespace SelreRa
                     try
                     {
                         var signUsingTemp = new DerBmpString(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(attr.AttrValues[0].GetEncoded()).ToString());
-                        // Usage OIDs that map to SignUsage.None, or that have no friendly name,
+                        // Usage OIDs that map to SignUsage.NoUsage, or that have no friendly name,
                         // add nothing to the output.
                         SignUsage signUsage = SignUsageHelper.GetValueByOid(signUsingTemp.GetString());
 
-                        if (signUsage != SignUsage.None)
+                        if (signUsage != SignUsage.NoUsage)
                         {
 
                             var friendlyName = SignUsageHelper.GetFriendlyName(signUsage);

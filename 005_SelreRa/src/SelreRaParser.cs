@@ -19,6 +19,8 @@ using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509.Store;
 using SelreRa.utils;
 using X509Extension = System.Security.Cryptography.X509Certificates.X509Extension;
+using SignerInfo = Org.BouncyCastle.Asn1.Cms.SignerInfo;
+using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 
 namespace SelreRa
 {

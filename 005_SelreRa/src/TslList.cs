@@ -7,6 +7,8 @@ using log4net;
 using SelreRa.qualified;
 using Newtonsoft.Json.Linq;
 
+using System.Xml.Linq;
+
 namespace SelreRa
 {
     /// <summary>

@@ -28,8 +28,7 @@ namespace SelreRa
         /// Инициализация библиотеки
         /// </summary>
         /// <returns>true - если все ок, false - в случае ошибки</returns>
-        [DllImport("libxmlsec-wrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int WrapperInitLib();
+        public static int WrapperInitLib() => XmlSecWrapper.WrapperInitLib();
 
         /// <summary>
         /// Инициализация хмл возможностей. Должна быть вызвана перед работой с хмл и после WrapperInitLib()
@@ -37,14 +36,12 @@ namespace SelreRa
         /// <param name="certContent">сертификат для подписи</param>
         /// <param name="certLen">длина сертификата</param>
         /// <returns>true - если все ок, false - в случае ошибки</returns>
-        [DllImport("libxmlsec-wrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int WrapperInit(byte[] certContent, int certLen, [MarshalAs(UnmanagedType.FunctionPtr)] ref xmlErrorsCallback errorDelegate);
+        public static int WrapperInit(byte[] certContent, int certLen, [MarshalAs(UnmanagedType.FunctionPtr)] ref xmlErrorsCallback errorDelegate) => XmlSecWrapper.WrapperInit(certContent, certLen, ref errorDelegate);
 
         /// <summary>
         /// Освобождение всех неуправляемых хмл ресурсов. Должна быть вызвана перед освобождением ресурсов
         /// </summary>
-        [DllImport("libxmlsec-wrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void WrapperShutdown();
+        public static void WrapperShutdown() => XmlSecWrapper.WrapperShutdown();
 
         /// <summary>
         /// Созание подписи Xml
@@ -59,8 +56,7 @@ namespace SelreRa
         /// <param name="sResultPtr">результат со строкой Xml с Подписью</param>
         /// <param name="disabledAddCertInfo">значение для определения внедрения информации об сертификате в подпись: 0 по д-у, 1 выключить внедрение, 2 принудительно включить сертификат</param>
         /// <returns>true - если все ок, false - в случае ошибки</returns>
-        [DllImport("libxmlsec-wrapper.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int WrapperSignXml(
+        public static int WrapperSignXml(
               Byte[] content,
               int contentLen,
               Byte[] uri,
@@ -68,7 +64,7 @@ namespace SelreRa
               Byte[] targetNode,
               Byte[] idSignature,
               Byte[] prefixSignature,
-              ref IntPtr sResultPtr, int disabledAddCertInfo);
+              ref IntPtr sResultPtr, int disabledAddCertInfo) => XmlSecWrapper.WrapperSignXml(content, contentLen, uri, smevSign, targetNode, idSignature, prefixSignature, ref sResultPtr, disabledAddCertInfo);
 
         /// <summary>
         /// Проверка подписи
@@ -77,8 +73,7 @@ namespace SelreRa
         /// <param name="contentLen">длина подписанного xml</param>
         /// <param name="result">результат проверки подписи</param>
         /// <returns>true - если все ок, false - в случае ошибки</returns>
-        [DllImport("libxmlsec-wrapper.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int WrapperVerifyXml(Byte[] content, int contentLen, ref IntPtr result);
+        public static int WrapperVerifyXml(Byte[] content, int contentLen, ref IntPtr result) => XmlSecWrapper.WrapperVerifyXml(content, contentLen, ref result);
 
         /// <summary>
         /// Failures are only logged, and the integer result of WrapperInitLib is discarded, so

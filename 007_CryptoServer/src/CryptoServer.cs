@@ -6,12 +6,10 @@ using CryptoServer.Implementation;
 using System.Collections.Generic;
 using SelreRa;
 using SelreRa.CryptoApiProvider;
-using SelreRa.cryptoConfig;
 using SelreRa.Params;
 using SelreRa.qualified;
 using SelreRa.utils;
 using Newtonsoft.Json.Linq;
-using CryptoServer.FileStore;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using log4net;
@@ -21,8 +19,6 @@ using System.Text;
 using System.Reflection;
 using System.Configuration;
 using System.Security.Cryptography;
-using SelreRa.qualified.ResultTypes;
-using SelreRa.signSystem;
 
 namespace CryptoServer {
     [Serializable()]
@@ -60,6 +56,34 @@ namespace CryptoServer {
         private const string SubjectSignTool = "subjectSignTool";
         private const string ExtendedKeyUsage = "extendedKeyUsage";
         private static IIntegrityChecker _integrityChecker;
+
+        /// <summary>
+        /// Имена операций, которые присылают хост, CryptoDelegate и другие плагины, и операции, которые их выполняют
+        /// </summary>
+        private static readonly Dictionary<SelreRaOperationEnum, SelreRaOperationEnum> OperationNames =
+            new Dictionary<SelreRaOperationEnum, SelreRaOperationEnum> {
+                { SelreRaOperationEnum.Init, SelreRaOperationEnum.init },
+                { SelreRaOperationEnum.CheckSession, SelreRaOperationEnum.checkSession },
+                { SelreRaOperationEnum.KillSession, SelreRaOperationEnum.kill },
+                { SelreRaOperationEnum.Complete, SelreRaOperationEnum.kill },
+                { SelreRaOperationEnum.ChooseCertificate, SelreRaOperationEnum.chooseCertificate },
+                { SelreRaOperationEnum.GetCrlData, SelreRaOperationEnum.getLastCrlData },
+                { SelreRaOperationEnum.GetX509NameValueList, SelreRaOperationEnum.getX509NameValueList },
+                { SelreRaOperationEnum.GetCheckQualConfigVersions, SelreRaOperationEnum.getQualifiedVersions },
+                { SelreRaOperationEnum.LockFile, SelreRaOperationEnum.loadConfigFiles },
+                { SelreRaOperationEnum.SetCertificate, SelreRaOperationEnum.setDefaultCertificate },
+                { SelreRaOperationEnum.SetLatestCertificate, SelreRaOperationEnum.setDefaultCertificateDate },
+                { SelreRaOperationEnum.GetExtensions, SelreRaOperationEnum.getSignExtensions },
+                { SelreRaOperationEnum.GetCaInfo, SelreRaOperationEnum.getCryptoProviders },
+                { SelreRaOperationEnum.signdata, SelreRaOperationEnum.Sign },
+                { SelreRaOperationEnum.verifydata, SelreRaOperationEnum.Verify },
+                { SelreRaOperationEnum.checkdata, SelreRaOperationEnum.Verify },
+                { SelreRaOperationEnum.encryptdata, SelreRaOperationEnum.Encrypt },
+                { SelreRaOperationEnum.decryptdata, SelreRaOperationEnum.Decrypt },
+                { SelreRaOperationEnum.countersigndata, SelreRaOperationEnum.CounterSign },
+                { SelreRaOperationEnum.createHash, SelreRaOperationEnum.CalcHash },
+                { SelreRaOperationEnum.checkHash, SelreRaOperationEnum.VerifyHash }
+            };
 
         /// <summary>
         /// Реализация конструктора по умолчанию для класса-наследника
@@ -191,6 +215,9 @@ namespace CryptoServer {
         /// Инициализация списка доступных функций для web и общего списка
         /// </summary>
         protected override void InitFuncLists() {
+            // хост ищет функции по имени в PascalCase
+            WebFuncList = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            FuncList = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
             var parameters = new List<string> { Systemid };
             WebFuncList.Add(SelreRaOperationEnum.init.ToString(), parameters);
             FuncList.Add(SelreRaOperationEnum.init.ToString(), parameters);
@@ -309,6 +336,8 @@ namespace CryptoServer {
                 Log.Debug(string.Join(";", parameters.Select(x => x.Key + "=" +
                     (x.Key.IndexOf("password", StringComparison.OrdinalIgnoreCase) >= 0 ? "***" : x.Value))));
             }
+            if (OperationNames.ContainsKey(methodName))
+                methodName = OperationNames[methodName];
             string guid = string.Empty;
             if (parameters.ContainsKey(Sessionid))
                 guid = parameters[Sessionid];
@@ -375,6 +404,8 @@ namespace CryptoServer {
                     }
                     catch (Exception ex) {
                         Log.Error("Ошибка при получении данных о CRL", ex);
+                        res.Success = -1;
+                        res.Message = "Ошибка при получении данных о CRL";
                     }
                     return res;
                 case SelreRaOperationEnum.getX509NameValueList:
@@ -392,11 +423,11 @@ namespace CryptoServer {
                     return res;
                 case SelreRaOperationEnum.kill:
                     Log.Info("Выполняется операция принудительного завершения сессии.");
-                    var systemId = parameters[Systemid];
-                    var sessionId = parameters[Sessionid];
+                    var systemId = parameters.SetValueFromParameters(Systemid);
+                    var sessionId = parameters.ContainsKey(Sessionid) ? parameters[Sessionid] : null;
 
                     if (sessionId == null) {
-                        Log.WarnFormat("Сессия с идентификатором {0} не найдена.", Sessionid);
+                        Log.WarnFormat("Сессия с идентификатором {0} не найдена.", sessionId);
                         return res;
                     }
 
@@ -416,7 +447,7 @@ namespace CryptoServer {
                 case SelreRaOperationEnum.getQualifiedVersions:
                     return CryptoApiHelper.GetCheckQualConfigVersions().Convert();
                 case SelreRaOperationEnum.checkSession:
-                    if (guid == null)
+                    if (string.IsNullOrEmpty(guid))
                         return new CrResult(
                             -1, 
                             "Ошибка при проверке сессии: не был передан идентификатор сессии", 
@@ -649,7 +680,7 @@ namespace CryptoServer {
                 var cryptoRes = (SelreRaResult)mInfo.Invoke(cryptoApiProvider, parametersArr);
                 res = cryptoRes.Convert();
 
-                if (methodName.Equals(SelreRaOperationEnum.verifydata) || methodName.Equals(SelreRaOperationEnum.checkdata) ||
+                if (methodName.Equals(SelreRaOperationEnum.Verify) || methodName.Equals(SelreRaOperationEnum.checkdata) ||
                     methodName.Equals(SelreRaOperationEnum.parseSignature)) {
                     // съедем избегански со штатной JSON, сделаем по-людски с Newtonsoft
                     if (res.Success == 0) {
@@ -1071,7 +1102,7 @@ namespace CryptoServer {
                 Log.Warn("При проверке целостности приложения были обнаружены ошибки.");
                 dic = _integrityChecker.GetErrors();
                 notExistFiles = dic.SelectMany(item => item.Value, (item, errMsg) => new { item, errMsg })
-                    .Where(t => t.errMsg.ErrorType == ErrorType.NoHashes || t.errMsg.ErrorType == ErrorType.Empty)
+                    .Where(t => t.errMsg.ErrorType == ErrorType.NotFound || t.errMsg.ErrorType == ErrorType.Empty)
                     .Select(t => t.item)
                     .ToDictionary(item => item.Key, item => item.Value);
                 if (notExistFiles.Count > 0) {

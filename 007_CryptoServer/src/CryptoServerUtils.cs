@@ -16,7 +16,7 @@ namespace CryptoServer
     /// Helpers the plugin uses to read request parameters, convert results for the host and choose
     /// a signing certificate.
     /// </summary>
-    class CryptoServerUtils
+    static class CryptoServerUtils
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(CryptoServerUtils));
 
@@ -24,7 +24,7 @@ namespace CryptoServer
         /// Returns an empty string when the key is absent, so callers never get a
         /// KeyNotFoundException for a missing parameter.
         /// </summary>
-        internal static string SetValueFromParameters(Dictionary<string, string> parameters, string param)
+        internal static string SetValueFromParameters(this Dictionary<string, string> parameters, string param)
         {
             if (!parameters.ContainsKey(param)) return "";
             return parameters[param];
@@ -34,7 +34,7 @@ namespace CryptoServer
         /// Sends the "data" token as JSON text together with the result type, narrowed to sbyte,
         /// and the message.
         /// </summary>
-        internal static CrResult Convert(SelreRaResult res)
+        internal static CrResult Convert(this SelreRaResult res)
         {
             var token = res.JObject["data"];
             return new CrResult((sbyte)res.ResultType, res.Message, token.ToString());
@@ -101,14 +101,14 @@ namespace CryptoServer
             catch (Exception e)
             {
                 Log.Error(e);
-                result = new SelreRaResult(ResultType.UnknownError, e.Message, "");
+                result = new SelreRaResult(ResultType.Error, e.Message, "");
             }
 
             return x509Certificate2;
         }
 
         /// <summary>
-        /// Returns null only when the dialog gives no choice; every choice except Insert with a
+        /// Returns null only when the dialog gives no choice; every choice except SetNew with a
         /// selected certificate throws.
         /// </summary>
         private static X509Certificate2 UserChoiceCloudSelection(DefaultCertificateChoice? choice,
@@ -118,19 +118,19 @@ namespace CryptoServer
             {
                 switch (choice)
                 {
-                    case DefaultCertificateChoice.Insert:
+                    case DefaultCertificateChoice.SetNew:
                         Log.Info("Пользователь выбрал новый сертификат.");
                         if (userChoiceCloud.ChooseCertificate == null)
                             throw new Exception(
                                 "Пользователь не выбрал сертификат для инициализации, либо в системе отсутствуют подходящие сертифкаты.");
                         return userChoiceCloud.ChooseCertificate;
-                    case DefaultCertificateChoice.Blocked:
+                    case DefaultCertificateChoice.BlockInit:
                         var message = "Пользователь решил блокировать инициализацию до перезапуска приложения.";
                         Log.Info(message);
                         // Keeps initialization blocked until the application restarts.
                         CryptoApiHelper.IsBlocked = true;
                         throw new Exception(message);
-                    case DefaultCertificateChoice.Ignored:
+                    case DefaultCertificateChoice.Ignore:
                         var message2 = "Пользователь решил игнорировать ошибки проверки сертификата.";
                         Log.Info(message2);
                         throw new Exception(message2);

@@ -12,7 +12,7 @@ namespace DownloadPlugin.Implementation
         private static readonly ILog Log = LogManager.GetLogger(typeof(DownloadPlugin));
 
         /// <summary>
-        /// One WebClient serves every request, so calls on an instance must not overlap.
+        /// One WebClient serves every request; calls on an instance are serialised with a lock.
         /// </summary>
         public DataLoader()
         {
@@ -23,12 +23,12 @@ namespace DownloadPlugin.Implementation
         {
             // new Uri throws UriFormatException for a malformed or relative address before any
             // request is made.
-            return _client.DownloadData(new Uri(url));
+            lock (_client) return _client.DownloadData(new Uri(url));
         }
 
         public void DownloadFile(string url, string filename)
         {
-            _client.DownloadFile(new Uri(url), filename);
+            lock (_client) _client.DownloadFile(new Uri(url), filename);
         }
     }
 }

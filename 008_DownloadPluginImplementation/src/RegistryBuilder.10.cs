@@ -108,7 +108,7 @@ namespace DownloadPlugin.Implementation
 
             // A null result counts as a failed signature, the same as any status other than
             // Success.
-            if (code == null || code.Success != CrResult.Success.Success)
+            if (code == null || code.Success != CrPluginConst.SUCCESS)
             {
                 throw new Exception("Ошибка при подписании файла с конфигурацией проверки имени квалифицированного сертификата");
             }

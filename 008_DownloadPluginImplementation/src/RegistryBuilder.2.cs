@@ -87,7 +87,7 @@ public partial class RegistryBuilder : IRegistryBuilder
             return;
         }
 
-        rootJson.Tsl.Registry.CA.Add(root.CA);
+        lock ((object)rootJson) rootJson.Tsl.Registry.CA.Add(root.CA);
         OnProgressAppend();
     }
 }

@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
-using Nortavio.Plugin;
-using Nortavio.Plugin.CertificationAuthority;
 using DownloadPlugin.Abstract;
 using log4net;
 using log4net.Config;

@@ -29,15 +29,9 @@ namespace DownloadPlugin.Implementation
             return _isAborted;
         }
 
-        private delegate void TextAppender(string s);
-
         private event TextAppender TextAppend;
 
-        private delegate int ProgressAppender(int val);
-
         private event ProgressAppender ProgressAppend;
-
-        private delegate void CountSetter(int val);
 
         private event CountSetter CountSet;
 
@@ -53,6 +47,7 @@ namespace DownloadPlugin.Implementation
             TextAppend += loadWindow.AddText;
             ProgressAppend += loadWindow.Increment;
             CountSet += loadWindow.SetProgressBarValues;
+            loadWindow.BreakLoad += () => _isAborted = true;
         }
 
 

@@ -11,6 +11,7 @@ using System.Xml;
 using CrPluginAPI;
 using CrPluginAPI.Abstract;
 using DownloadPlugin.Abstract;
+using DownloadPlugin.Entities;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

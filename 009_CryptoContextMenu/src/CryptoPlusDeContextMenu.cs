@@ -156,8 +156,8 @@ namespace CryptoContextMenu {
             // process held "mutexCrClient", so the app is taken as not running and is started.
             using (new Mutex(true, "mutexCrClient", out isNewInstance)) {
             }
-            // An existing mutex means the app is already up, so nothing is launched.
-            if (!isNewInstance) return;
+            // An existing mutex or an open pipe means the app is already up, so nothing is launched.
+            if (!isNewInstance || IsPipeServerRunning()) return;
 
             // Запустим Crypto+DE
             try {
@@ -168,6 +168,19 @@ namespace CryptoContextMenu {
                 // The launch failure is rethrown as a plain exception, which ExecuteAction
                 // catches, so no request is sent.
                 throw new Exception("Не удалось запустить Crypto+DE");
+            }
+        }
+
+        /// <summary>
+        /// Под Mono именованный мьютекс виден только своему процессу: запущенный клиент узнаём по его каналу
+        /// </summary>
+        private static bool IsPipeServerRunning() {
+            try {
+                using (var probe = new NamedPipeClientStream(".", "CryptoPlusDe_NamedPipe", PipeDirection.InOut))
+                    probe.Connect(500);
+                return true;
+            } catch (Exception) {
+                return false;
             }
         }
     }

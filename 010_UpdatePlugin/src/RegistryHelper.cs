@@ -201,7 +201,7 @@ namespace UpdatePlugin
             {
                 throw new UpdateRegistryException("Директория плагинов не определена.");
             }
-            var cryptoServerPath = Path.Combine(dir, "cryptoserver");
+            var cryptoServerPath = Path.Combine(dir, "cryptoServer");
 
             //узел версии актуального TSLExt.1.0.xml
             var tslIdNode = registryIndex.SelectSingleNode(TslIdXmlPath);
@@ -620,7 +620,7 @@ namespace UpdatePlugin
             try
             {
                 dynamic obj = JObject.Parse(checkResult.Data);
-                foreach (var sign in obj.signatures.result)
+                foreach (var sign in obj.result.signatures)
                 {
                     if (sign.sign_info_status.verification_status == 0 && sign.sign_info_status.certificate_status == 0)
                     {

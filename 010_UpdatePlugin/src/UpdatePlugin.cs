@@ -552,7 +552,7 @@ namespace UpdatePlugin
         public override object CallMethodFromAnotherPlugin(string plugin, OpenMethod method,
             Dictionary<string, object> parameters)
         {
-            return OnCallPluginMethod(plugin, method, null);
+            return OnCallPluginMethod(plugin, method, parameters);
         }
 
         #endregion

@@ -918,9 +918,10 @@ namespace SyncPlugin
 				_kernel.Bind<IDeInteraction>().To<DeInteraction>().InSingletonScope()
 					.WithConstructorArgument("actionDelegate", ActionDelegate);
 
-				_kernel.Bind<IUpdater>().To<Updater>().InSingletonScope();
+				_kernel.Bind<IUpdater>().To<Updater>().InSingletonScope().WithConstructorArgument("syncPlugin", this);
 
-				_kernel.Bind<IStoreManager>().To<StoreManager>().InSingletonScope().WithConstructorArgument("actionDelegate", ActionDelegate);
+				_kernel.Bind<IStoreManager>().To<StoreManager>().InSingletonScope().WithConstructorArgument("actionDelegate", ActionDelegate)
+					.WithConstructorArgument("syncPlugin", this);
 			}
 
 			Inject();

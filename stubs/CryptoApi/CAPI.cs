@@ -110,9 +110,9 @@ namespace SelreRa.Securty
 
         #region the software provider
         internal sealed class Alg { public uint Id; public string Oid, Name; }
-        internal sealed class Provider { public uint Type; public string Name; public string Container; public int EnumPos; }
+        internal sealed class Provider { public uint Type; public string Name; public string Container; public int EnumPos; public KeyState Key; public byte[] SignedRequest; }
         internal sealed class HashState { public IDigest Digest; public byte[] Value; }
-        internal sealed class KeyState { public AsymmetricCipherKeyPair Pair; public string SigOid, KeyOid, ParamOid, DigestOid; }
+        internal sealed class KeyState { public AsymmetricCipherKeyPair Pair; public string KeyOid, ParamOid, DigestOid; }
 
         /// <summary>Providers this stand-in answers for (the types the code looks for).</summary>
         internal static readonly (uint type, string name)[] Providers =
@@ -404,7 +404,7 @@ namespace SelreRa.Securty
             public static bool CryptSignAndEncodeCertificate(SafeCryptProvHandle hCryptProv, int dwKeySpec, int dwCertEncodingType,
                 IntPtr lpszStructType, SafeLocalAllocHandle pvStructInfo, SafeLocalAllocHandle pSignatureAlgorithm, IntPtr pvHashAuxInfo,
                 byte[] pbEncoded, ref uint pcbEncoded)
-                => CsrSupport.SignRequest(hCryptProv, lpszStructType, pvStructInfo, pbEncoded, ref pcbEncoded);
+                => CsrSupport.SignRequest(hCryptProv, lpszStructType, pvStructInfo, pSignatureAlgorithm, pbEncoded, ref pcbEncoded);
         }
 
         /// <summary>Checks the signature value of one signer of a CMS message against the certificate it carries.</summary>
@@ -417,7 +417,10 @@ namespace SelreRa.Securty
             if (cert == null) return false;
             try
             {
-                return GostCms.Verify(signer, cert);
+                byte[] content = null;
+                if (cms.SignedContent != null)
+                    using (var ms = new System.IO.MemoryStream()) { cms.SignedContent.Write(ms); content = ms.ToArray(); }
+                return GostCms.Verify(signer, cert, content);
             }
             catch (Exception)
             {

@@ -23,7 +23,7 @@ namespace CrClient.Abstract
         /// <param name="message">Содержимое сообщения</param>
         /// <param name="icon">Иконка сообщения</param>
         /// <param name="timeOut">Время отображения сообшения</param>
-        void ShowBalloonTip(string title, string message, ToolTipIcon icon, int timeOut);
+        void ShowBalloonTip(string title, string message, ToolTipIcon icon, int timeOut = 0);
         
     }
 }

@@ -99,7 +99,7 @@ namespace CrClient.Http {
                 output.WriteLine(res);
             } catch (Exception ex) {
                 Log.Error(ex);
-                output.Write(Encoding.UTF8.GetBytes(ex.Message));
+                output.Write(ex.Message);
             }
         }
 
@@ -130,7 +130,7 @@ namespace CrClient.Http {
                 serializer.Serialize(output, res);
             } catch (Exception ex) {
                 Log.Error(ex);
-                output.Write(Encoding.UTF8.GetBytes(ex.Message));
+                output.Write(ex.Message);
             }
         }
 

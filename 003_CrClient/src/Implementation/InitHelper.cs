@@ -113,10 +113,8 @@ namespace CrClient.Implementation
         /// </summary>
         public bool FindPlugins(string pluginFile, out string name, out Type objType)
         {
-            // Takes the text between the last backslash and the first ".dll", e.g.
-            // "C:\\app\\lib\\Foo.dll" -> "Foo". If the path has no ".dll", the length is negative
-            // and Substring throws before the try block.
-            name = pluginFile.Substring(pluginFile.LastIndexOf("\\", StringComparison.Ordinal) + 1, pluginFile.IndexOf(".dll", StringComparison.Ordinal) - pluginFile.LastIndexOf("\\", StringComparison.Ordinal) - 1);
+            // The file name without ".dll", e.g. "C:\\app\\lib\\Foo.dll" -> "Foo".
+            name = Path.GetFileNameWithoutExtension(pluginFile);
             objType = null;
             if (name.Equals("CrPluginAPI"))
             {

@@ -442,7 +442,7 @@ namespace CrClient.Implementation
             }
 
             syncPlugin.OnStart(null);
-            var ldapPluginInfoes = ((List<LdapPlugin>)syncPlugin.OnExecute(CrPlugin.SelreRaOperationEnum.testLdapMemoryPlugin, null, false));
+            var ldapPluginInfoes = ((List<LdapPlugin>)syncPlugin.OnExecute(CrPlugin.SelreRaOperationEnum.GetPluginList, null, false));
             if (ldapPluginInfoes == null)
             {
                 return pluginsVersions;
@@ -502,12 +502,12 @@ namespace CrClient.Implementation
                 { "binaryDataType", "Plugin" },
                 { "pluginName", item.EntryDn }
             };
-            var cryptoServerBytes = (sbyte[])syncPlugin.OnExecute(CrPlugin.SelreRaOperationEnum.getLdapPluginBinaryData, param, false);
+            var cryptoServerBytes = (sbyte[])syncPlugin.OnExecute(CrPlugin.SelreRaOperationEnum.GetBinaryData, param, false);
 
             // The same parameters are reused, with only the data type switched, so the signature
             // is fetched for the same entry.
             param["binaryDataType"] = "Signature";
-            var singnatureBytes = (sbyte[])syncPlugin.OnExecute(CrPlugin.SelreRaOperationEnum.getLdapPluginBinaryData, param, false);
+            var singnatureBytes = (sbyte[])syncPlugin.OnExecute(CrPlugin.SelreRaOperationEnum.GetBinaryData, param, false);
             if (!CheckSignature(cryptoServerBytes, singnatureBytes))
             {
                 Log.Error("Не пройдена проверка ЭП новой версии плагина " + item.EntryDn);

@@ -49,13 +49,13 @@ namespace CrClient.Implementation
         }
 
         /// <summary>
-        /// Subscribes a plugin that is loaded later. It does not update the static form, so the
-        /// clientForm argument is unused.
+        /// Subscribes a plugin that is loaded later and remembers the form for its handlers.
         /// </summary>
         public static void SetLayer(CrClientForm clientForm, CrPlugin plugin)
         {
             try
             {
+                _clientForm = clientForm;
 
                 plugin.VisualDelegate.SetIcon += HandleOnSetIcon;
                 plugin.VisualDelegate.CleanIcon += HandleOnCleanIcon;

@@ -73,6 +73,7 @@ namespace CrClient.Pipe
 
                 _pipeServer.Close();
                 _pipeServer.Dispose();
+                _pipeServer = null;
             }
             catch (Exception e)
             {

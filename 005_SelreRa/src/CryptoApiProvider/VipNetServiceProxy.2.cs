@@ -74,7 +74,7 @@ namespace SelreRa.CryptoApiProvider
                 v.signature_date = ConvertVipNetDateTimeStringToSelreRa(vr.SignTime);
                 // A non-empty timestamp string marks the signature as CAdES-T; otherwise it is
                 // reported as plain CMS and no cades block is written.
-                var csf = string.IsNullOrEmpty(vr.Timestamp) ? SignCadesFormat.CMS : SignCadesFormat.CADES_T;
+                var csf = string.IsNullOrEmpty(vr.Timestamp) ? SignCadesFormat.Bes : SignCadesFormat.T;
                 v.sign_format = (int)csf;
                 v.sign_format_description = EnumHelper.GetEnumDescription(csf);
                 v.sign_info_status = new JObject();
@@ -83,7 +83,7 @@ namespace SelreRa.CryptoApiProvider
 
                 v.sign_info_status.qualified_status = -2;//-2-неизвестно,-1-недействительно,0-действительно
 
-                if (csf != SignCadesFormat.CMS)
+                if (csf != SignCadesFormat.Bes)
                 {
                     v.sign_info_status.cades_status = VipNetStatusToSelreRaStatus(vr.CadesStatus);
                     dynamic cades = new JObject();

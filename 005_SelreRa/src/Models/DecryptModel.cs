@@ -274,7 +274,7 @@ namespace SelreRa.Models
                     if (certs.Exists(cert => cert.HasPrivateKey && cert.SerialNumber == serial.SerialNumber))
                     {
                         // Дешифруем с одним "окошком" ввода пин-кода для закрытого ключа сертификата
-                        _envelopedCms.Decrypt(recInfo);
+                        _envelopedCms.Decrypt(recInfo, new X509Certificate2Collection(certs.Where(cert => cert.HasPrivateKey).ToArray()));
                         return _envelopedCms.ContentInfo.Content;
                     }
                 }

@@ -188,7 +188,7 @@ namespace SelreRa.Models
                 // The name is passed by ref and may come back changed from the save dialog. A
                 // false return is treated as the user declining to save.
                 if (ContentManager.SaveFileOnDisk(encryptData, ref normalizedContent, filter,
-                    "Сохранение зашифрованного файла", saveResultLogRecord: true, debugLog: false))
+                    "Сохранение зашифрованного файла", false, false))
                 {
                     Log.InfoFormat("Шифрование успешно завершено, выходной файл: {0}", normalizedContent);
                     // On success the Base64 of the UTF-8 output path is returned, not the

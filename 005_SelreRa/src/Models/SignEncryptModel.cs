@@ -97,7 +97,7 @@ namespace SelreRa.Models
                     {
                         string filter = SelreRaUtils.BuildFilterStr(Path.GetExtension(signFileNAme));
                         ContentManager.SaveFileOnDisk(signature, ref signFileNAme, filter,
-                            "Сохранение файла ЭП", saveResultLogRecord: true, debugLog: true);
+                            "Сохранение файла ЭП", false, false);
                         Log.InfoFormat("Файл '{0}' с ЭП сохранён", signFileNAme);
                         // From here on, signature holds the UTF-8 path of the saved file rather
                         // than the signature bytes.
@@ -114,7 +114,7 @@ namespace SelreRa.Models
                     string encryptFileName = (Attached ? signFileNAme : defaultContentFileName) + EncryptExt;
                     string filter2 = SelreRaUtils.BuildFilterStr(EncryptExt);
                     if (!ContentManager.SaveFileOnDisk(encryptedData, ref encryptFileName, filter2,
-                        "Сохранение файла с зашифрованным контентом", saveResultLogRecord: true, debugLog: false))
+                        "Сохранение файла с зашифрованным контентом", false, false))
                     {
                         Log.ErrorFormat("Ошибка при выполнении подписания и шифрования : пользователь отказался от сохранения выходного файла с контентом {0}", encryptFileName);
                         return new SelreRaResult(ResultType.Error, "Ошибка при выполнении подписания и шифрования", "Пользователь отказался от сохранения выходного файла с контентом");

@@ -16,6 +16,8 @@ using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Cms;
 
+using VisualDelegate = CrPluginAPI.Abstract.VisualDelegate;
+
 namespace SelreRa.Models
 {
     /// <summary>
@@ -152,7 +154,7 @@ namespace SelreRa.Models
             res.Add(new DataGridItem("Cохранить файл в файловой системе", SaveOnDisk ? "Да" : "Нет"));
             res.Add(new DataGridItem("Найти файл ЭП", SearchFile ? "Да" : "Нет"));
             res.Add(new DataGridItem("Формат ЭП", SignFormat.GetEnumDescription()));
-            if (SignUsage != SignUsage.Auto)
+            if (SignUsage != SignUsage.NoUsage)
                 res.Add(new DataGridItem("Использование ЭП", SignUsage.GetEnumDescription()));
             if (!string.IsNullOrWhiteSpace(SignComment))
                 res.Add(new DataGridItem("Комментарий к ЭП", SignComment));

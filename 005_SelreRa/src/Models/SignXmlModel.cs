@@ -22,8 +22,7 @@ namespace SelreRa.Models
 
         public SelreRaOperationEnum Operation
         {
-            // Without SmevSign the operation reports VerifyXml, not a sign operation.
-            get { return SmevSign ? SelreRaOperationEnum.SignXmlSmev : SelreRaOperationEnum.VerifyXml; }
+            get { return SmevSign ? SelreRaOperationEnum.SignXmlSmev : SelreRaOperationEnum.SignXml; }
         }
 
         public string References { get; set; }

@@ -15,7 +15,9 @@ namespace SelreRa.qualified
     {
         NoCheck,
         Fsb,
-        MinKom
+        MinKom,
+        Inactive = NoCheck,
+        Disable = NoCheck
     }
 
     enum CheckType

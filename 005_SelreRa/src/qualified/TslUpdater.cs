@@ -164,7 +164,7 @@ namespace SelreRa.qualified
         {
             try
             {
-                var webClient = new WebClient();
+                var webClient = new System.Net.WebClient();
                 // GetTempFileName creates an empty file that is left behind; the download goes to
                 // a separate path ending in ".xml".
                 var file = Path.GetTempFileName() + ".xml";

@@ -25,11 +25,11 @@ namespace SelreRa.utils
 
         #region KeyUsage
         /// <summary>
-        /// Bit values as laid out by BouncyCastle's KeyUsage, where keyCertSign is 2 and cRLSign is
-        /// 1; these are cleared from whatever the caller asks for.
+        /// Bit values as laid out by BouncyCastle's KeyUsage, where keyCertSign is 4 and cRLSign is
+        /// 2; these are cleared from whatever the caller asks for.
         /// </summary>
-        private const int XcnCertKeyCertSignKeyUsage = 2;
-        private const int XcnCertCrlSignKeyUsage = 1;
+        private const int XcnCertKeyCertSignKeyUsage = 4;
+        private const int XcnCertCrlSignKeyUsage = 2;
 
         #endregion
         /// <summary>

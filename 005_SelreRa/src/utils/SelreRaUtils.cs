@@ -19,6 +19,7 @@ using SelreRa.Properties;
 using SelreRa.qualified;
 using SelreRa.Securty;
 using static SelreRa.Securty.CAPI;
+using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -58,7 +59,7 @@ namespace SelreRa.utils
             }
         }
 
-        public static string ByteArrayToString(byte[] arr)
+        public static string ByteArrayToString(this byte[] arr)
         {
             if (arr == null)
             {
@@ -161,7 +162,7 @@ namespace SelreRa.utils
             return RevFlagToInt(revFlag).ToString();
         }
 
-        public static List<byte> AddArrayToList(List<byte> src, byte[] addition)
+        public static List<byte> AddArrayToList(this List<byte> src, byte[] addition)
         {
             src.AddRange(addition);
             return src;
@@ -780,7 +781,7 @@ namespace SelreRa.utils
                 ext = "." + ext;
             return string.Format("Файлы {0}|*{0}", ext) + "|Все файлы|*.*";
         }
-        public static bool UpdateCert(X509Certificate2 cert)
+        public static bool UpdateCert(this X509Certificate2 cert)
         {
             if (CryptoApiHelper.ActionDelegate == null) return false;
             var param = new Dictionary<string, object>(){{"cert", cert}, {"forceUpdateChain", true}};
@@ -1182,9 +1183,10 @@ namespace SelreRa.utils
             SelreRaUtils.Log.Info("Выполняется поиск действующих сертификатов.");
             try
             {
-                // Only certificates valid at the current local time are returned; the true
-                // argument also drops certificates that fail basic chain validation.
-                return store.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, true);
+                // Only certificates valid at the current local time are returned; certificates that
+                // fail basic chain validation are dropped (a chain is built: Verify() is always false on Mono).
+                return new X509Certificate2Collection(store.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false)
+                    .Cast<X509Certificate2>().Where(cert => new X509Chain().Build(cert)).ToArray());
             }
             catch (Exception e)
             {

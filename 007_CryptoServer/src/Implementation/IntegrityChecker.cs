@@ -222,8 +222,8 @@ namespace CryptoServer.Implementation {
                     VerifyHash(data);
                 }
 
-                // Nothing was computed, so the list file is left untouched.
-                if (sb.Length == 0) {
+                // Nothing was computed, or a hash could not be computed: the list file is left untouched.
+                if (sb.Length == 0 || _errors.ContainsKey(file.Key)) {
                     continue;
                 }
 
@@ -243,8 +243,6 @@ namespace CryptoServer.Implementation {
             byte[] fileContent;
 
             try {
-                // The list file is emptied before the plugin file is read.
-                File.WriteAllText(file.Value, string.Empty);
                 fileContent = File.ReadAllBytes(data.Path);
             }
             catch (Exception e) {
@@ -354,6 +352,10 @@ namespace CryptoServer.Implementation {
                     var newLine = CalcNewHash(_files.SingleOrDefault(item1 => item1.Key.Equals(item.Plugin)), item);
                     sb.AppendLine(newLine);
                 }
+
+                // A hash that could not be computed leaves the list file untouched.
+                if (kvp.Value.Any(err => err.ErrorType == ErrorType.Exception))
+                    continue;
 
                 try {
                     File.WriteAllText(_files[kvp.Key], sb.ToString().Trim());

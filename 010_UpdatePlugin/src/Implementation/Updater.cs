@@ -695,7 +695,7 @@ namespace UpdatePlugin.Implementation
                 // and nothing is added.
                 crlPointer = Win32.CertCreateCRLContext(encodingType, crlByteArray, (uint)crlByteArray.Length);
                 if(crlPointer != IntPtr.Zero)
-                  Win32.CertAddCRLContextToStore(store.StoreHandle, crlPointer, CertStoreAddNewer, IntPtr.Zero);
+                  Win32.CertAddCRLContextToStore(Win32.StoreHandle(store), crlPointer, CertStoreAddNewer, IntPtr.Zero);
 
                 _updatedCrlsCount++;
             }
@@ -798,7 +798,7 @@ namespace UpdatePlugin.Implementation
                 gcHandle.Free();
             }
 
-            return FindCrlByCertificate(dn, certIntPtrs, myEncodingType, store.StoreHandle, out thisUpdate);
+            return FindCrlByCertificate(dn, certIntPtrs, myEncodingType, Win32.StoreHandle(store), out thisUpdate);
         }
 
         private static byte[] DecodeHex(string key)
@@ -865,7 +865,7 @@ namespace UpdatePlugin.Implementation
                         0,
                         Win32.FindFlags.CrlFindIssuedBySignatureFlag,
                         Win32.FindType.CrlFindIssuedBy,
-                        certificate2.Handle,
+                        Win32.CertificateHandle(certificate2),
                         IntPtr.Zero);
                 }
                 catch (Exception e)
@@ -979,7 +979,7 @@ namespace UpdatePlugin.Implementation
             try
             {
                 certIntPtr = Win32.CertFindCertificateInStore(
-                        store.StoreHandle,
+                        Win32.StoreHandle(store),
                         myEncodingType,
                         0,
                         Win32.CertFindKeyidentifier,
@@ -995,7 +995,7 @@ namespace UpdatePlugin.Implementation
                 }
 
                 {
-                    var newCert = new X509Certificate2(certIntPtr);
+                    var newCert = Win32.CertificateFromContext(certIntPtr);
                     // Contains compares by certificate equality, so the same certificate returned
                     // twice is listed once.
                     if (!certIntPtrs.Contains(newCert))
@@ -1010,7 +1010,7 @@ namespace UpdatePlugin.Implementation
                 while (certIntPtr != IntPtr.Zero)
                 {
                     certIntPtr = Win32.CertFindCertificateInStore(
-                        store.StoreHandle,
+                        Win32.StoreHandle(store),
                         myEncodingType,
                         0,
                         Win32.CertFindKeyidentifier,
@@ -1019,7 +1019,7 @@ namespace UpdatePlugin.Implementation
                     // A zero result ends the loop at the while check; continue only skips the add.
                     if (certIntPtr == IntPtr.Zero)
                         continue;
-                    var newCert = new X509Certificate2(certIntPtr);
+                    var newCert = Win32.CertificateFromContext(certIntPtr);
                     if (!certIntPtrs.Contains(newCert))
                     {
                         certIntPtrs.Add(newCert);
@@ -1215,7 +1215,7 @@ namespace UpdatePlugin.Implementation
                     // blob is marshalled into unmanaged memory because the native call takes a
                     // pointer.
                     IntPtr certHandle = Win32.CertFindCertificateInStore(
-                        x509Store.StoreHandle,
+                        Win32.StoreHandle(x509Store),
                         encodingType,
                         0,
                         Win32.CertFindSha1Hash,

@@ -8,9 +8,9 @@ namespace SyncPlugin.FieldValidations
             // Blank or whitespace-only input counts as valid, so the field is optional; a required
             // check must come from elsewhere.
             if (string.IsNullOrWhiteSpace(value)) return true;
-            // Dashes are dropped before the length check, so formatted and bare input both reduce
-            // to the same 11 characters.
-            var snils = value.Replace("-", "");
+            // Dashes and spaces are dropped before the length check, so formatted ("XXX-XXX-XXX YY")
+            // and bare input both reduce to the same 11 characters.
+            var snils = value.Replace("-", "").Replace(" ", "");
             if (snils.Length != 11)
             {
                 errorMsg.Add("в поле '" + key + "' значение '" + value + "' должно содержать 11 символов");

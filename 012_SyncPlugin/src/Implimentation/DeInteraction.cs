@@ -166,7 +166,7 @@ namespace SyncPlugin.Implimentation
                 {
                     RegActStatus chois;
                     // The dialog's return value is ignored. If the user closes the dialog without
-                    // a choice, the out value is RegSuccess, not a failure.
+                    // a choice, the out value is Unknown.
                     ShowUserChoiceDialog(DialogShowReason.ActError, null, out chois);
                     return chois;
                 }
@@ -212,8 +212,8 @@ namespace SyncPlugin.Implimentation
         /// <summary>
         /// An empty or whitespace checksum means activation through _meInteraction, returning
         /// ActSuccess or ActFail. A non-empty checksum is checked against the store for
-        /// Settings.Default.uid. If that check fails, the user is prompted and ActSuccess is
-        /// returned regardless of the dialog result. If it passes, the connection is refreshed,
+        /// Settings.Default.uid. If that check fails, the user is prompted and the outcome of
+        /// the chosen action is returned. If it passes, the connection is refreshed,
         /// settings and plugins are synced, and CorrectCheckSum is returned.
         /// </summary>
         private RegActStatus CheckSum(string checkSum)
@@ -239,6 +239,7 @@ namespace SyncPlugin.Implimentation
                 // The dialog may call CheckSum again through Reactivate or InputUid, so this can
                 // recurse while the user keeps choosing InputUid with a checksum that still fails.
                 ShowUserChoiceDialog(DialogShowReason.ActError, null, out choise);
+                return choise;
             }
             else
             {
@@ -248,8 +249,6 @@ namespace SyncPlugin.Implimentation
                 ClientSync(false);
                 return RegActStatus.CorrectCheckSum;
             }
-
-            return RegActStatus.ActSuccess;
         }
 
 
@@ -439,7 +438,7 @@ namespace SyncPlugin.Implimentation
             }
 
             Log.Info("Действие не определено.");
-            registerAndActivate = RegActStatus.RegSuccess;
+            registerAndActivate = RegActStatus.Unknown;
             return true;
         }
 

@@ -678,8 +678,8 @@ namespace SyncPlugin.Implimentation
                     new LdapAttribute("ip", computerData.IpAddress),
                     new LdapAttribute("dNSHostName",
                         $"{computerData.DnsHostName}.{computerData.DomainName}"),
-                    new LdapAttribute("operatingSystem", computerData.OsVersion),
-                    new LdapAttribute("operatingSystemVersion", computerData.IpAddress),
+                    new LdapAttribute("operatingSystem", computerData.Os),
+                    new LdapAttribute("operatingSystemVersion", computerData.OsVersion),
                     new LdapAttribute("operatingSystemServicePack", computerData.ServicePack),
                     new LdapAttribute(Description, "Описание компьютера.")
                 };
@@ -754,6 +754,7 @@ namespace SyncPlugin.Implimentation
             var ldapAttributeSet = new LdapAttributeSet
             {
                 new LdapAttribute("objectClass", new[] { CrpComputer, GroupOfNames, CrpName }),
+                new LdapAttribute("cn", computerName),
                 new LdapAttribute(Description, "Описание компьютера."),
                 new LdapAttribute("member", _dn),
                 new LdapAttribute("cid", computerData.ComputerEntryUuid)

@@ -13,6 +13,7 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Utilities.Encoders;
 using SyncPlugin.Abstract;
 using SyncPlugin.Enums;
+using X509Extension = System.Security.Cryptography.X509Certificates.X509Extension;
 
 namespace SyncPlugin.Implimentation
 {
@@ -327,7 +328,12 @@ namespace SyncPlugin.Implimentation
                     caStore.Open(OpenFlags.ReadWrite);
                     anonymousStore = true;
                 }
-                var crlContext = Win32.CertCreateCRLContext(dwCertEncodingType, crl, (uint)crl.Length);
+                // Mono's stores are files (no crypt32 handle): the CRL goes to the same store's CRL folder.
+                if (caStore.StoreHandle == IntPtr.Zero)
+                {
+                    Mono.Security.X509.X509StoreManager.CurrentUser.IntermediateCA.Import(new Mono.Security.X509.X509Crl(crl));
+                }
+                var crlContext = caStore.StoreHandle == IntPtr.Zero ? IntPtr.Zero : Win32.CertCreateCRLContext(dwCertEncodingType, crl, (uint)crl.Length);
                 // A zero context means the bytes did not parse as a CRL; such data is skipped
                 // silently.
                 if (crlContext != IntPtr.Zero)
@@ -470,6 +476,12 @@ namespace SyncPlugin.Implimentation
 
         private bool CertExistInStore(X509Store x509Store, string thumbprint)
         {
+            // Mono's stores have no crypt32 handle: they are searched by thumbprint directly.
+            if (x509Store.StoreHandle == IntPtr.Zero)
+            {
+                return x509Store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false).Count > 0;
+            }
+
             // The thumbprint hex string becomes the raw 20-byte hash that CERT_FIND_SHA1_HASH
             // expects.
             var hexStr = Hex.Decode(thumbprint);

@@ -31,6 +31,12 @@ namespace SyncPlugin.Implimentation
 
         public string GetOperationSystem()
         {
+            // Mono has no WMI (NotImplementedException): the platform's own description is used there.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                return Environment.OSVersion.VersionString;
+            }
+
             var _value = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem")
                 .Get()
                 .Cast<ManagementObject>()

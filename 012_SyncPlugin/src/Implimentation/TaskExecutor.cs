@@ -139,10 +139,11 @@ namespace SyncPlugin.Implimentation
 
                         string url = null, taskDn, userDn, user, cmp;
 
-                        cmp = Convert.ToBase64String(Encoding.UTF8.GetBytes(_ldapInteraction.GetUserCmp()));
-
                         try
                         {
+                            // Inside the try: before the first sync the user has no computer entry
+                            // (null), and that must fail this task only, not the remaining ones.
+                            cmp = Convert.ToBase64String(Encoding.UTF8.GetBytes(_ldapInteraction.GetUserCmp()));
                             userDn = Convert.ToBase64String(Encoding.UTF8.GetBytes(_dn));
                             taskDn = HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(task.Dn)));
                             user = HttpUtility.UrlEncode(userDn);
@@ -342,7 +343,8 @@ namespace SyncPlugin.Implimentation
             
             var needToUploadCert = CheckCertificate(task, entry);
 
-            var attribute = entry.getAttribute(UserCertificate) ?? entry.getAttribute(CertBody);
+            // OpenLDAP names the attribute with its transfer option ("userCertificate;binary").
+            var attribute = entry.getAttribute(UserCertificate) ?? entry.getAttribute(UserCertificate + ";binary") ?? entry.getAttribute(CertBody);
             
             // если атрибут не найден
             if(attribute == null)
@@ -722,7 +724,7 @@ namespace SyncPlugin.Implimentation
         /// <returns></returns>
         private bool CheckTime(Task task)
         {
-            var nowTimeStamp = DateTime.Now;
+            var nowTimeStamp = DateTime.UtcNow;
             // Если ни один из атрибутов не указан - выполняют задачу.
             if (task.NotBefore == null && task.NotAfter == null)
             {
@@ -839,14 +841,14 @@ namespace SyncPlugin.Implimentation
                     task.Message = message.StringValue;
                     var messageType = nextEntry.getAttribute("msgType");
                     task.MessageType = messageType == null
-                        ? MessageType.Info
+                        ? MessageType.Information
                         : (MessageType) Enum.Parse(typeof(MessageType),
                             messageType.StringValue);
                     try
                     {
                         task.NotAfter = DateTime
                             .ParseExact(nextEntry.getAttribute("notAfter").StringValue, "yyyyMMddHHmmssZ",
-                                CultureInfo.InvariantCulture).ToUniversalTime();
+                                CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal).ToUniversalTime();
                     }
                     catch (Exception ex)
                     {
@@ -858,7 +860,7 @@ namespace SyncPlugin.Implimentation
                     {
                         task.NotBefore = DateTime
                             .ParseExact(nextEntry.getAttribute("notBefore").StringValue, "yyyyMMddHHmmssZ",
-                                CultureInfo.InvariantCulture).ToUniversalTime();
+                                CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal).ToUniversalTime();
                     }
                     catch (Exception ex)
                     {

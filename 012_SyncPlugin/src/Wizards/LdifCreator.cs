@@ -50,14 +50,13 @@ namespace SyncPlugin.Wizards
 
                 if (item.Key.Equals("company"))
                 {
-                    // company and numberDoc are escaped because they become part of the DN as well
-                    // as attribute values.
-                    value = company = LdapInteraction.EscapeDnValue(value);
+                    // company and numberDoc also become part of the DN, where they are escaped.
+                    company = value;
                 }
 
                 if (item.Key.Equals("numberDoc"))
                 {
-                    value = numberDoc = LdapInteraction.EscapeDnValue(value);
+                    numberDoc = value;
                 }
 
                 content.AppendLine(item.Key + ":: " + Convert.ToBase64String(Encoding.UTF8.GetBytes(value)));
@@ -77,11 +76,11 @@ namespace SyncPlugin.Wizards
             var root = DefaultDnPath;
             if (company != null)
             {
-                root = "o=" + company + "," + root;
+                root = "o=" + LdapInteraction.EscapeDnValue(company) + "," + root;
             }
 
             // numberDoc is added even when it is null, which gives "numberDoc=,".
-            root = "numberDoc=" + numberDoc + "," + root;
+            root = "numberDoc=" + LdapInteraction.EscapeDnValue(numberDoc) + "," + root;
 
             return "dn:: " + Convert.ToBase64String(Encoding.UTF8.GetBytes(root)) + "\r\n";
         }
@@ -93,7 +92,7 @@ namespace SyncPlugin.Wizards
             if (company == null)
                 return string.Empty;
 
-            var root = @"o=" + company + ",o=Новые_документы,dc=SKZI,dc=cryptoplusstore";
+            var root = @"o=" + LdapInteraction.EscapeDnValue(company) + ",o=Новые_документы,dc=SKZI,dc=cryptoplusstore";
 
             return "dn:: " + Convert.ToBase64String(Encoding.UTF8.GetBytes(root)) + "\r\n" +
                    @"objectClass: crpContainer" + "\r\n" +

@@ -180,7 +180,7 @@ namespace TlsPlugin.Plugin
 			UriBuilder uriBuilder = new UriBuilder(Assembly.GetExecutingAssembly().CodeBase);
 			string pluginPath = Path.GetDirectoryName(Uri.UnescapeDataString(uriBuilder.Path));
 
-			Process.Start(@"IExplore.exe", Path.Combine(pluginPath, HomePageFile));
+			Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? @"xdg-open" : @"IExplore.exe", Path.Combine(pluginPath, HomePageFile));
 		}
 
 		/// <summary>

@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using SyncPlugin.Enums;
-using SyncPlugin.PrintForms;
 
 namespace SyncPlugin.Wizards.Pages.Common
 {

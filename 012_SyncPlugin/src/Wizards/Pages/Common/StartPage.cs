@@ -1,9 +1,7 @@
-using CrPluginAPI.Helpers;
 using Novell.Directory.Ldap;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using SyncPlugin.Enums;
-using SyncPlugin.Logic;
 using SyncPlugin.Structs;
 using SyncPlugin.Wizards.Pages.StatementCert;
 using SyncPlugin.Wizards.Pages.StatementTraining;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using SyncPlugin.Enums;
 using SyncPlugin.Implimentation;
+using SyncPlugin.Wizards.Pages.StatementTraining;
 
 namespace SyncPlugin.Wizards.Pages.StatementCert
 {

@@ -5,8 +5,6 @@ namespace SyncPlugin.Wizards.Pages.StatementTraining
     using System.ComponentModel;
     using System.Windows.Forms;
 
-    using Controls;
-
     using Enums;
 
     using Implimentation;
@@ -43,6 +41,8 @@ namespace SyncPlugin.Wizards.Pages.StatementTraining
             this.InitializeComponent();
         }
 
+        private SkziDocumentType DocumentType => System.Linq.Enumerable.First(this.Parameters.Keys);
+
         public override string Title => "Данные о пользователе";
 
         public override string SubTitle => "Заполните информацию о пользователе";
@@ -52,16 +52,16 @@ namespace SyncPlugin.Wizards.Pages.StatementTraining
             DateTime dateDoc;
             string numberDoc, uid, userCode, displayName, company, department, title;
 
-            object dt = Utils.GetValueOrDefault<object>(this.Parameters[SkziDocumentType.StatementTraining], "dateDoc");
+            object dt = Utils.GetValueOrDefault<object>(this.Parameters[this.DocumentType], "dateDoc");
             dateDoc = dt is DateTime ? (DateTime)dt : DateTime.UtcNow.Date;
-            numberDoc = (string)Utils.GetValueOrDefault<object>(this.Parameters[SkziDocumentType.StatementTraining], "numberDoc");
+            numberDoc = (string)Utils.GetValueOrDefault<object>(this.Parameters[this.DocumentType], "numberDoc");
 
-            uid = (string)Utils.GetValueOrDefault<object>(this.Parameters[SkziDocumentType.StatementTraining], "uid");
-            userCode = (string)Utils.GetValueOrDefault<object>(this.Parameters[SkziDocumentType.StatementTraining], "userCode");
-            displayName = (string)Utils.GetValueOrDefault<object>(this.Parameters[SkziDocumentType.StatementTraining], "displayName");
-            company = (string)Utils.GetValueOrDefault<object>(this.Parameters[SkziDocumentType.StatementTraining], "company");
-            department = (string)Utils.GetValueOrDefault<object>(this.Parameters[SkziDocumentType.StatementTraining], "department");
-            title = (string)Utils.GetValueOrDefault<object>(this.Parameters[SkziDocumentType.StatementTraining], "title");
+            uid = (string)Utils.GetValueOrDefault<object>(this.Parameters[this.DocumentType], "uid");
+            userCode = (string)Utils.GetValueOrDefault<object>(this.Parameters[this.DocumentType], "userCode");
+            displayName = (string)Utils.GetValueOrDefault<object>(this.Parameters[this.DocumentType], "displayName");
+            company = (string)Utils.GetValueOrDefault<object>(this.Parameters[this.DocumentType], "company");
+            department = (string)Utils.GetValueOrDefault<object>(this.Parameters[this.DocumentType], "department");
+            title = (string)Utils.GetValueOrDefault<object>(this.Parameters[this.DocumentType], "title");
 
             if (uid == null)
             {
@@ -98,15 +98,15 @@ namespace SyncPlugin.Wizards.Pages.StatementTraining
 
         public override void SavePage()
         {
-            this.Parameters[SkziDocumentType.StatementTraining]["numberDoc"] = this.tboxNumberDoc.Text;
-            this.Parameters[SkziDocumentType.StatementTraining]["dateDoc"] = this.tboxDateDoc.Value;
+            this.Parameters[this.DocumentType]["numberDoc"] = this.tboxNumberDoc.Text;
+            this.Parameters[this.DocumentType]["dateDoc"] = this.tboxDateDoc.Value;
 
-            this.Parameters[SkziDocumentType.StatementTraining]["uid"] = this.tboxUid.Text;
-            this.Parameters[SkziDocumentType.StatementTraining]["userCode"] = this.tboxUserCode.Text;
-            this.Parameters[SkziDocumentType.StatementTraining]["displayName"] = this.tboxDisplayName.Text;
-            this.Parameters[SkziDocumentType.StatementTraining]["company"] = this.tboxCompany.Text;
-            this.Parameters[SkziDocumentType.StatementTraining]["department"] = this.tboxDepartment.Text;
-            this.Parameters[SkziDocumentType.StatementTraining]["title"] = this.tboxTitle.Text;
+            this.Parameters[this.DocumentType]["uid"] = this.tboxUid.Text;
+            this.Parameters[this.DocumentType]["userCode"] = this.tboxUserCode.Text;
+            this.Parameters[this.DocumentType]["displayName"] = this.tboxDisplayName.Text;
+            this.Parameters[this.DocumentType]["company"] = this.tboxCompany.Text;
+            this.Parameters[this.DocumentType]["department"] = this.tboxDepartment.Text;
+            this.Parameters[this.DocumentType]["title"] = this.tboxTitle.Text;
         }
 
         public override bool CheckPageIsValid()

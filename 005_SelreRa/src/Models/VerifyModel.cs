@@ -1,0 +1,332 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Security.Cryptography.Pkcs;
+using System.Text;
+using CrPluginAPI.Implementation;
+using SelreRa.Attorney;
+using SelreRa.utils;
+using log4net;
+using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Asn1.Cms;
+using Org.BouncyCastle.Cms;
+using VisualDelegate = CrPluginAPI.Abstract.VisualDelegate;
+
+namespace SelreRa.Models
+{
+    /// <summary>
+    /// Модель проверки ЭП (CMS/CAdES): параметры запроса, контент и подпись, результат проверки,
+    /// дерево подписей и протокол для окна после операции.
+    /// </summary>
+    public class VerifyModel : IVerifyControlModel, IItemActionModel, ISignatureListModel
+    {
+        internal static readonly ILog Log = LogManager.GetLogger(typeof(CryptoLogger));
+
+        public CryptoBase CryptoBase { get; set; }
+        public AttorneyValidator AttorneyValidator { get; set; }
+        public VisualDelegate VisualDelegate { get; set; }
+
+        public virtual SelreRaOperationEnum Operation => SelreRaOperationEnum.Verify;
+
+        public int ResultFormat { get; set; }
+        public bool SearchFile { get; set; }
+        public bool LoadContent { get; set; }
+        public bool SaveOnDisk { get; set; }
+        public bool GetCertificates { get; set; }
+        public bool SaveProtocol { get; set; }
+        public bool OnlyGost { get; set; }
+        public bool EnabledIcon { get; set; }
+        public string SystemId { get; set; }
+        public string[] SignExts { get; set; }
+        public string PowerOfAttorneyId { get; set; }
+        public string PowerOfAttorneyDocType { get; set; }
+
+        public string Content { get; set; }
+        public int ContentType { get; set; }
+        public string Signature { get; set; }
+        public int SignatureType { get; set; }
+        public string ContentDescription { get; set; }
+
+        private string _contentTitle;
+
+        public string ContentTitle
+        {
+            get
+            {
+                if (!string.IsNullOrEmpty(_contentTitle))
+                    return _contentTitle;
+                if (!string.IsNullOrEmpty(ContentName))
+                    return ContentName;
+                return SelreRaUtils.ContentTypeToContentTitle(ContentType);
+            }
+            set { _contentTitle = value; }
+        }
+
+        private string _contentExtension;
+
+        public string ContentExtension
+        {
+            get { return _contentExtension; }
+            set { _contentExtension = SelreRaUtils.NormalizationExtension(value); }
+        }
+
+        /// <summary>Путь к файлу или URL для типов 1 и 2.</summary>
+        public string ContentName
+        {
+            get
+            {
+                try
+                {
+                    return (ContentType == 1 || ContentType == 2) && !string.IsNullOrEmpty(Content)
+                        ? Encoding.UTF8.GetString(Convert.FromBase64String(Content))
+                        : "";
+                }
+                catch (FormatException)
+                {
+                    return "";
+                }
+            }
+        }
+
+        public virtual void SetContentItem(ContentItem contentItem)
+        {
+            if (contentItem == null) return;
+
+            Content = contentItem.Content;
+            ContentType = contentItem.ContentType;
+            Signature = contentItem.Signature;
+            SignatureType = contentItem.SignatureType;
+            ContentTitle = contentItem.ContentTitle;
+            ContentDescription = contentItem.ContentDescription;
+            ContentExtension = contentItem.ContentExtension;
+        }
+
+        public byte[] ContentData { get; protected set; }
+        public byte[] SignatureData { get; protected set; }
+
+        /// <summary>.NET-контейнер подписи, который проверяется.</summary>
+        public SignedCms SignedCms { get; set; }
+
+        public virtual void SetContentData(byte[] contentData, byte[] signatureData)
+        {
+            ContentData = contentData;
+            SignatureData = signatureData;
+        }
+
+        public SelreRaResult Result { get; set; }
+        public JObject ResultJson => SelreRaUtils.ResultToJson(Result);
+        public JObject VerifyJson { get; set; }
+        public bool ShowFinalResult { get; protected set; }
+        public int FinalResult { get; protected set; }
+        public string ProtocolPath { get; protected set; }
+
+        private List<TreeSign> _signList;
+
+        public List<TreeSign> SignList
+        {
+            get { return _signList ?? (_signList = BuildSignList()); }
+            protected set { _signList = value; }
+        }
+
+        public int CountValidSign
+        {
+            get
+            {
+                var count = 0;
+                var signatures = VerifyJson?["result"]?["signatures"] as JArray;
+                if (signatures == null) return 0;
+                foreach (var signature in signatures)
+                    if (signature["signature_status"]?.ToObject<int>() == 0)
+                        count++;
+                return count;
+            }
+        }
+
+        protected virtual List<TreeSign> BuildSignList()
+        {
+            if (SignatureData == null && ContentData == null) return new List<TreeSign>();
+            try
+            {
+                var cms = SelreRaUtils.CreateSignedCms(ContentData, SignatureData, false);
+                return SelreRaFormUtils.GetTreeSignList(cms, OnlyGost, VerifyJson);
+            }
+            catch (Exception e)
+            {
+                Log.Error("Не удалось построить дерево подписей", e);
+                return new List<TreeSign>();
+            }
+        }
+
+        /// <summary>Проверка ЭП; результат сохраняется в Result и возвращается.</summary>
+        public SelreRaResult Verify()
+        {
+            try
+            {
+                Log.Info("Выполняется проверка ЭП");
+                VerifyJson = CheckSignature();
+                ApplyAttorney();
+                SelreRaUtils.FillContentInfo(VerifyJson["result"], ContentType, Content, ContentData?.Length ?? SignatureData?.Length ?? 0, ContentName);
+                ShowFinalResult = SelreRaUtils.ReadValue_ShowFinalResult(VerifyJson);
+                FinalResult = SelreRaUtils.ReadValue_FinalResult(VerifyJson);
+                _signList = null;
+
+                var data = (JObject)VerifyJson.DeepClone();
+                if (SaveProtocol)
+                {
+                    var protocol = SelreRaUtils.ConvertResultToHtml(VerifyJson, true, ContentType, ContentName, out var protocolPath);
+                    ProtocolPath = protocolPath;
+                    data["protocol"] = protocol["result"];
+                }
+                if (LoadContent && ContentData != null)
+                    data["content"] = Convert.ToBase64String(ContentData);
+
+                Result = new SelreRaResult(ResultType.Success, "Проверка ЭП выполнена", data) { JsonVerify = VerifyJson };
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Ошибка при проверке ЭП", ex);
+                Result = new SelreRaResult(ResultType.Error, "Ошибка при проверке ЭП: " + ex.Message, string.Empty);
+            }
+            return Result;
+        }
+
+        /// <summary>Проверка подписи на стороне СКЗИ; облачная модель проверяет через сервис.</summary>
+        protected virtual JObject CheckSignature()
+        {
+            SignedCms = SelreRaUtils.CreateDotnetSignedCms(ContentData, SignatureData, false);
+            return CryptoBase.NetChecker.FullCheckSignature(SignedCms, ResultFormat, GetCertificates, ContentData, SignatureData, OnlyGost);
+        }
+
+        /// <summary>Проверка МЧД для каждой подписи, если передан идентификатор доверенности.</summary>
+        private void ApplyAttorney()
+        {
+            if (AttorneyValidator == null || string.IsNullOrEmpty(PowerOfAttorneyId)) return;
+            var signatures = VerifyJson["result"]?["signatures"] as JArray;
+            if (signatures == null) return;
+            foreach (dynamic signature in signatures)
+            {
+                DateTime signDate;
+                if (!DateTime.TryParseExact((string)signature.signature_date, Constants.CrDateTimeF, null, System.Globalization.DateTimeStyles.None, out signDate))
+                    signDate = DateTime.Now;
+                JArray chain = signature.chain as JArray;
+                var certificateJson = chain != null && chain.Count > 0 ? chain[0] : null;
+                AttorneyValidator.AddAttorneyToJson(PowerOfAttorneyId, PowerOfAttorneyDocType, signDate, certificateJson, signature);
+            }
+        }
+
+        public string GenerateProtocol()
+        {
+            if (VerifyJson == null) return null;
+            return ProtocolPath = SelreRaUtils.GenerateProtocol(ContentType, ContentName, VerifyJson, false);
+        }
+
+        /// <summary>Архив с контентом, подписью и протоколом проверки.</summary>
+        public void CreateInfoZip(string path)
+        {
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                if (ContentData != null)
+                    AddEntry(zip, "content" + (ContentExtension ?? ""), ContentData);
+                if (SignatureData != null)
+                    AddEntry(zip, "signature.sig", SignatureData);
+                var protocol = GenerateProtocol();
+                if (!string.IsNullOrEmpty(protocol) && File.Exists(protocol))
+                    AddEntry(zip, "protocol.html", File.ReadAllBytes(protocol));
+            }
+        }
+
+        private static void AddEntry(ZipArchive zip, string name, byte[] data)
+        {
+            using (var stream = zip.CreateEntry(name).Open())
+                stream.Write(data, 0, data.Length);
+        }
+
+        public List<DataGridItem> AfterWindowParams()
+        {
+            var items = new List<DataGridItem>();
+            if (!string.IsNullOrEmpty(SystemId))
+                items.Add(new DataGridItem("Идентификатор вызывающей системы", SystemId));
+            if (VerifyJson != null)
+                items.AddRange(SelreRaFormUtils.GetParamsAfterVerify(VerifyJson));
+            return items;
+        }
+
+        public List<DataGridItem> AfterWindowContentParams()
+        {
+            var items = new List<DataGridItem>();
+            switch (ContentType)
+            {
+                case 0:
+                    items.Add(new DataGridItem("Тип контента", "Массив байт"));
+                    break;
+                case 1:
+                    items.Add(new DataGridItem("Тип контента", "URL"));
+                    items.Add(new DataGridItem("URL", ContentName));
+                    break;
+                case 2:
+                    items.Add(new DataGridItem("Тип контента", "Файл"));
+                    items.Add(new DataGridItem("Путь к файлу", ContentName));
+                    break;
+            }
+            var size = ContentData?.Length ?? 0;
+            if (size != 0)
+                items.Add(new DataGridItem("Размер контента в байтах", size.ToString()));
+            if (!string.IsNullOrEmpty(ContentDescription))
+                items.Add(new DataGridItem("Описание контента", ContentDescription));
+            return items;
+        }
+
+        private string _contentPreview;
+        private string _contentTempFile;
+
+        public string GetContentPreview(int maxLength)
+        {
+            if (_contentPreview != null)
+                return _contentPreview;
+            if (maxLength == 0 || ContentData == null)
+                return _contentPreview = "";
+            return _contentPreview = Encoding.UTF8.GetString(ContentData, 0, Math.Min(ContentData.Length, maxLength));
+        }
+
+        public bool SaveContentToFile()
+        {
+            string fileName = null;
+            var filter = "Все файлы | *.*";
+            if (!string.IsNullOrWhiteSpace(ContentExtension))
+                filter = $"Файл (*{ContentExtension})|*{ContentExtension}|" + filter;
+            return ContentManager.SaveFileOnDisk(filter, "Сохранение файла", ContentExtension,
+                ContentData, ref fileName, false, false, true);
+        }
+
+        public string SaveContentToTemp()
+        {
+            try
+            {
+                if (_contentTempFile == null)
+                    _contentTempFile = Path.GetTempFileName() + ContentExtension;
+                if (ContentData != null)
+                    File.WriteAllBytes(_contentTempFile, ContentData);
+                return _contentTempFile;
+            }
+            catch (Exception e)
+            {
+                Log.Error("Не удалось сохранить контент во временный файл", e);
+                return null;
+            }
+        }
+
+        public void ClearTempFile()
+        {
+            try
+            {
+                if (_contentTempFile != null && File.Exists(_contentTempFile))
+                    File.Delete(_contentTempFile);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e);
+            }
+        }
+    }
+}

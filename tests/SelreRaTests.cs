@@ -1,0 +1,161 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using AttributePkcs = Org.BouncyCastle.Asn1.Pkcs.AttributePkcs;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using SelreRa;
+using SelreRa.CryptoApiProvider;
+using SelreRa.Params;
+using SelreRa.Securty;
+using Xunit;
+
+// SelreRa (005): the checker/parser on a CMS the test makes, the hash rules, base64 input, and the
+// jobs through ICryptoApiProvider with an RSA test certificate put into the Mono store by certmgr.
+public class SelreRaTests
+{
+    static X509Certificate2 MakeCert(string cn, out byte[] pfx, AsymmetricCipherKeyPair issuer = null, string issuerCn = null, bool ca = false)
+    {
+        var gen = new RsaKeyPairGenerator();
+        gen.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+        var keys = gen.GenerateKeyPair();
+        var c = new X509V3CertificateGenerator();
+        c.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks & 0x7FFFFFFF));
+        c.SetSubjectDN(new X509Name("CN=" + cn));
+        c.SetIssuerDN(new X509Name("CN=" + (issuerCn ?? cn)));
+        c.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+        c.SetNotAfter(DateTime.UtcNow.AddYears(5));
+        c.SetPublicKey(keys.Public);
+        c.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(ca));
+        c.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(ca ? KeyUsage.KeyCertSign | KeyUsage.CrlSign
+            : KeyUsage.DigitalSignature | KeyUsage.NonRepudiation | KeyUsage.KeyEncipherment | KeyUsage.DataEncipherment));
+        var cert = c.Generate(new Asn1SignatureFactory("SHA256WITHRSA", (issuer ?? keys).Private));
+        var store = new Pkcs12StoreBuilder().SetUseDerEncoding(true).Build();
+        store.SetKeyEntry("k", new AsymmetricKeyEntry(keys.Private), new[] { new X509CertificateEntry(cert) });
+        using (var ms = new MemoryStream()) { store.Save(ms, "pw".ToCharArray(), new SecureRandom()); pfx = ms.ToArray(); }
+        if (ca) Ca = keys;
+        return new X509Certificate2(pfx, "pw", X509KeyStorageFlags.Exportable);
+    }
+
+    static AsymmetricCipherKeyPair Ca;
+    static readonly Lazy<ICryptoApiProvider> Provider = new Lazy<ICryptoApiProvider>(() =>
+    {
+        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "selrera-" + Guid.NewGuid())).FullName;
+        var caName = "SelreRa Tests CA " + Guid.NewGuid().ToString("N");
+        var ca = MakeCert(caName, out _, ca: true);
+        var leaf = MakeCert("SelreRa Tests Signer", out var pfx, Ca, caName);
+        File.WriteAllBytes(Path.Combine(dir, "ca.cer"), ca.RawData);
+        File.WriteAllBytes(Path.Combine(dir, "leaf.cer"), leaf.RawData);
+        File.WriteAllBytes(Path.Combine(dir, "leaf.pfx"), pfx);
+        foreach (var args in new[] { "-add -c Trust ca.cer", "-add -c My leaf.cer", "-importKey -c -p pw My leaf.pfx" })
+            Process.Start(new ProcessStartInfo("certmgr", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+        CryptoApiHelper.VisualDelegate = new CrPluginAPI.Implementation.VisualDelegate();
+        LeafB64 = Convert.ToBase64String(leaf.RawData);
+        return CryptoApiProviderFactory.GetCryptoApiProvider(new CryptoApiParams
+        {
+            ForceInit = true, DefaultCertificate = leaf.SerialNumber, EncryptAlgoritmOid = SelreRaOids.EncryptAlgorithmOids["AES256"],
+            TspHashAlgoritmOid = SelreRaOids.TspHashAlgorithmOids["GOST3411_2012_256"], SignExtensions = ".sig", EncryptExts = ".enc"
+        });
+    });
+    static string LeafB64;
+    static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
+    static string Data(SelreRaResult r) => (string)r.JObject["data"];
+
+    [Fact]
+    public void CheckerReportsParsedAttributesAndTheSignatureValue()
+    {
+        var data = Encoding.UTF8.GetBytes("document");
+        var cms = new SignedCms(new ContentInfo(data), true);
+        var signer = new CmsSigner(MakeCert("Checker", out _));
+        signer.SignedAttributes.Add(new Pkcs9SigningTime(new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc)));
+        cms.ComputeSignature(signer, false);
+        var sig = cms.Encode();
+        dynamic res = new SelreRaChecker().FullCheckSignature(cms, 3, false, data, sig, false);
+        var signature = res.result.signatures[0];
+        Assert.Equal(0, (int)signature.sign_info_status.verification_status);
+        Assert.Contains("06.05.2024 07:08:09", ((JArray)signature.signed_attributes).ToString());
+
+        var forged = new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes("forged")), true);
+        forged.Decode(sig);
+        dynamic bad = new SelreRaChecker().FullCheckSignature(forged, 3, false, Encoding.UTF8.GetBytes("forged"), sig, false);
+        Assert.Equal(-1, (int)bad.result.signatures[0].sign_info_status.verification_status);
+    }
+
+    [Fact]
+    public void CalcHashGivesGostDigestsAsHexWithTheGost94NibbleSwap()
+    {
+        var m1 = Encoding.ASCII.GetBytes("012345678901234567890123456789012345678901234567890123456789012");
+        Assert.Equal(B64("9D151EEFD8590B89DAA6BA6CB74AF9275DD051026BB149A452FD84E5E57B5500"), ScrtUtils.CalcHash(m1, "1.2.643.7.1.1.2.2", out _));
+        // GOST R 34.11-94 "abc" = b285056d...: each pair of hex digits comes out swapped.
+        Assert.Equal(B64("2B5850D6FB817D93D26777635942DD41474795DE183499E761B392689FF24DC2"), ScrtUtils.CalcHash(Encoding.ASCII.GetBytes("abc"), "1.2.643.2.2.9", out _));
+        Assert.Null(ScrtUtils.CalcHash(m1, "1.2.3.4", out var err));
+        Assert.Contains("1.2.3.4", err);
+    }
+
+    [Fact]
+    public void CryptStringToBinaryTakesArmouredOrBareBase64Only()
+    {
+        Assert.Equal(new byte[] { 1, 2, 3 }, X509Utils.CryptStringToBinary("-----BEGIN PKCS7-----\r\nAQID\r\n-----END PKCS7-----\r\n"));
+        Assert.Equal(new byte[] { 1, 2, 3 }, X509Utils.CryptStringToBinary(" AQ\nID "));
+        Assert.ThrowsAny<FormatException>(() => X509Utils.CryptStringToBinary("<xml/>"));
+    }
+
+    [Fact]
+    public void RequestCertificateMakesAGost2012RequestWithoutCaKeyUsages()
+    {
+        var r = LocalCryptoApiProvider.RequestCertificate(B64("CN=Иванов;C=RU"), 0xF6, "1.3.6.1.5.5.7.3.2", null, B64(""),
+            "Crypto-Pro GOST R 34.10-2012 Cryptographic Service Provider", "", "");
+        var csr = new Pkcs10CertificationRequest(Convert.FromBase64String((string)r.JObject["data"]["request"]));
+        Assert.Equal("1.2.643.7.1.1.3.2", csr.SignatureAlgorithm.Algorithm.Id);
+        Assert.Equal("C=RU,CN=Иванов", csr.GetCertificationRequestInfo().Subject.ToString());
+        var ext = X509Extensions.GetInstance(AttributePkcs.GetInstance(csr.GetCertificationRequestInfo().Attributes[0]).AttrValues[0]);
+        Assert.Equal(KeyUsage.DigitalSignature | KeyUsage.NonRepudiation | KeyUsage.KeyEncipherment | KeyUsage.DataEncipherment,
+            KeyUsage.GetInstance(ext.GetExtension(X509Extensions.KeyUsage).GetParsedValue()).IntValue);
+    }
+
+    [Fact]
+    public void SignThenVerifyThroughTheProvider()
+    {
+        var p = Provider.Value;
+        var content = B64("hello");
+        var sign = p.Sign(content, 0, null, 0, false, false, 0, false, "t", null, ".txt", false, B64("к"), false, null, null, null);
+        Assert.Equal(ResultType.Success, sign.ResultType);
+        var verify = p.Verify(content, 0, Data(sign), 0, 3, false, false, "t", null, ".txt", false, false, false, false, null, null);
+        Assert.Equal(0, (int)verify.JsonVerify["result"]["signatures"][0]["signature_status"]);
+        var counter = p.CounterSign(content, 0, Data(sign), 0, "1", false, false, 0, false, "t", null, ".txt", null, false, null);
+        var again = p.Verify(content, 0, Data(counter), 0, 3, false, false, "t", null, ".txt", false, false, false, false, null, null);
+        Assert.Single(again.JsonVerify["result"]["signatures"][0]["counter_signatures"]);
+    }
+
+    [Fact]
+    public void EncryptThenDecryptThroughTheProvider()
+    {
+        var p = Provider.Value;
+        var enc = p.Encrypt(B64("secret"), 0, LeafB64, false, "t", null, ".txt", false);
+        Assert.Equal(ResultType.Success, enc.ResultType);
+        var dec = p.Decrypt(Data(enc), 0, false, "t", null, false);
+        Assert.Equal("secret", Encoding.UTF8.GetString(Convert.FromBase64String(Data(dec))));
+    }
+
+    [Fact]
+    public void SignXmlThenVerifyXmlThroughTheProvider()
+    {
+        var p = Provider.Value;
+        var signed = p.SignXml(B64("<doc><a>1</a></doc>"), 0, "", null, null, false, false, "t", null, false, null, null);
+        Assert.Equal(ResultType.Success, signed.ResultType);
+        var xml = Encoding.UTF8.GetString(Convert.FromBase64String(Data(signed)));
+        Assert.Equal(0, (int)p.VerifyXml(B64(xml), 0, 3, false, "t", null, false, null, null).JsonVerify["result"]["signatures"][0]["signature_status"]);
+        var tampered = p.VerifyXml(B64(xml.Replace("<a>1</a>", "<a>2</a>")), 0, 3, false, "t", null, false, null, null);
+        Assert.Equal(-1, (int)tampered.JsonVerify["result"]["signatures"][0]["signature_status"]);
+    }
+}
