@@ -3,7 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
+using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using AttributePkcs = Org.BouncyCastle.Asn1.Pkcs.AttributePkcs;
 using Org.BouncyCastle.Asn1.X509;
@@ -57,6 +60,9 @@ public class SelreRaTests
         File.WriteAllBytes(Path.Combine(dir, "ca.cer"), ca.RawData);
         File.WriteAllBytes(Path.Combine(dir, "leaf.cer"), leaf.RawData);
         File.WriteAllBytes(Path.Combine(dir, "leaf.pfx"), pfx);
+        var my = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+        my.Open(OpenFlags.ReadWrite);
+        foreach (var old in my.Certificates.Cast<X509Certificate2>().Where(c => c.Subject == "CN=SelreRa Tests Signer").ToList()) my.Remove(old);
         foreach (var args in new[] { "-add -c Trust ca.cer", "-add -c My leaf.cer", "-importKey -c -p pw My leaf.pfx" })
             Process.Start(new ProcessStartInfo("certmgr", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
         CryptoApiHelper.VisualDelegate = new CrPluginAPI.Implementation.VisualDelegate();
@@ -131,7 +137,7 @@ public class SelreRaTests
         var sign = p.Sign(content, 0, null, 0, false, false, 0, false, "t", null, ".txt", false, B64("к"), false, null, null, null);
         Assert.Equal(ResultType.Success, sign.ResultType);
         var verify = p.Verify(content, 0, Data(sign), 0, 3, false, false, "t", null, ".txt", false, false, false, false, null, null);
-        Assert.Equal(0, (int)verify.JsonVerify["result"]["signatures"][0]["signature_status"]);
+        Assert.Equal(0, (int)verify.JsonVerify["result"]["signatures"][0]["sign_info_status"]["verification_status"]);
         var counter = p.CounterSign(content, 0, Data(sign), 0, "1", false, false, 0, false, "t", null, ".txt", null, false, null);
         var again = p.Verify(content, 0, Data(counter), 0, 3, false, false, "t", null, ".txt", false, false, false, false, null, null);
         Assert.Single(again.JsonVerify["result"]["signatures"][0]["counter_signatures"]);
@@ -154,8 +160,106 @@ public class SelreRaTests
         var signed = p.SignXml(B64("<doc><a>1</a></doc>"), 0, "", null, null, false, false, "t", null, false, null, null);
         Assert.Equal(ResultType.Success, signed.ResultType);
         var xml = Encoding.UTF8.GetString(Convert.FromBase64String(Data(signed)));
-        Assert.Equal(0, (int)p.VerifyXml(B64(xml), 0, 3, false, "t", null, false, null, null).JsonVerify["result"]["signatures"][0]["signature_status"]);
+        Assert.Equal(0, (int)p.VerifyXml(B64(xml), 0, 3, false, "t", null, false, null, null).JsonVerify["result"]["signatures"][0]["sign_info_status"]["verification_status"]);
         var tampered = p.VerifyXml(B64(xml.Replace("<a>1</a>", "<a>2</a>")), 0, 3, false, "t", null, false, null, null);
-        Assert.Equal(-1, (int)tampered.JsonVerify["result"]["signatures"][0]["signature_status"]);
+        Assert.Equal(-1, (int)tampered.JsonVerify["result"]["signatures"][0]["sign_info_status"]["verification_status"]);
+    }
+
+    // Windows (issue 8): a helper thread waits for the window, checks it and answers like the user.
+    static Form Window(string type)
+    {
+        for (var i = 0; i < 300; i++, Thread.Sleep(100))
+        {
+            var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == type && f.Visible);
+            if (form != null) { Thread.Sleep(300); return form; }
+        }
+        throw new TimeoutException(type);
+    }
+
+    static T On<T>(Form form, Func<T> action) => (T)form.Invoke(action);
+    static Control[] All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))).ToArray();
+    static void Answer(string type, DialogResult answer, Action<Form> check = null) => new Thread(() =>
+    {
+        var form = Window(type);
+        On(form, () => { check?.Invoke(form); form.DialogResult = answer; form.Close(); return 0; });
+    }).Start();
+
+    [Fact]
+    public void SignWithTheWindowBeforeSignsOnOkAndStopsOnCancel()
+    {
+        var p = Provider.Value;
+        Answer("CryptoFormEx", DialogResult.OK);
+        Assert.Equal(ResultType.Success, p.Sign(B64("x"), 0, null, 0, false, false, 0, true, "t", null, ".txt", false, null, false, null, null, null).ResultType);
+        Answer("CryptoFormEx", DialogResult.Cancel);
+        Assert.Equal(ResultType.Warn, p.Sign(B64("x"), 0, null, 0, false, false, 0, true, "t", null, ".txt", false, null, false, null, null, null).ResultType);
+    }
+
+    [Fact]
+    public void VerifyWindowShowsAValidAndABrokenSignatureAndWritesTheProtocol()
+    {
+        var p = Provider.Value;
+        var data = Encoding.UTF8.GetBytes("two signers");
+        var cms = new SignedCms(new ContentInfo(data), true);
+        foreach (var name in new[] { "First", "Second" })
+        {
+            var signer = new CmsSigner(MakeCert(name, out _));
+            signer.SignedAttributes.Add(new Pkcs9SigningTime());
+            cms.ComputeSignature(signer, false);
+        }
+        var sig = cms.Encode();
+        var second = new Org.BouncyCastle.Cms.CmsSignedData(sig).GetSignerInfos().GetSigners().Cast<Org.BouncyCastle.Cms.SignerInformation>().Last().GetSignature();
+        for (var i = 0; i < sig.Length; i++)
+            if (sig.Skip(i).Take(second.Length).SequenceEqual(second)) { sig[i + 10] ^= 0xFF; break; }
+        p.Verify(Convert.ToBase64String(data), 0, Convert.ToBase64String(sig), 0, 3, false, true, "t", null, ".txt", false, false, false, false, null, null);
+        var form = Window("VerifyFormEx");
+        var control = (SelreRa.content.VerifyControl)All(form).First(c => c is SelreRa.content.VerifyControl);
+        var results = On(form, () => control.SignTree.Objects.Cast<SelreRa.utils.TreeSign>().Select(t => t.MathResult).ToArray());
+        On(form, () => { All(form).OfType<Button>().First(b => b.Text == "Протокол").PerformClick(); form.Close(); return 0; });
+        Assert.Equal(new[] { 0, -1 }, results);
+        Assert.Contains("Подпись № 2", File.ReadAllText(control.ProtocolPath));
+    }
+
+    [Fact]
+    public void MultipleVerifyWindowListsTheThreeFiles()
+    {
+        var p = Provider.Value;
+        var items = new JArray();
+        for (var i = 0; i < 3; i++)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "file " + i);
+            var sign = p.Sign(B64(file), 2, null, 0, false, false, 0, false, null, null, ".txt", false, null, false, null, null, null);
+            items.Add(new JObject { ["content"] = B64(file), ["content_type"] = 2, ["signature"] = Data(sign), ["signature_type"] = 0 });
+        }
+        var result = p.MultipleVerify(items.ToString(), 3, false, true, false, false, false, false);
+        Assert.Equal(3, (int)result.JObject["data"]["number_successful_operations"]);
+        var form = Window("MultipleVerifyForm");
+        var titles = On(form, () => All(form).OfType<SelreRa.content.OperationItemControl>().Select(c => c.CountSign).ToArray());
+        On(form, () => { form.Close(); return 0; });
+        Assert.Equal(new[] { 1, 1, 1 }, titles);
+    }
+
+    [Fact]
+    public void ChooseCertificateReturnsTheOneTheUserPicks()
+    {
+        var certs = new X509Certificate2Collection(new[] { MakeCert("A", out _), MakeCert("B", out _), MakeCert("C", out _) });
+        Answer("CertificateSelectForm", DialogResult.OK, f =>
+        {
+            var list = All(f).OfType<ListView>().First();
+            list.Items[0].Selected = false;
+            list.Items[2].Selected = true;
+        });
+        Assert.Equal("CN=C", SelreRa.utils.SelreRaUtils.ChooseCertificate(certs, "t").Subject);
+    }
+
+    [Fact]
+    public void CurrentCertificateWindowShowsTheCertificateFields()
+    {
+        var p = Provider.Value;
+        p.CurrentCertificate(false, false, true);
+        var form = Window("CertificateViewForm");
+        var fields = On(form, () => All(form).OfType<ListView>().First().Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToList());
+        On(form, () => { form.Close(); return 0; });
+        Assert.Contains(new X509Certificate2(Convert.FromBase64String(LeafB64)).SerialNumber, fields);
     }
 }

@@ -30,8 +30,10 @@ namespace Security.Tests
 
         public TlsPluginTests()
         {
-            var manager = Assembly.LoadFrom(Path.Combine(OutTree.Root, "Crypto+DE.exe")).GetType("CrClient.CrManager");
-            manager.GetField("_pluginList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Dictionary<string, CrPlugin>());
+            Assembly.LoadFrom(Path.Combine(OutTree.Root, "Crypto+DE.exe"));
+            foreach (var client in AppDomain.CurrentDomain.GetAssemblies().Where(asm => asm.FullName.Contains("Crypto+DE")))
+                client.GetType("CrClient.CrManager").GetField("_pluginList", BindingFlags.NonPublic | BindingFlags.Static)
+                    .SetValue(null, new Dictionary<string, CrPlugin>());
             _plugin.VisualDelegate.ShowBaloonTip += (title, message, icon, timeout) => _balloons.Add(message);
 
             var cert = Path.Combine(Dir, "tls-test.pem");
@@ -78,10 +80,12 @@ namespace Security.Tests
                     {
                         var request = Encoding.ASCII.GetBytes("GET / HTTP/1.0\r\n\r\n");
                         stream.Write(request, 0, request.Length);
-                        return new StreamReader(stream).ReadToEnd();
+                        var answer = new StreamReader(stream).ReadToEnd();
+                        if (answer.Length > 0) return answer;
                     }
                 }
                 catch (SocketException) { }
+                catch (IOException) { } // stunnel accepted, the server behind it wasn't listening yet
             return null;
         }
 

@@ -8,7 +8,7 @@ using log4net;
 namespace CrClient
 {
     /// <summary>
-    /// Скрытая главная форма: значок в трее, его меню, запуск и остановка серверов и плагинов
+    /// Невидимая главная форма: значок в трее, его меню, запуск и остановка серверов и плагинов
     /// </summary>
     public class CrClientForm : Form
     {
@@ -42,14 +42,14 @@ namespace CrClient
             var items = new List<ToolStripItem>();
             _crManager.Init(this).ConvertToItemCollection(items);
             _menu.Items.AddRange(items.ToArray());
-            _menu.Items.Add("Настройки", null, (sender, args) => ShowDialog(new SettingsForm(_crManager)));
+            _menu.Items.Add("Настройки", null, (sender, args) => OpenDialog(new SettingsForm(_crManager)));
             _menu.Items.Add("Перезапустить HTTP сервер", null, (sender, args) =>
             {
                 _crManager.StopCryptoServer();
                 _crManager.StartCrHttpServer();
             });
             _menu.Items.Add("О программе", null,
-                (sender, args) => ShowDialog(new AboutBox(_crManager.GetPluginDescriptionsStrings())));
+                (sender, args) => OpenDialog(new AboutBox(_crManager.GetPluginDescriptionsStrings())));
             _menu.Items.Add(new ToolStripSeparator());
             _menu.Items.Add("Выход", null, (sender, args) => Close());
 
@@ -59,7 +59,7 @@ namespace CrClient
             Log.Info("Клиент запущен");
         }
 
-        private static void ShowDialog(Form form)
+        private static void OpenDialog(Form form)
         {
             try
             {

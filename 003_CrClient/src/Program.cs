@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Windows.Forms;
 using System.Threading;
 using System.Net;
@@ -33,6 +34,13 @@ namespace CrClient
             // after the main window closes.
             using (Mutex mutex = new Mutex(true, "mutexCrClient", out _isNew))
             {
+                // Under Mono a named mutex is seen by its own process only, so a running copy is
+                // told by its pipe server answering.
+                if (_isNew && Type.GetType("Mono.Runtime") != null)
+                {
+                    _isNew = !IsPipeServed();
+                }
+
                 // A "restart" first argument overrides the single-instance check, so a new copy
                 // runs even while the old one still holds the mutex.
                 if (args != null && args.Length > 0 && args[0].Equals("restart"))
@@ -54,6 +62,22 @@ namespace CrClient
                         MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1,
                         MessageBoxOptions.ServiceNotification);
                     Environment.Exit(0);
+                }
+            }
+        }
+
+        private static bool IsPipeServed()
+        {
+            using (var pipe = new NamedPipeClientStream(".", "CryptoPlusDe_NamedPipe", PipeDirection.InOut))
+            {
+                try
+                {
+                    pipe.Connect(500);
+                    return true;
+                }
+                catch (TimeoutException)
+                {
+                    return false;
                 }
             }
         }

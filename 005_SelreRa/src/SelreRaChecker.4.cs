@@ -31,7 +31,7 @@ namespace SelreRa
             signStatus.signature_date = SelreRaParser.GetSignDate(signerInfoBc.ToSignerInfo(), "");
 
             //Set sign check sum
-            var hashAlgName = info.DigestAlgorithm.FriendlyName;
+            var hashAlgName = info.DigestAlgorithm.FriendlyName ?? info.DigestAlgorithm.Value.OidToString();
             // Keeps the 2012 name but appends the 2018 standard name so both designations appear
             // in the report.
             hashAlgName = hashAlgName.Replace("ГОСТ Р 34.11-2012", "ГОСТ Р 34.11-2012 (ГОСТ 34.11-2018)");

@@ -150,12 +150,12 @@ namespace SelreRa
             // empty store leaves the key out of the JSON.
             if (tst.GetCrls("Collection") != null && tst.GetCrls("Collection").GetMatches(null).Count > 0)
             {
-                joTst.crls = X509StoreToString(tst.GetCrls("Collection"));
+                joTst.crls = new JArray(tst.GetCrls("Collection").GetMatches(null).Cast<X509Crl>().Select(crl => string.Join("; ", X509NameToString(crl.IssuerDN))));
             }
 
             if (tst.GetCertificates("Collection") != null && tst.GetCertificates("Collection").GetMatches(null).Count > 0)
             {
-                timeStampInfo.certificates = X509StoreToString(tst.GetCertificates("Collection"))["Certificates"];
+                timeStampInfo.certificates = X509StoreToString(tst.GetCertificates("Collection"))["certificates"];
             }
 
             joTst.time_stamp_info = timeStampInfo;

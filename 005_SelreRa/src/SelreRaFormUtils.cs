@@ -153,7 +153,7 @@ namespace SelreRa
                 }
                 else
                 {
-                    Process.Start("notepad.exe", path);
+                    Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT ? "notepad.exe" : "xdg-open", path);
                 }
             }
             else
@@ -371,9 +371,8 @@ namespace SelreRa
             var signList = new List<TreeSign>();
             var signers1 = signers.GetSigners().Cast<SignerInformation>().ToList();
 
-            // The verification JSON is indexed by the signer's position in the CMS, not by
-            // signNum, so skipping non-GOST signers keeps each tree node paired with its own
-            // result entry.
+            // The verification JSON holds only the signers that were checked (only GOST ones with
+            // verifyOnlyGost), in order, so it is indexed by signNum - 1.
             var signaturesArray = (JArray)verifyResult?[Result]?[Signatures];
 
             for (var i = 0; i < signers1.Count; i++)
@@ -388,7 +387,7 @@ namespace SelreRa
                 {
                     // A signer whose TreeSign cannot be built is logged and left out, yet signNum
                     // still advances, so the numbering then has a gap at that position.
-                    var treeSign = new TreeSign(signerInformation, signedCms, signNum.ToString(), verifyOnlyGost, (JObject)signaturesArray?[i], false);
+                    var treeSign = new TreeSign(signerInformation, signedCms, signNum.ToString(), verifyOnlyGost, (JObject)signaturesArray?[signNum - 1], false);
                     signList.Add(treeSign);
                 }
                 catch (Exception ex)

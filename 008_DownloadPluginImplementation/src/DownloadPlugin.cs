@@ -102,6 +102,8 @@ namespace DownloadPlugin
                     else if (!manager.CopyFiles())
                         result = new CrResult(CrPluginConst.ERROR, "Не удалось опубликовать реестр.");
                 }
+                if (result != null && result.Success != CrPluginConst.SUCCESS)
+                    manager.AddWarning(result.Message);
                 manager.SendReport();
                 Log.InfoFormat("Загрузка реестра завершена: {0}", result?.Message);
                 return result ?? new CrResult(CrPluginConst.ERROR, "Реестр не был сформирован.");

@@ -29,8 +29,8 @@ namespace DownloadPlugin.Implementation
             report.Warnings.ForEach(warning => body.AppendLine(warning));
 
             var subject = messageType == MessageType.Error
-                ? "Загрузка реестра TSL, сертификатов, CRL завершена с ошибками"
-                : "Загрузка реестра TSL, сертификатов, CRL успешно завершена";
+                ? "Загрузка реестра TSL, сертификатов, CRL: ошибки"
+                : "Загрузка реестра TSL, сертификатов, CRL";
             try
             {
                 using (var client = new SmtpClient(Settings.Default.mailServer, Settings.Default.mailPort))

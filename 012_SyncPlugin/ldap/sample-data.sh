@@ -102,6 +102,13 @@ Enabled: TRUE
 syncEnabled: TRUE
 logLevel: DEBUG
 
+dn: cn=CryptoServer,$udn
+objectClass: crpSettings
+objectClass: crpSettingsCryptoServer
+cn: CryptoServer
+syncEnabled: TRUE
+certRequestURL: http://127.0.0.1:8080/skzi/certrequest
+
 $(task tsk_message crpTaskMessage "Сообщение администратора каталога")
 
 $(task tsk_future crpTaskMessage "Задача, срок которой еще не наступил")

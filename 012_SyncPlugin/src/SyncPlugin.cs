@@ -672,7 +672,7 @@ namespace SyncPlugin
 				if (saveDialog.ShowDialog() == DialogResult.OK)
 				{
 					File.WriteAllBytes(saveDialog.FileName, binData);
-					Process.Start(saveDialog.FileName);
+					Shell.Open(saveDialog.FileName);
 				}
 			}
 			catch (Exception e)
@@ -766,7 +766,7 @@ namespace SyncPlugin
 				return;
 			}
 
-			Process.Start(getUrl);
+			Shell.Open(getUrl);
 		}
 
 		private void TaskOnClick(object sender, EventArgs e)

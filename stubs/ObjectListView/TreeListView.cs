@@ -260,7 +260,8 @@ namespace BrightIdeasSoftware
 
             protected void DrawText(Graphics g, Rectangle r, string text)
             {
-                TextRenderer.DrawText(g, text, ListView.Font, r, ListView.ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+                var cell = new Rectangle(r.X, r.Y, Math.Max(r.Width, Bounds.Right - r.X), r.Height);
+                TextRenderer.DrawText(g, text, ListView.Font, cell, ListView.ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
             }
 
             protected int DrawCheckBox(Graphics g, Rectangle r)

@@ -1,6 +1,6 @@
 #!/bin/bash
 # Test PKI stand-in (replaces the certificates a real user gets from an accredited CA and a CSP's store):
-# makes a test CA with its CRL and a user certificate with its RSA key (openssl), and puts them into Mono's
+# makes a test CA with its CRL, a user certificate with its RSA key and a GOST user certificate (openssl), and puts them into Mono's
 # certificate stores of the current user: CA -> Trust (Root) and new-certs, CRL -> CA, user certificate + key -> My
 # (certmgr -add -c of the PKCS#12, password "test", keeps the key with the certificate). Re-running reuses the files in the output folder,
 # and My keeps one test user certificate. Usage: make-test-pki.sh [output folder]
@@ -23,6 +23,7 @@ default_days = 365
 default_crl_days = 365
 policy = any
 copy_extensions = none
+unique_subject = no
 [any]
 commonName = supplied
 [ca_ext]
@@ -51,13 +52,24 @@ CNF
   openssl pkcs12 -export -in user.pem -inkey user.key -out user.pfx -passout pass:test -name "Test User CryptoDE" \
     -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1
 fi
+# a GOST R 34.10-2012 user certificate without a usable key (the choice of certificate lists GOST ones only);
+# made when openssl has the gost engine (Debian libengine-gost-openssl)
+if [ ! -f gost.cer ] && openssl engine gost > /dev/null 2>&1; then
+  openssl genpkey -engine gost -algorithm gost2012_256 -pkeyopt paramset:A -out gost.key 2>/dev/null
+  openssl req -engine gost -new -key gost.key -out gost.csr -subj "/CN=Test GOST User CryptoDE/O=Test PKI/C=RU" 2>/dev/null
+  openssl ca -engine gost -batch -config ca.cnf -cert ca.crt -keyfile ca.key -extensions user_ext -in gost.csr \
+    -out gost.pem -startdate "$(date -u -d '-1 day' +%Y%m%d%H%M%SZ)" -notext 2>/dev/null
+  openssl x509 -in gost.pem -outform DER -out gost.cer
+fi
 
 # drop the test user certificates of earlier runs (other output folders), so My holds one test user
-certmgr -list -c My | awk '/Subject Name:/ { s = $0 } /Unique Hash:/ && s ~ /Test User CryptoDE/ { print $3 }' |
+certmgr -list -c My | awk '/Subject Name:/ { s = $0 } /Unique Hash:/ && s ~ /Test (GOST )?User CryptoDE/ { print $3 }' |
   while read -r hash; do certmgr -del -c My "$hash" > /dev/null; done
 certmgr -add -c Trust ca.crt > /dev/null
 cert-sync --user ca.crt > /dev/null    # X509Certificate2.Verify() trusts the roots of this store (new-certs)
 certmgr -add -crl CA ca.crl > /dev/null
 certmgr -add -c -p test My user.pfx > /dev/null
+if [ -f gost.cer ]; then certmgr -add -c My gost.cer > /dev/null; fi
 echo "serial=$(openssl x509 -in user.pem -noout -serial | cut -d= -f2)"
+if [ -f gost.pem ]; then echo "gost=$(openssl x509 -in gost.pem -noout -serial | cut -d= -f2)"; fi
 echo "dir=$dir"

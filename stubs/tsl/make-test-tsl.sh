@@ -1,41 +1,70 @@
 #!/bin/bash
 # STAND-IN for the accredited-CA list (TSLExt.1.0.xml) and the CAs' CRL distribution points that DownloadPlugin
-# (008) reads: makes two test CAs with openssl ("Test CA One", self-signed, and "Test CA Two", issued by it), their
-# CRLs, a TSL naming both (version 2) with their certificates and CRL addresses under <url> (Test CA One lists a
-# dead address before the working one; Test CA Two lists only a dead one), a CheckConfig.xml (version 2), and the
-# signer certificate "Crypto+ Download Service" issued by the test PKI's CA (stubs/testpki) with its key in the
-# current user's My store. Serve <dir> with `python3 -m http.server --bind 127.0.0.1 <port>` at <url>.
+# (008) reads. Made once with openssl into ~/.crypto-de-tsl: two test CAs ("Test CA One", self-signed, and
+# "Test CA Two", issued by it), and the signer certificate "Crypto+ Download Service" with its own CA
+# ("Test CA Download Service", put into the current user's Trust store with its CRL) and its key in the My store.
+# Into <dir>: new CRLs of CA One and Two (crl/), their certificates (one.pem, two.pem), a TSL naming both (version 2)
+# with their certificates and CRL addresses under <url> (Test CA One lists a dead address before the working one,
+# Test CA Two only a dead one), and a CheckConfig.xml (version 2). Serve <dir> with
+# `python3 -m http.server --bind 127.0.0.1 <port>` at <url>.
 # Usage: make-test-tsl.sh <dir> <url>   (prints the signer certificate's serial number)
 set -euo pipefail
 dir="$1"; url="${2%/}"
 here="$(cd "$(dirname "$0")" && pwd)"
-pki="$dir/pki"
-mkdir -p "$dir/crl" "$pki"
-bash "$here/../testpki/make-test-pki.sh" "$pki" > /dev/null
-cd "$pki"
+mkdir -p "$dir/crl" "$HOME/.crypto-de-tsl"
+cd "$HOME/.crypto-de-tsl"
 
 if [ ! -f ds.pfx ]; then
-  openssl req -new -newkey rsa:2048 -nodes -keyout ds.key -out ds.csr -subj "/C=RU/O=Test PKI/CN=Crypto\\+ Download Service" 2>/dev/null
-  openssl ca -batch -config ca.cnf -cert ca.crt -keyfile ca.key -extensions user_ext -in ds.csr -out ds.pem \
-    -startdate "$(date -u -d '-1 day' +%Y%m%d%H%M%SZ)" -notext 2>/dev/null
-  openssl pkcs12 -export -in ds.pem -inkey ds.key -out ds.pfx -passout pass:test -name "Crypto+ Download Service" \
-    -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1
-  for n in one two; do
+  cat > ca.cnf <<'CNF'
+[ca]
+default_ca = test_ca
+[test_ca]
+dir = .
+database = index.txt
+crlnumber = crlnumber
+default_md = sha256
+default_crl_days = 365
+[ca_ext]
+basicConstraints = critical, CA:true
+keyUsage = critical, keyCertSign, cRLSign
+subjectKeyIdentifier = hash
+authorityKeyIdentifier = keyid
+[user_ext]
+basicConstraints = CA:false
+keyUsage = critical, digitalSignature, nonRepudiation
+subjectKeyIdentifier = hash
+authorityKeyIdentifier = keyid
+[crl_ext]
+authorityKeyIdentifier = keyid
+CNF
+  for n in ds-ca one two; do
     : > $n.index; echo 01 > $n.crlnumber
     sed -e "s/^database = .*/database = $n.index/" -e "s/^crlnumber = .*/crlnumber = $n.crlnumber/" ca.cnf > $n.cnf
   done
-  openssl req -x509 -newkey rsa:2048 -nodes -keyout one.key -out one.pem -days 3650 -subj "/C=RU/O=Test PKI/CN=Test CA One" \
-    -config one.cnf -extensions ca_ext 2>/dev/null
+  openssl req -x509 -newkey rsa:2048 -nodes -keyout ds-ca.key -out ds-ca.pem -days 3650 -config ca.cnf -extensions ca_ext \
+    -subj "/C=RU/O=Test PKI/CN=Test CA Download Service" 2>/dev/null
+  openssl req -x509 -newkey rsa:2048 -nodes -keyout one.key -out one.pem -days 3650 -config ca.cnf -extensions ca_ext \
+    -subj "/C=RU/O=Test PKI/CN=Test CA One" 2>/dev/null
   openssl req -new -newkey rsa:2048 -nodes -keyout two.key -out two.csr -subj "/C=RU/O=Test PKI/CN=Test CA Two" 2>/dev/null
   openssl x509 -req -in two.csr -CA one.pem -CAkey one.key -set_serial 0x2002 -days 3650 -out two.pem \
-    -extfile one.cnf -extensions ca_ext 2>/dev/null
+    -extfile ca.cnf -extensions ca_ext 2>/dev/null
+  openssl req -new -newkey rsa:2048 -nodes -keyout ds.key -out ds.csr -subj "/C=RU/O=Test PKI/CN=Crypto\\+ Download Service" 2>/dev/null
+  openssl x509 -req -in ds.csr -CA ds-ca.pem -CAkey ds-ca.key -set_serial 0x3001 -days 3650 -out ds.pem \
+    -extfile ca.cnf -extensions user_ext 2>/dev/null
+  openssl pkcs12 -export -in ds.pem -inkey ds.key -out ds.pfx -passout pass:test -name "Crypto+ Download Service" \
+    -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1
 fi
+
+crl() { # <ca> <crl file (DER)>
+  openssl ca -gencrl -config $1.cnf -cert $1.pem -keyfile $1.key -crlexts crl_ext -out $1.crl.pem 2>/dev/null
+  openssl crl -in $1.crl.pem -outform DER -out "$2"
+}
+crl ds-ca ds-ca.crl
+cp ds-ca.pem ds-ca.crt
+certmgr -add -c Trust ds-ca.crt > /dev/null
+certmgr -add -crl CA ds-ca.crl > /dev/null
 certmgr -add -c -p test My ds.pfx > /dev/null
 
-crl() { # <ca> -> crl/<ca>.crl
-  openssl ca -gencrl -config $1.cnf -cert $1.pem -keyfile $1.key -crlexts crl_ext -out $1.crl.pem 2>/dev/null
-  openssl crl -in $1.crl.pem -outform DER -out "$dir/crl/$1.crl"
-}
 ski() { openssl x509 -in $1.pem -noout -ext subjectKeyIdentifier | tail -1 | tr -d ' :'; }
 ca() { # <ca> <short name> <registry number> <crl addresses...>
   local name="$1" short="$2" number="$3"; shift 3
@@ -57,7 +86,7 @@ ca() { # <ca> <short name> <registry number> <crl addresses...>
   </УдостоверяющийЦентр>
 XML
 }
-crl one; crl two
+crl one "$dir/crl/one.crl"; crl two "$dir/crl/two.crl"
 {
   echo '<?xml version="1.0" encoding="utf-8"?>'
   echo '<АккредитованныеУдостоверяющиеЦентры>'
@@ -67,5 +96,6 @@ crl one; crl two
   ca two "Test CA Two" 2 "$url/crl/missing-two.crl"
   echo '</АккредитованныеУдостоверяющиеЦентры>'
 } > "$dir/TSLExt.1.0.xml"
+cp one.pem two.pem "$dir/"
 sed 's#<Version>1</Version>#<Version>2</Version>#' "$here/../../007_CryptoServer/src/Resources/CheckConfig.xml" > "$dir/CheckConfig.xml"
 openssl x509 -in ds.pem -noout -serial | cut -d= -f2

@@ -115,12 +115,15 @@ namespace CryptoFile
             p["showWindowBefore"] = p["showWindowAfter"] = showWindow.ToString();
             foreach (var pair in param ?? new Dictionary<string, string>())
             {
-                var key = p.Keys.FirstOrDefault(k => k.Equals(pair.Key, StringComparison.OrdinalIgnoreCase)
-                                                     || k == "hashAlgorithm" && pair.Key == "algorithm"
-                                                     || k == "hashValue" && pair.Key == "hash");
+                var key = p.Keys.FirstOrDefault(k => k.Equals(pair.Key, StringComparison.OrdinalIgnoreCase));
                 if (key != null && key != "content")
                     p[key] = pair.Value;
             }
+            // параметры CrConsole: -algorithm OID, -hash значение хэша (hex), которое криптосервер принимает в Base64
+            if (param != null && param.TryGetValue("algorithm", out var algorithm))
+                p["hashAlgorithm"] = algorithm;
+            if (param != null && param.TryGetValue("hash", out var hash))
+                p["hashValue"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(hash));
 
             return Execute(new Dictionary<SelreRaOperationEnum, Dictionary<string, string>> { { operation, p } });
         }

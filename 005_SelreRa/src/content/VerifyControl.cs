@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using BrightIdeasSoftware;
 using SelreRa.Models;
 using SelreRa.utils;
 using log4net;
@@ -21,7 +22,7 @@ namespace SelreRa.content
         private readonly Label _lblTitle = new Label { Dock = DockStyle.Top, Height = 20, Font = new Font(Control.DefaultFont, FontStyle.Bold) };
         private readonly Label _lblResult = new Label { Dock = DockStyle.Top, Height = 20 };
         private readonly TabControl _tabs = new TabControl { Dock = DockStyle.Fill };
-        internal readonly TreeView SignTree = new TreeView { Dock = DockStyle.Fill };
+        public readonly TreeListView SignTree = new TreeListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
         internal readonly ListView ParamsList = CreateList();
         private readonly ListView _contentList = CreateList();
         private readonly TextBox _preview = new TextBox { Dock = DockStyle.Bottom, Height = 120, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both };
@@ -31,6 +32,27 @@ namespace SelreRa.content
 
         public VerifyControl()
         {
+            AddColumn("№", "Num", 60, t => t.Num);
+            AddColumn("Владелец сертификата", "Subject", 200, t => t.Certificate?.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false));
+            AddColumn("Дата подписи", "SignDate", 170, t => t.SignDate?.Replace(Environment.NewLine, " "));
+            AddColumn("ЭП", "MathResult", 40, t => CertTreeRenderer.getStatusSymbol(t.MathResult).ToString());
+            AddColumn("Сертификат", "CertResult", 80, t => CertTreeRenderer.getStatusSymbol(t.CertResult).ToString());
+            AddColumn("КЭП", "QualResult", 50, t => CertTreeRenderer.getStatusSymbol(t.QualResult).ToString());
+            AddColumn("CAdES", "CadesResult", 60, t => CertTreeRenderer.getStatusSymbol(t.CadesResult).ToString());
+            AddColumn("Ресурс", "Res", 120, t => t.Res);
+            SignTree.CanExpandGetter = model => ((TreeSign)model).CoSigns?.Count > 0;
+            SignTree.ChildrenGetter = model => ((TreeSign)model).CoSigns;
+            SignTree.TreeColumnRenderer = new CertTreeRenderer();
+            SignTree.FormatRow += (s, e) =>
+            {
+                var status = ((TreeSign)e.Model).SignatureStatus;
+                e.Item.ForeColor = status == 0 ? Color.DarkGreen : status == -1 ? Color.DarkRed : SystemColors.WindowText;
+            };
+            SignTree.DoubleClick += (s, e) =>
+            {
+                if (SignTree.SelectedObject is TreeSign sign && sign.Certificate != null)
+                    SelreRaUiUtil.ShowCert(sign.Certificate);
+            };
             var tabSigns = new TabPage("Подписи");
             tabSigns.Controls.Add(SignTree);
             var tabParams = new TabPage("Параметры проверки");
@@ -52,6 +74,13 @@ namespace SelreRa.content
             Controls.Add(_lblResult);
             Controls.Add(_lblTitle);
             Size = new Size(620, 500);
+        }
+
+        private void AddColumn(string text, string aspect, int width, Func<TreeSign, string> getter)
+        {
+            var column = new OLVColumn { Text = text, AspectName = aspect, Width = width, AspectGetter = model => getter((TreeSign)model) };
+            SignTree.AllColumns.Add(column);
+            SignTree.Columns.Add(column);
         }
 
         private static ListView CreateList()
@@ -101,7 +130,7 @@ namespace SelreRa.content
 
         private void Fill()
         {
-            SignTree.Nodes.Clear();
+            SignTree.Objects = null;
             ParamsList.Items.Clear();
             _contentList.Items.Clear();
             _preview.Text = "";
@@ -120,25 +149,14 @@ namespace SelreRa.content
             else
                 _lblResult.Text = $"Подписей: {SelreRaFormUtils.GetTotalSignCount(_verifyModel.SignList)}, действительных: {_verifyModel.CountValidSign}";
 
-            foreach (var sign in _verifyModel.SignList)
-                SignTree.Nodes.Add(SignNode(sign));
+            SignTree.Objects = _verifyModel.SignList;
             SignTree.ExpandAll();
+            SelreRaFormUtils.SetResultSignVerify(SignTree, _verifyModel.VerifyJson);
+            SelreRaFormUtils.ShowVerifyResultColumns(SignTree);
+            CertTreeRenderer.resizeTreeColumn(SignTree, Log);
             FillList(ParamsList, _verifyModel.AfterWindowParams());
             FillList(_contentList, _verifyModel.AfterWindowContentParams());
             _preview.Text = _verifyModel.GetContentPreview(4096);
-        }
-
-        private static TreeNode SignNode(TreeSign sign)
-        {
-            var node = new TreeNode($"{CertTreeRenderer.getStatusSymbol(sign.SignatureStatus)} {sign.Num}. {sign.Subject} ({sign.SignDate}) {sign.Res}")
-            {
-                Tag = sign,
-                ForeColor = sign.SignatureStatus == 0 ? Color.DarkGreen : sign.SignatureStatus == -1 ? Color.DarkRed : SystemColors.WindowText
-            };
-            if (sign.CoSigns != null)
-                foreach (var coSign in sign.CoSigns)
-                    node.Nodes.Add(SignNode(coSign));
-            return node;
         }
 
         private static void FillList(ListView list, List<DataGridItem> items)
@@ -150,15 +168,12 @@ namespace SelreRa.content
         private void OpenProtocol()
         {
             ProtocolPath = _verifyModel?.GenerateProtocol();
-            if (!string.IsNullOrEmpty(ProtocolPath) && File.Exists(ProtocolPath))
-                Process.Start(ProtocolPath);
+            SelreRa.forms.CryptoFormControls.Open(ProtocolPath);
         }
 
         private void OpenContent()
         {
-            var path = _verifyModel?.SaveContentToTemp();
-            if (!string.IsNullOrEmpty(path))
-                Process.Start(path);
+            SelreRa.forms.CryptoFormControls.Open(_verifyModel?.SaveContentToTemp());
         }
 
         private void SaveInfoZip()

@@ -67,6 +67,11 @@ namespace SelreRa.forms
             }
 
             Controls.Add(tabs);
+            Controls.Add(new Label
+            {
+                Dock = DockStyle.Top, Height = 36, Padding = new Padding(4),
+                Text = model.ContentTitle + (string.IsNullOrEmpty(model.ContentDescription) ? "" : Environment.NewLine + model.ContentDescription)
+            });
             Controls.Add(CryptoFormControls.OkCancel(this));
         }
 
@@ -168,10 +173,18 @@ namespace SelreRa.forms
             return node;
         }
 
+        /// <summary>Opens a file in its program; where the shell cannot open it (Mono), through xdg-open.</summary>
         internal static void Open(string path)
         {
-            if (!string.IsNullOrEmpty(path) && System.IO.File.Exists(path))
+            if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path)) return;
+            try
+            {
                 System.Diagnostics.Process.Start(path);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\"");
+            }
         }
     }
 }

@@ -369,13 +369,13 @@ namespace SelreRa.utils
             switch (protocolType)
             {
                 case SelreRaUtils.ProtocolType.Full:
-                    xslpath = directory + @"\verifyTable.xsl"; break;
+                    xslpath = Path.Combine(directory, "verifyTable.xsl"); break;
                 case SelreRaUtils.ProtocolType.Signature:
-                    xslpath = directory + @"\signatureTable.xsl"; break;
+                    xslpath = Path.Combine(directory, "signatureTable.xsl"); break;
                 case SelreRaUtils.ProtocolType.Multiply:
-                    xslpath = directory + @"\multiplyVerify.xsl"; break;
+                    xslpath = Path.Combine(directory, "multiplyVerify.xsl"); break;
                 default:
-                    xslpath = directory + @"\verifyTable.xsl"; break;
+                    xslpath = Path.Combine(directory, "verifyTable.xsl"); break;
             }
 
             using (MemoryStream protocolbuffer = new MemoryStream())
@@ -640,12 +640,12 @@ namespace SelreRa.utils
             for (int i = 0; i < str.Length; i += blockLength)
             {
                 // Every block but the last has exactly blockLength characters; the last is padded
-                // with '\0' up to blockLength. For example "abcde" with length 2 gives "ab", "cd",
-                // "e\0". An empty string gives an empty list.
+                // with spaces up to blockLength. For example "abcde" with length 2 gives "ab", "cd",
+                // "e ". An empty string gives an empty list.
                 if ((str.Length - i) > blockLength)
                     strList.Add(str.Substring(i, blockLength));
                 else
-                    strList.Add(str.Substring(i, str.Length - i) + (new string('\0', blockLength - (str.Length - i))));
+                    strList.Add(str.Substring(i, str.Length - i) + (new string(' ', blockLength - (str.Length - i))));
             }
 
             return strList;

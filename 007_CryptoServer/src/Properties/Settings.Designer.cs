@@ -135,7 +135,7 @@ namespace CryptoServer.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("GOST28147")]
+        [global::System.Configuration.DefaultSettingValueAttribute("AES256")]
         public string encryptAlgoritm {
             get {
                 return ((string)(this["encryptAlgoritm"]));

@@ -131,8 +131,9 @@ namespace SyncPlugin.Implimentation
                         streamWriter.Write(userInfo.ToString());
                 }
 
-                var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                result = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
+                // Disposed, or the connection stays taken and after two requests the next one times out.
+                using (var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                    result = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
                 Log.InfoFormat("Получен результат : {0}", result);
             }
             catch (Exception exception)
@@ -232,12 +233,14 @@ namespace SyncPlugin.Implimentation
             req.Timeout = 20000;
             req.ContentType = "application/json";
             using (var streamWriter = new StreamWriter(req.GetRequestStream())) streamWriter.Write(request.ToString());
-            HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
-            if (resp.StatusCode != HttpStatusCode.OK) throw new Exception("Сервер вернул статус " + resp.StatusCode.ToString());
-            var respStream = resp.GetResponseStream();
-            var ms = new MemoryStream();
-            respStream.CopyTo(ms);
-            return ms.ToArray();
+            using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+            {
+                if (resp.StatusCode != HttpStatusCode.OK) throw new Exception("Сервер вернул статус " + resp.StatusCode.ToString());
+                var respStream = resp.GetResponseStream();
+                var ms = new MemoryStream();
+                respStream.CopyTo(ms);
+                return ms.ToArray();
+            }
         }
 
         public void OpenStatementForm(string formname, string cid, string uid)
@@ -247,7 +250,7 @@ namespace SyncPlugin.Implimentation
                 throw new NullReferenceException("Недоступен url сервера указанный в настройках");
             }
 
-            Process.Start(string.Format(
+            Shell.Open(string.Format(
                 "http://{0}:8080/skzi/skzidoc.xhtml?doc_cid={1}&doc_uid={2}&doc_objectClass={3}",
                 _url, HttpUtility.UrlEncode(cid), HttpUtility.UrlEncode(uid), formname));
         }

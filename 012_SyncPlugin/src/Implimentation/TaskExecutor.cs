@@ -168,7 +168,7 @@ namespace SyncPlugin.Implimentation
                                 throw new InvalidOperationException($"Адрес страницы запроса сертификата не является адресом http или https: {url}");
                             }
 
-                            Process.Start(requestUri.AbsoluteUri);
+                            Shell.Open(requestUri.AbsoluteUri);
                         }
                         catch (Exception ex)
                         {

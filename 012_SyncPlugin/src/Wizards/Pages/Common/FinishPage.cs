@@ -139,7 +139,7 @@ namespace SyncPlugin.Wizards.Pages.Common
                 var buffer = printForm.Generate();
                 File.WriteAllBytes(file, buffer);
                 // Opens the .docx with whatever program the shell associates with that extension.
-                Process.Start(file);
+                Shell.Open(file);
             }
             catch (Exception exception)
             {

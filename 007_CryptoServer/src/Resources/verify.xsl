@@ -1,14 +1,13 @@
 <?xml version="1.0" encoding="utf-8"?>
 <!-- Протокол проверки ЭП в простейшем рабочем виде: результат проверки (XML из JSON с корнем result)
      выводится вложенными таблицами "поле - значение". Этот же шаблон ставится под именами
-     verifyTable.xsl, signatureTable.xsl, multiplyVerify.xsl, verify.xsl и signature.xsl. -->
+     verify.xsl, signature.xsl и signatureTable.xsl. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes"/>
 
   <xsl:template match="/result">
     <html>
       <head>
-        <meta http-equiv="Content-Type" content="text/html; charset=utf-8"/>
         <title>Протокол проверки электронной подписи</title>
       </head>
       <body>

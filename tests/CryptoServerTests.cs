@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Text;
+using CrPluginAPI;
+using CrPluginAPI.Implementation;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// CryptoServer (007) started as the client starts a plugin and reached as the plugins reach it (CryptoDelegate),
+    /// with the test PKI of stubs/testpki (RSA user "Test User CryptoDE", serial 1000, and a GOST user certificate)
+    /// in the current user's Mono stores.
+    /// </summary>
+    public class CryptoServerFixture
+    {
+        public static readonly string Pki = Path.Combine(Path.GetTempPath(), "cryptoserver-tests-pki");
+        public readonly CryptoDelegate Crypto;
+
+        public CryptoServerFixture()
+        {
+            MakePki(Environment.GetEnvironmentVariable("HOME"));
+            var server = new CryptoServer.CryptoServer();
+            server.OnStart(null);
+            server.AfterStart();
+            Crypto = new CryptoDelegate(typeof(CryptoServerFixture));
+            Crypto.SetCertificate("1000");
+        }
+
+        /// <summary>The test PKI in the Mono stores of the given home folder</summary>
+        public static void MakePki(string home)
+        {
+            var script = Path.Combine(OutTree.Root, "..", "stubs", "testpki", "make-test-pki.sh");
+            var info = new ProcessStartInfo("bash", $"\"{script}\" \"{Pki}\"") { UseShellExecute = false };
+            info.EnvironmentVariables["HOME"] = home;
+            Process.Start(info).WaitForExit();
+        }
+
+        public string Init()
+        {
+            var res = Crypto.CryptoInit(Args("systemId", "tests", "useDefault", "true", "verifyOnlyGost", "false"));
+            Assert.True(res.Success == 0, res.Message + " " + res.Data);
+            return (string)JObject.Parse(res.Data)["sessionId"];
+        }
+
+        public static Dictionary<string, string> Args(params string[] pairs)
+        {
+            var args = new Dictionary<string, string>();
+            for (var i = 0; i < pairs.Length; i += 2)
+                args[pairs[i]] = pairs[i + 1];
+            return args;
+        }
+
+        public static string B64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+    }
+
+    public class CryptoServerTests : IClassFixture<CryptoServerFixture>
+    {
+        private static readonly string Content = CryptoServerFixture.B64("signed text");
+        private readonly CryptoServerFixture _fx;
+        private readonly CryptoDelegate _crypto;
+        private readonly string _session;
+
+        public CryptoServerTests(CryptoServerFixture fx)
+        {
+            _fx = fx;
+            _crypto = fx.Crypto;
+            _session = fx.Init();
+        }
+
+        private Dictionary<string, string> Args(params string[] pairs)
+        {
+            var args = CryptoServerFixture.Args(pairs);
+            args["sessionId"] = _session;
+            return args;
+        }
+
+        private static CrResult Ok(CrResult res)
+        {
+            Assert.True(res.Success == 0, res.Message + " " + res.Data);
+            return res;
+        }
+
+        [Fact]
+        public void InitCheckAndKillASession()
+        {
+            var alive = JObject.Parse(Ok(_crypto.CheckSession(_session)).Data);
+            Assert.Equal(1, (int)alive["isAlive"]);
+            Assert.Equal("1000", (string)alive["certificateNumber"]);
+
+            Ok(_crypto.KillSession(Args("systemId", "tests")));
+            Assert.Equal(0, (int)JObject.Parse(Ok(_crypto.CheckSession(_session)).Data)["isAlive"]);
+        }
+
+        [Fact]
+        public void CheckWithoutSessionIdGetsTheCodesError()
+        {
+            var res = _crypto.CheckSession(null);
+            Assert.Equal(-1, res.Success);
+            Assert.Contains("не был передан идентификатор сессии", res.Message);
+        }
+
+        [Fact]
+        public void OperationWithUnknownSessionAsksForInit()
+        {
+            var res = _crypto.Sign(CryptoServerFixture.Args("sessionId", "nope", "content", Content, "contentType", "0"));
+            Assert.Equal(-1, res.Success);
+            Assert.Contains("Выполните инициализацию", res.Message);
+        }
+
+        [Fact]
+        public void SignThenVerifyGivesTheReportAndTheProtocol()
+        {
+            var signature = Ok(_crypto.Sign(Args("content", Content, "contentType", "0", "signFormat", "0"))).Data;
+            var report = JObject.Parse(Ok(_crypto.Verify(Args("content", Content, "contentType", "0", "signature", signature,
+                "resultFormat", "15", "saveProtocol", "true"))).Data);
+
+            Assert.Equal(0, (int)report["result"]["signatures"][0]["signature_status"]);
+            Assert.Contains("Test User CryptoDE", report.ToString());
+            var html = Encoding.UTF8.GetString(Convert.FromBase64String((string)report["protocol"]));
+            Assert.Contains("Протокол проверки электронной подписи", html);
+            Assert.Contains("signature_status", html);
+        }
+
+        [Fact]
+        public void VerifyOfChangedContentFails()
+        {
+            var signature = Ok(_crypto.Sign(Args("content", Content, "contentType", "0"))).Data;
+            var report = JObject.Parse(Ok(_crypto.Verify(Args("content", CryptoServerFixture.B64("other text"),
+                "contentType", "0", "signature", signature, "resultFormat", "15"))).Data);
+            Assert.Equal(-1, (int)report["result"]["signatures"][0]["signature_status"]);
+        }
+
+        [Fact]
+        public void EncryptThenDecryptGivesTheInputBack()
+        {
+            var recipient = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(CryptoServerFixture.Pki, "user.cer")));
+            var encrypted = Ok(_crypto.Encrypt(Args("content", Content, "contentType", "0", "certificates", recipient))).Data;
+            Assert.Equal(Content, Ok(_crypto.Decrypt(Args("content", encrypted, "contentType", "0"))).Data);
+        }
+
+        [Fact]
+        public void HashIsCreatedAndChecked()
+        {
+            var hash = Ok(_crypto.CalcHash(Args("content", Content, "contentType", "0", "hashAlgorithm", "1.2.643.7.1.1.2.2"))).Data;
+            Assert.Equal("True", Ok(_crypto.VerifyHash(Args("content", Content, "contentType", "0",
+                "hashAlgorithm", "1.2.643.7.1.1.2.2", "hashValue", hash))).Data);
+            Assert.Equal("False", _crypto.VerifyHash(Args("content", CryptoServerFixture.B64("other"), "contentType", "0",
+                "hashAlgorithm", "1.2.643.7.1.1.2.2", "hashValue", hash)).Data);
+        }
+
+        [Fact]
+        public void XmlIsSignedAndVerifiedPlainAndSmev()
+        {
+            var plain = Ok(_crypto.SignXml(Args("content", CryptoServerFixture.B64("<doc><a>1</a></doc>"), "contentType", "0"))).Data;
+            var smev = Ok(_crypto.SignXmlSmev(Args("content", CryptoServerFixture.B64("<env><Body><D Id=\"body\">1</D></Body></env>"),
+                "contentType", "0", "references", CryptoServerFixture.B64("#body"), "targetNode", CryptoServerFixture.B64("Body")))).Data;
+
+            foreach (var signed in new[] { plain, smev })
+            {
+                var report = JObject.Parse(Ok(_crypto.VerifyXml(Args("content", signed, "contentType", "0", "resultFormat", "15"))).Data);
+                Assert.Equal(0, (int)report["result"]["signatures"][0]["signature_status"]);
+            }
+            Assert.Contains("<Body><D Id=\"body\">1</D><Signature", Encoding.UTF8.GetString(Convert.FromBase64String(smev)));
+        }
+
+        [Fact]
+        public void CounterSignatureIsAdded()
+        {
+            var signature = Ok(_crypto.Sign(Args("content", Content, "contentType", "0"))).Data;
+            var countersigned = Ok(_crypto.CounterSign(Args("content", Content, "contentType", "0", "signature", signature,
+                "signatureNumber", "1", "signFormat", "0"))).Data;
+            Assert.True(Convert.FromBase64String(countersigned).Length > Convert.FromBase64String(signature).Length + 200);
+        }
+
+        [Fact]
+        public void CurrentCertificateAndSignatureType()
+        {
+            Assert.Contains("Test User CryptoDE", Ok(_crypto.GetCurrentCertificate(Args())).Data);
+
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, Ok(_crypto.Sign(Args("content", Content, "contentType", "0", "attached", "false"))).Data);
+            Assert.Equal("False", Ok(_crypto.IsAttachedSignature(Args("signature", file))).Data);
+        }
+
+        [Fact]
+        public void CertificateIsChosenAndSetAsDefault()
+        {
+            var chosen = Ok(_crypto.ChooseCertificate(CryptoServerFixture.Args("excludedCertificate", "", "titleDialog", "t",
+                "revocationFlag", "2", "revocationMode", "1", "verificationFlag", "0", "checkQualifiedMode", "0", "finalResult", "false"))).Data;
+            Assert.Contains("Test GOST User CryptoDE", new System.Security.Cryptography.X509Certificates.X509Certificate2(
+                Convert.FromBase64String(chosen)).Subject);
+
+            _crypto.SetLatestCertificate();
+            Assert.Equal(new System.Security.Cryptography.X509Certificates.X509Certificate2(
+                Path.Combine(CryptoServerFixture.Pki, "gost.cer")).SerialNumber, ReadDefault());
+            _crypto.SetCertificate("1000");
+            Assert.Equal("1000", ReadDefault());
+        }
+
+        private static string ReadDefault()
+        {
+            var settings = typeof(CryptoServer.CryptoServer).Assembly.GetType("CryptoServer.Properties.Settings");
+            var current = (System.Configuration.ApplicationSettingsBase)settings.GetProperty("Default").GetValue(null);
+            return (string)current["defaultCertificate"];
+        }
+
+        [Fact]
+        public void CertificateRequestIsPkcs10()
+        {
+            var server = new CryptoServer.CryptoServer();
+            var res = Ok((CrResult)server.OnExecute(CrPlugin.SelreRaOperationEnum.requestCertificate, CryptoServerFixture.Args(
+                "subject", CryptoServerFixture.B64("CN=Request Test, C=RU"),
+                "provider", "Crypto-Pro GOST R 34.10-2012 Cryptographic Service Provider"), false));
+            var request = new Org.BouncyCastle.Pkcs.Pkcs10CertificationRequest(
+                Convert.FromBase64String((string)JObject.Parse(res.Data)["request"]));
+            Assert.Contains("CN=Request Test", request.GetCertificationRequestInfo().Subject.ToString());
+        }
+
+        [Fact]
+        public void InformationQueries()
+        {
+            var crl = JObject.Parse(Ok(_crypto.GetCrlData(CryptoServerFixture.Args("key", "test", "saveFolder", Path.GetTempPath(),
+                "buf", Convert.ToBase64String(File.ReadAllBytes(Path.Combine(CryptoServerFixture.Pki, "ca.crl"))),
+                "targetPath", Path.GetTempPath()))).Data);
+            Assert.Equal("C=RU, O=Test PKI, CN=Test CA CryptoDE", (string)crl["Issuer"]);
+
+            Assert.Contains("Test User", Ok(_crypto.GetX509NameValueList(CryptoServerFixture.Args(
+                "x509Name", "CN=Test User, O=Test PKI", "oid", "2.5.4.3"))).Data);
+            Assert.False(string.IsNullOrEmpty((string)JObject.Parse(Ok(_crypto.GetCheckQualConfigVersions(CryptoServerFixture.Args())).Data)["qual"]));
+            Assert.Equal(".enc", (string)JObject.Parse(Ok(_crypto.GetExtensions()).Data)["enc"]);
+        }
+    }
+
+    /// <summary>CryptoServer over HTTP from the client's start (out/Crypto+DE.exe, port 28080), in a home folder of its own</summary>
+    public class CryptoServerHttpTests
+    {
+        private static string Raw(string action)
+        {
+            using (var web = new WebClient { Encoding = Encoding.UTF8 })
+                return web.DownloadString("http://127.0.0.1:28080/cryptoserver/" + action);
+        }
+
+        private static JObject Get(string action) => JObject.Parse(Raw(action));
+
+        [Fact]
+        public void InitCheckSessionProvidersAndKillOverHttp()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "cryptoserver-http-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            CryptoServerFixture.MakePki(home);
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(OutTree.Root, "Crypto+DE.exe")}\"")
+                { WorkingDirectory = OutTree.Root, UseShellExecute = false };
+            info.EnvironmentVariables["HOME"] = home;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var client = Process.Start(info))
+            {
+                try
+                {
+                    JObject providers = null;
+                    for (var i = 0; i < 60 && providers == null; i++)
+                        try { providers = Get("getCryptoProviders"); }
+                        catch (WebException) { System.Threading.Thread.Sleep(1000); }
+                    Assert.Contains("Crypto-Pro", providers.ToString());
+
+                    Raw("setDefaultCertificate?serial=1000");
+                    var session = (string)Get("init?systemId=web&useDefault=true&verifyOnlyGost=false")["Data"]["sessionId"];
+                    Assert.Equal(1, (int)Get("checkSession?sessionId=" + session)["Data"]["isAlive"]);
+                    Assert.Equal(0, (int)Get("signdata?contentType=0&content=aGVsbG8%3D&sessionId=" + session)["Success"]);
+                    Raw("kill?systemId=web&sessionId=" + session);
+                    Assert.Equal(0, (int)Get("checkSession?sessionId=" + session)["Data"]["isAlive"]);
+                }
+                finally
+                {
+                    client.Kill();
+                }
+            }
+        }
+    }
+}
