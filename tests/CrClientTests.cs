@@ -22,7 +22,7 @@ namespace Security.Tests
     /// The client (out/Crypto+DE.exe) running in a copy of out/ with one echo plugin, its own HOME (settings and
     /// certificate stores, the PFX's CA and root trusted), TMPDIR (pipe) and a free port
     /// </summary>
-    public sealed class ClientHost : IDisposable
+    public class ClientHost : IDisposable
     {
         private const string EchoPlugin = @"using System; using System.Collections.Generic; using System.Configuration; using System.Linq;
 using System.Windows.Forms; using CrPluginAPI; using CrPluginAPI.Abstract; using Newtonsoft.Json.Linq;
@@ -46,10 +46,21 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
         /// <summary>HTTP port; HTTPS is on the next one</summary>
         public readonly int Port;
 
-        public ClientHost()
+        /// <summary>The client's folder (its logs/ are there)</summary>
+        public string Dir => _dir;
+
+        public ClientHost() : this(new string[0])
+        {
+        }
+
+        /// <summary>Also with copies of these plugins of out/plugins/</summary>
+        protected ClientHost(string[] plugins)
         {
             foreach (var sub in new[] { "lib", "plugins/echo", "tmp", "home/.config/.mono/certs/Trust", "home/.config/.mono/certs/CA" })
                 Directory.CreateDirectory(Path.Combine(_dir, sub));
+            foreach (var plugin in plugins)
+                foreach (var file in Directory.GetFiles(Path.Combine(OutTree.Root, "plugins", plugin)))
+                    File.Copy(file, Path.Combine(Directory.CreateDirectory(Path.Combine(_dir, "plugins", plugin)).FullName, Path.GetFileName(file)));
             foreach (var file in Directory.GetFiles(OutTree.Root))
                 File.Copy(file, Path.Combine(_dir, Path.GetFileName(file)));
             foreach (var file in Directory.GetFiles(Path.Combine(OutTree.Root, "lib")))

@@ -122,8 +122,8 @@ namespace Security.Tests
             Assert.Equal(0, (int)report["result"]["signatures"][0]["signature_status"]);
             Assert.Contains("Test User CryptoDE", report.ToString());
             var html = Encoding.UTF8.GetString(Convert.FromBase64String((string)report["protocol"]));
-            Assert.Contains("Протокол проверки электронной подписи", html);
-            Assert.Contains("signature_status", html);
+            Assert.Contains("Протокол проверки ЭП", html);
+            Assert.Contains("Владелец: CN=Test User CryptoDE", html);
         }
 
         [Fact]
@@ -236,49 +236,37 @@ namespace Security.Tests
         }
     }
 
-    /// <summary>CryptoServer over HTTP from the client's start (out/Crypto+DE.exe, port 28080), in a home folder of its own</summary>
-    public class CryptoServerHttpTests
+    /// <summary>The client (ClientHost of CrClientTests: a copy of out/, own HOME and port) with the cryptoServer plugin
+    /// and the test PKI in its HOME</summary>
+    public class CryptoServerHost : ClientHost
     {
-        private static string Raw(string action)
+        public CryptoServerHost() : base(new[] { "cryptoServer" }) => CryptoServerFixture.MakePki(Path.Combine(Dir, "home"));
+    }
+
+    public class CryptoServerHttpTests : IClassFixture<CryptoServerHost>
+    {
+        private readonly CryptoServerHost _host;
+
+        public CryptoServerHttpTests(CryptoServerHost host) => _host = host;
+
+        private string Raw(string action)
         {
             using (var web = new WebClient { Encoding = Encoding.UTF8 })
-                return web.DownloadString("http://127.0.0.1:28080/cryptoserver/" + action);
+                return web.DownloadString($"http://127.0.0.1:{_host.Port}/cryptoserver/" + action);
         }
 
-        private static JObject Get(string action) => JObject.Parse(Raw(action));
+        private JObject Get(string action) => JObject.Parse(Raw(action));
 
         [Fact]
         public void InitCheckSessionProvidersAndKillOverHttp()
         {
-            var home = Path.Combine(Path.GetTempPath(), "cryptoserver-http-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
-            CryptoServerFixture.MakePki(home);
-            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(OutTree.Root, "Crypto+DE.exe")}\"")
-                { WorkingDirectory = OutTree.Root, UseShellExecute = false };
-            info.EnvironmentVariables["HOME"] = home;
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (var client = Process.Start(info))
-            {
-                try
-                {
-                    JObject providers = null;
-                    for (var i = 0; i < 60 && providers == null; i++)
-                        try { providers = Get("getCryptoProviders"); }
-                        catch (WebException) { System.Threading.Thread.Sleep(1000); }
-                    Assert.Contains("Crypto-Pro", providers.ToString());
-
-                    Raw("setDefaultCertificate?serial=1000");
-                    var session = (string)Get("init?systemId=web&useDefault=true&verifyOnlyGost=false")["Data"]["sessionId"];
-                    Assert.Equal(1, (int)Get("checkSession?sessionId=" + session)["Data"]["isAlive"]);
-                    Assert.Equal(0, (int)Get("signdata?contentType=0&content=aGVsbG8%3D&sessionId=" + session)["Success"]);
-                    Raw("kill?systemId=web&sessionId=" + session);
-                    Assert.Equal(0, (int)Get("checkSession?sessionId=" + session)["Data"]["isAlive"]);
-                }
-                finally
-                {
-                    client.Kill();
-                }
-            }
+            Assert.Contains("Crypto-Pro", Get("getCryptoProviders").ToString());
+            Raw("setDefaultCertificate?serial=1000");
+            var session = (string)Get("init?systemId=web&useDefault=true&verifyOnlyGost=false")["Data"]["sessionId"];
+            Assert.Equal(1, (int)Get("checkSession?sessionId=" + session)["Data"]["isAlive"]);
+            Assert.Equal(0, (int)Get("signdata?contentType=0&content=aGVsbG8%3D&sessionId=" + session)["Success"]);
+            Raw("kill?systemId=web&sessionId=" + session);
+            Assert.Equal(0, (int)Get("checkSession?sessionId=" + session)["Data"]["isAlive"]);
         }
     }
 }

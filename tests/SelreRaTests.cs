@@ -129,6 +129,30 @@ public class SelreRaTests
             KeyUsage.GetInstance(ext.GetExtension(X509Extensions.KeyUsage).GetParsedValue()).IntValue);
     }
 
+    static string OpenSsl(string dir, string args)
+    {
+        var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+        var output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        return output;
+    }
+
+    [Fact]
+    public void GostSignaturesOfOpenSslCheckAndGostRequestsPassOpenSsl()
+    {
+        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "selrera-gost-" + Guid.NewGuid())).FullName;
+        File.WriteAllText(Path.Combine(dir, "data.txt"), "gost data");
+        OpenSsl(dir, "req -engine gost -x509 -newkey gost2012_256 -pkeyopt paramset:A -nodes -keyout k.pem -out c.pem -subj /CN=G -md_gost12_256");
+        OpenSsl(dir, "cms -engine gost -sign -binary -in data.txt -signer c.pem -inkey k.pem -md md_gost12_256 -outform DER -out s.p7s");
+        var sig = File.ReadAllBytes(Path.Combine(dir, "s.p7s"));
+        SelreRa.utils.SelreRaUtils.VerifyDetachedMessageSignature(Encoding.UTF8.GetBytes("gost data"), sig, null, 0);
+        Assert.ThrowsAny<Exception>(() => SelreRa.utils.SelreRaUtils.VerifyDetachedMessageSignature(Encoding.UTF8.GetBytes("other"), sig, null, 0));
+
+        var r = LocalCryptoApiProvider.RequestCertificate(B64("CN=G"), 0x80, null, null, B64(""), "Crypto-Pro GOST R 34.10-2012 Cryptographic Service Provider", "", "");
+        File.WriteAllText(Path.Combine(dir, "r.pem"), "-----BEGIN CERTIFICATE REQUEST-----\n" + (string)r.JObject["data"]["request"] + "\n-----END CERTIFICATE REQUEST-----\n");
+        Assert.Contains("verify OK", OpenSsl(dir, "req -engine gost -in r.pem -verify -noout"));
+    }
+
     [Fact]
     public void SignThenVerifyThroughTheProvider()
     {

@@ -92,7 +92,7 @@ namespace SelreRa
 			// The timestamp's own certificates go into the store before TimeStampToJson runs, so
 			// its check can use them.
 			var tstAttr = info.UnsignedAttributes[PkcsObjectIdentifiers.IdAASignatureTimeStampToken];
-			object dataTimestamp = cades.data_timestamp;
+			object dataTimestamp = cades.signature_timestamp;
 			TimeStampToken token = DecodeTimeStampFromAttribute(tstAttr, ref dataTimestamp);
 			if (token == null)
 			{

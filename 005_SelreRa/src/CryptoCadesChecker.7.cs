@@ -25,7 +25,7 @@ namespace SelreRa
     {
         /// <summary>
         /// Looks up the embedded OCSP response named by a reference and compares its hash. Returns
-        /// true or false, never null; an empty revocation set gives false.
+        /// true or false, or null when no embedded response matches the reference.
         /// </summary>
         private static bool? CheckOcspReferenceHash(OcspResponsesID ocspRespId, RevocationValuesSelreRa revValues)
         {
@@ -50,7 +50,7 @@ namespace SelreRa
                     return new bool?(collection.SequenceEqual(ocspRespId.OcspRepHash.GetHashValue()));
                 }
             }
-            return new bool?(false);
+            return null;
         }
         /// <summary>
         /// Returns null when no embedded certificate matches the serial and issuer, so callers can

@@ -266,9 +266,7 @@ namespace SelreRa
         private TimeStampToken CreateTimeStampToSignature(SignerInformation signerInfo)
         {
             CryptoLogger.Log.Info("Создание штампа времени на ЭП");
-            // The nonce is built from default(DateTime).Ticks, which is zero, so every request
-            // carries the same nonce value.
-            var resp = _tspClient.Query(signerInfo.GetSignature(), BigInteger.ValueOf(default(DateTime).Ticks), true);
+            var resp = _tspClient.Query(signerInfo.GetSignature(), BigInteger.ValueOf(DateTime.Now.Ticks), true);
             // Status 0 (granted) and 1 (granted with modifications) are accepted; anything greater
             // is treated as a refusal.
             if (resp.Status > 1)
@@ -289,7 +287,7 @@ namespace SelreRa
         private TimeStampToken CreateTimeStampToData(SignerInformation signerInfo, AttributeTable unsignedAttr)
         {
             CryptoLogger.Log.Info("Создание штампа времени на подпись");
-            var resp = _tspClient.Query(SelreRaUtils.GetArrayForDataTimeStamp(signerInfo, unsignedAttr), BigInteger.ValueOf(default(DateTime).Ticks), true);
+            var resp = _tspClient.Query(SelreRaUtils.GetArrayForDataTimeStamp(signerInfo, unsignedAttr), BigInteger.ValueOf(DateTime.Now.Ticks), true);
             if (resp.Status > 1)
             {
                 string errorText = $"Запрос TSP на массив данных вернул ошибку с кодом {resp.Status} : {Environment.NewLine}{resp.GetStatusString()}{Environment.NewLine}(fail code - {resp.GetFailInfo()?.GetString()}){Environment.NewLine}";

@@ -26,7 +26,9 @@ namespace SelreRa
             var generator = new OcspReqGenerator();
             generator.AddRequest(certificateId);
             var ocspReq = generator.Generate();
-            var ocspResp = new OcspResp(Request(ocspReq.GetEncoded(), "application/ocsp-request"));
+            OcspResp ocspResp;
+            using (var stream = Request(ocspReq.GetEncoded(), "application/ocsp-request"))
+                ocspResp = new OcspResp(stream);
 
             if (ocspResp.Status != 0)
             {

@@ -77,7 +77,7 @@ namespace SelreRa
 
                 // Matches on key identifier. If several keys share an identifier, the first one in
                 // file order decides the result.
-                CertificationAuthority authority = _certificationAuthorities.First(ca => ca.Aki.Equals(aki));
+                CertificationAuthority authority = _certificationAuthorities.FirstOrDefault(ca => ca.Aki.Equals(aki));
 
                 if (authority == null)
                 {

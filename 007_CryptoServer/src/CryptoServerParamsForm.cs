@@ -50,6 +50,7 @@ namespace CryptoServer {
         public CryptoServerParamsForm(VisualDelegate visualDelegate, Action<string, string> setLoginPassword) {
             _visualDelegate = visualDelegate;
             _setLoginPassword = setLoginPassword;
+            Text = "Криптосервер";
 
             var certPage = new TabPage("Сертификат");
             var chooseButton = new Button { Text = "Выбрать сертификат по умолчанию", Width = 250, Top = 70 };

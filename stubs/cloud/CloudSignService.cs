@@ -214,7 +214,7 @@ namespace CloudSignService
                     var generator = new CmsEnvelopedDataGenerator();
                     foreach (var recipient in parts.Skip(1))
                         generator.AddKeyTransRecipient(new X509CertificateParser().ReadCertificate(recipient.Item2));
-                    Reply(context, 200, generator.Generate(new CmsProcessableByteArray(parts[0].Item2), CmsEnvelopedGenerator.Aes256Cbc).GetEncoded(),
+                    Reply(context, 200, generator.Generate(new CmsProcessableByteArray(parts[0].Item2), CmsEnvelopedGenerator.Aes256Cbc).ContentInfo.GetDerEncoded(),
                         "application/octet-stream");
                     return;
                 case "decrypt":
@@ -356,7 +356,7 @@ namespace CloudSignService
             var generator = new CmsSignedDataGenerator();
             generator.AddSigner(cert.Key, cert.Cert, CmsSignedGenerator.DigestSha256, new AttributeTable(attributes), null);
             generator.AddCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { cert.Cert })));
-            return generator.Generate(new CmsProcessableByteArray(Part(parts, "file")), (int)data["sign_type"] == 0).GetEncoded();
+            return generator.Generate(new CmsProcessableByteArray(Part(parts, "file")), (int)data["sign_type"] == 0).ContentInfo.GetDerEncoded();
         }
 
         private static byte[] SignXml(User user, List<Tuple<string, byte[]>> parts)
@@ -448,7 +448,7 @@ namespace CloudSignService
                     valid = false;
                 }
                 var time = signer.SignedAttributes?[CmsAttributes.SigningTime];
-                result.Add(VerifyInfo(cert, valid, time == null ? (DateTime?)null : Time.GetInstance(time.AttrValues[0]).ToDateTime()));
+                result.Add(VerifyInfo(cert, valid, time == null ? (DateTime?)null : Org.BouncyCastle.Asn1.Cms.Time.GetInstance(time.AttrValues[0]).Date));
             }
             return result;
         }

@@ -1,7 +1,7 @@
 <?xml version="1.0" encoding="utf-8"?>
 <!-- Протокол проверки ЭП в простейшем рабочем виде: результат проверки (XML из JSON с корнем result)
      выводится вложенными таблицами "поле - значение". Этот же шаблон ставится под именами
-     verify.xsl, signature.xsl и signatureTable.xsl. -->
+     verify.xsl и signature.xsl. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes"/>
 

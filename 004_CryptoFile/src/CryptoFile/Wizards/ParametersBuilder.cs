@@ -46,7 +46,7 @@ namespace CryptoFile.Wizards
             {
                 // файл: путь в Base64 (UTF-8), тип контента 2 - файл
                 { "content", "" }, { "contentType", "2" }, { "signature", "" }, { "signatureType", "2" },
-                { "contentTitle", operation.GetEnumDescription() }, { "contentDescription", "" }, { "contentExtension", "" },
+                { "contentTitle", (operation == SelreRaOperationEnum.XmlSmevSign ? SelreRaOperationEnum.SignXmlSmev : operation).GetEnumDescription() }, { "contentDescription", "" }, { "contentExtension", "" },
                 { "saveOnDisk", "True" }, { "showWindowBefore", "True" }, { "showWindowAfter", "True" },
                 { "searchFile", searchFile.ToString() }, { "attached", "False" }, { "addResourceId", "False" },
                 { "signFormat", "0" }, { "signUsage", "" }, { "signComment", "" }, { "signatureNumber", "" },

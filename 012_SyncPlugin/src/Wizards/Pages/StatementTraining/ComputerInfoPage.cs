@@ -41,7 +41,7 @@ namespace SyncPlugin.Wizards.Pages.StatementTraining
 
         public ComputerInfoPage(Dictionary<SkziDocumentType, Dictionary<string, object>> parameters) : base(parameters)
         {
-            var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
+            var table = new TableLayoutPanel { Dock = DockStyle.Top, ColumnCount = 2, AutoSize = true };
             foreach (var field in Fields[DocumentType])
             {
                 var box = new TextBox { Name = "tbox" + field[0], Width = 350 };
