@@ -70,7 +70,7 @@ namespace SelreRa
 				sigAlg,
 				bouncyCert.SigAlgOid);
 			result.sign_algorithm.value = SelreRaUtils.ByteArrayToString(bouncyCert.GetSignature());
-			var aOid = Oid.FromOidValue(cert.GetKeyAlgorithm(), OidGroup.PublicKeyAlgorithm);
+			var aOid = new Oid(cert.GetKeyAlgorithm());
 			var certKeyAlgValue = aOid.FriendlyName;
 			// FriendlyName can be null for an unknown OID, in which case the string shows only the
 			// OID in parentheses.

@@ -82,7 +82,7 @@ namespace SelreRa.qualified
 
                 // An equal version is treated as already current; a non-numeric version throws and
                 // is reported as a failed update.
-                if (int.Parse(TslList.GetTslVersion()) >= int.Parse(tslList.TslVersion))
+                if (TslList.GetTslVersion() != null && int.Parse(TslList.GetTslVersion()) >= int.Parse(tslList.TslVersion))
                 {
                     string info = $"Используется актуальная версия реестра аккредитованных УЦ, обновление не требуется";
                     Log.Info(info);
@@ -94,7 +94,7 @@ namespace SelreRa.qualified
                 }
 
                 Log.Debug("Сохранение TSL в директорию приложения");
-                string newTslPath = TslList.GetTslPath();
+                string newTslPath = TslList.GetTslPath() ?? Path.Combine(Path.GetDirectoryName(_cryptoServer.GetType().Assembly.Location), "TSLExt.1.0.xml");
                 // File.Move fails if the target exists, so the old file is deleted first.
                 if (File.Exists(newTslPath))
                 {
@@ -169,6 +169,7 @@ namespace SelreRa.qualified
                 // a separate path ending in ".xml".
                 var file = Path.GetTempFileName() + ".xml";
                 webClient.DownloadFile(new Uri(url), file);
+                webClient.DownloadFile(new Uri(url + ".sig"), file + ".sig");
                 return file;
             }
             catch (Exception e)
@@ -186,7 +187,8 @@ namespace SelreRa.qualified
                 {
                     {"sessionId", sessionId },
                     {"content", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(tslFile)) },
-                    {"contentType", 2.ToString() }
+                    {"contentType", 2.ToString() },
+                    {"searchFile", bool.TrueString }
                 };
 
                 var verifyRes = _cryptoServer.OnExecute(
