@@ -31,7 +31,7 @@ namespace Security.Tests
         private static readonly Lazy<bool> Publication = new Lazy<bool>(() =>
         {
             Plugin.Value.GetToolStripItems()[0].OnClick(null, EventArgs.Empty);
-            return WaitFor(() => Mail.ToString().Contains("Subject:"), 300);
+            return WaitFor(() => Mail.ToString().Contains("END MESSAGE"), 300);
         });
 
         public static int FreePort()
@@ -71,8 +71,8 @@ namespace Security.Tests
                 { UseShellExecute = false, RedirectStandardOutput = true });
             Serial = make.StandardOutput.ReadToEnd().Trim();
             make.WaitForExit();
-            Server("python3", $"-m http.server --bind 127.0.0.1 {Port} --directory \"{Root}\"");
-            Server("/usr/bin/aiosmtpd", $"-n -l 127.0.0.1:{SmtpPort}", true);
+            Server("timeout", $"900 python3 -m http.server --bind 127.0.0.1 {Port} --directory \"{Root}\"");
+            Server("timeout", $"900 /usr/bin/aiosmtpd -n -l 127.0.0.1:{SmtpPort}", true);
             Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(RegistryServers).Assembly.Location), "..", "cryptoServer"));
 
             var cryptoServer = new CryptoServer.CryptoServer();
@@ -97,6 +97,18 @@ namespace Security.Tests
         }
 
         /// <summary>
+        /// Bodies of the mails aiosmtpd printed (base64 text of SmtpClient)
+        /// </summary>
+        public static string MailText()
+        {
+            lock (Mail)
+                return string.Join("\n", Mail.ToString().Split(new[] { "MESSAGE FOLLOWS" }, StringSplitOptions.None).Skip(1)
+                    .Select(message => Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(message
+                        .Substring(message.IndexOf("\n\n", StringComparison.Ordinal)).Split(new[] { "------------ END" }, StringSplitOptions.None)[0]
+                        .Where(c => !char.IsWhiteSpace(c)))))));
+        }
+
+        /// <summary>
         /// The registry built and published once by the menu item
         /// </summary>
         public static void Publish() => Assert.True(Publication.Value, "no report mail");
@@ -114,14 +126,14 @@ namespace Security.Tests
             Assert.Contains("<CAShortName>Test CA Two</CAShortName>", registry);
             Assert.Contains(RegistryServers.Url + "pub/Test_CA_One/", registry);
             Assert.Single(Directory.GetFiles(Path.Combine(RegistryServers.Published, "Test_CA_One"), "*.crl"));
-            Assert.Contains("Загружено CRL: 1 из 2", RegistryServers.Mail.ToString());
+            Assert.Contains("Загружено CRL: 1 из 2", RegistryServers.MailText());
         }
 
         [Fact]
         public void DeadCrlAddressIsReportedAndTheRunGoesOn()
         {
             RegistryServers.Publish();
-            var mail = RegistryServers.Mail.ToString();
+            var mail = RegistryServers.MailText();
             Assert.Contains("Не удалось загрузить CRL УЦ Test_CA_Two", mail);
             Assert.DoesNotContain("Не удалось загрузить CRL УЦ Test_CA_One", mail);
             Assert.Contains("Test CA Two", File.ReadAllText(Path.Combine(RegistryServers.Published, "RegistryIndex.xml"))

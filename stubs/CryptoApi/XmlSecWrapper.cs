@@ -5,6 +5,7 @@
 // Signature element of a document into the JSON the wrapper returns.
 using System;
 using System.Linq;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -42,7 +43,7 @@ namespace SelreRa
         {
             if (_cert == null) return -1;
             var doc = new XmlDocument { PreserveWhitespace = true };
-            doc.LoadXml(Encoding.UTF8.GetString(content, 0, contentLen));
+            doc.Load(new MemoryStream(content, 0, contentLen));
 
             var key = (AsymmetricAlgorithm)_cert.GetRSAPrivateKey() ?? _cert.PrivateKey;
             var signed = new SignedXml(doc) { SigningKey = key };
@@ -82,7 +83,7 @@ namespace SelreRa
         public static int WrapperVerifyXml(byte[] content, int contentLen, ref IntPtr result)
         {
             var doc = new XmlDocument { PreserveWhitespace = true };
-            doc.LoadXml(Encoding.UTF8.GetString(content, 0, contentLen));
+            doc.Load(new MemoryStream(content, 0, contentLen));
             var signatures = new JArray();
             foreach (XmlElement element in doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl).Cast<XmlElement>().ToList())
             {

@@ -31,7 +31,7 @@ subjectKeyIdentifier = hash
 authorityKeyIdentifier = keyid
 [user_ext]
 basicConstraints = CA:false
-keyUsage = critical, digitalSignature, nonRepudiation
+keyUsage = critical, digitalSignature, nonRepudiation, keyEncipherment, dataEncipherment
 subjectKeyIdentifier = hash
 authorityKeyIdentifier = keyid
 [crl_ext]
