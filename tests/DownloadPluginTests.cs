@@ -73,7 +73,7 @@ namespace Security.Tests
             make.WaitForExit();
             Server("timeout", $"900 python3 -m http.server --bind 127.0.0.1 {Port} --directory \"{Root}\"");
             Server("timeout", $"900 /usr/bin/aiosmtpd -n -l 127.0.0.1:{SmtpPort}", true);
-            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(RegistryServers).Assembly.Location), "..", "cryptoServer"));
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(UpdatePlugin.UpdatePlugin).Assembly.Location), "..", "cryptoServer"));
 
             var cryptoServer = new CryptoServer.CryptoServer();
             cryptoServer.OnStart(null);

@@ -96,7 +96,7 @@ namespace SelreRa.Securty
             return Verify(PublicKey(info), signer.DigestAlgOid, signedAttributes ?? content, signer.GetSignature());
         }
 
-        private static byte[] Be(BigInteger value, int size)
+        internal static byte[] Be(BigInteger value, int size)
         {
             var bytes = value.ToByteArrayUnsigned();
             var result = new byte[size];

@@ -1,8 +1,8 @@
 // STAND-IN: managed replacement of the native xmlsec wrapper library (libxmlsec-wrapper.dll) that
 // SelreRa's XmlSecUnmanaged declares. Same five entry points, built on System.Security.Cryptography.Xml:
-// enveloped/detached XMLDSig with exclusive c14n (the SMEV transform is done as exclusive c14n),
-// the signing certificate with its private key from CurrentUser\My, and verification of every
-// Signature element of a document into the JSON the wrapper returns.
+// enveloped/detached XMLDSig with exclusive c14n (the SMEV transform is done as exclusive c14n), RSA or GOST
+// (GostXmlDsig.cs), the signing certificate with its private key from CurrentUser\My (GOST: from its key
+// container), and verification of every Signature element of a document into the JSON the wrapper returns.
 using System;
 using System.Linq;
 using System.IO;
@@ -13,12 +13,15 @@ using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Xml;
 using Newtonsoft.Json.Linq;
+using SelreRa.Securty;
 
 namespace SelreRa
 {
     public static class XmlSecWrapper
     {
         private static X509Certificate2 _cert;
+
+        static XmlSecWrapper() => GostXmlDsig.Register();
 
         public static int WrapperInitLib() => 0;
 
@@ -29,7 +32,7 @@ namespace SelreRa
             using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadOnly);
-                _cert = store.Certificates.Cast<X509Certificate2>().FirstOrDefault(c => c.HasPrivateKey && c.RawData.SequenceEqual(raw));
+                _cert = store.Certificates.Cast<X509Certificate2>().FirstOrDefault(c => c.RawData.SequenceEqual(raw) && (c.HasPrivateKey || GostXmlDsig.KeyOf(c, true) != null));
             }
             return _cert == null ? -1 : 0;
         }
@@ -45,16 +48,17 @@ namespace SelreRa
             var doc = new XmlDocument { PreserveWhitespace = true };
             doc.Load(new MemoryStream(content, 0, contentLen));
 
-            var key = (AsymmetricAlgorithm)_cert.GetRSAPrivateKey() ?? _cert.PrivateKey;
+            var key = (AsymmetricAlgorithm)GostXmlDsig.KeyOf(_cert, true) ?? _cert.GetRSAPrivateKey() ?? _cert.PrivateKey;
             var signed = new SignedXml(doc) { SigningKey = key };
             signed.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
             if (key is RSA) signed.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
+            if (key is GostXmlDsig.Key) signed.SignedInfo.SignatureMethod = GostXmlDsig.SignatureUrl;
 
             var uris = Text(uri).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(u => u.Trim()).ToList();
             if (uris.Count == 0) uris.Add("");
             foreach (var u in uris)
             {
-                var reference = new Reference(u.Length == 0 || u.StartsWith("#") ? u : "#" + u) { DigestMethod = SignedXml.XmlDsigSHA256Url };
+                var reference = new Reference(u.Length == 0 || u.StartsWith("#") ? u : "#" + u) { DigestMethod = key is GostXmlDsig.Key ? GostXmlDsig.DigestUrl : SignedXml.XmlDsigSHA256Url };
                 if (smevSign == 0) reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
                 reference.AddTransform(new XmlDsigExcC14NTransform());
                 signed.AddReference(reference);
@@ -97,7 +101,7 @@ namespace SelreRa
                     if (cert != null)
                     {
                         json.X509Certificate = Convert.ToBase64String(cert.RawData);
-                        status = signed.CheckSignature(cert, true) ? 0 : -1;
+                        status = (GostXmlDsig.KeyOf(cert, false) is AsymmetricAlgorithm gost ? signed.CheckSignature(gost) : signed.CheckSignature(cert, true)) ? 0 : -1;
                     }
                     json.sign_method = signed.SignedInfo.SignatureMethod;
                     json.canonic_method = signed.SignedInfo.CanonicalizationMethod;

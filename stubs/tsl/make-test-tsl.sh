@@ -1,8 +1,9 @@
 #!/bin/bash
 # STAND-IN for the accredited-CA list (TSLExt.1.0.xml) and the CAs' CRL distribution points that DownloadPlugin
 # (008) reads. Made once with openssl into ~/.crypto-de-tsl: two test CAs ("Test CA One", self-signed, and
-# "Test CA Two", issued by it), and the signer certificate "Crypto+ Download Service" with its own CA
-# ("Test CA Download Service", put into the current user's Trust store with its CRL) and its key in the My store.
+# "Test CA Two", issued by it), and the GOST R 34.10-2012 signer certificate "Crypto+ Download Service" with its own CA
+# ("Test CA Download Service", put into the machine's Trust store, its CRL into the user's CA store), the certificate in the My store and
+# its key in the GOST key containers of stubs/CryptoApi (openssl's gost engine, Debian libengine-gost-openssl).
 # Into <dir>: new CRLs of CA One and Two (crl/), their certificates (one.pem, two.pem), a TSL naming both (version 2)
 # with their certificates and CRL addresses under <url> (Test CA One lists a dead address before the working one,
 # Test CA Two only a dead one), and a CheckConfig.xml (version 2). Serve <dir> with
@@ -14,7 +15,7 @@ here="$(cd "$(dirname "$0")" && pwd)"
 mkdir -p "$dir/crl" "$HOME/.crypto-de-tsl"
 cd "$HOME/.crypto-de-tsl"
 
-if [ ! -f ds.pfx ]; then
+if [ ! -f ds.p8 ]; then
   cat > ca.cnf <<'CNF'
 [ca]
 default_ca = test_ca
@@ -48,11 +49,12 @@ CNF
   openssl req -new -newkey rsa:2048 -nodes -keyout two.key -out two.csr -subj "/C=RU/O=Test PKI/CN=Test CA Two" 2>/dev/null
   openssl x509 -req -in two.csr -CA one.pem -CAkey one.key -set_serial 0x2002 -days 3650 -out two.pem \
     -extfile ca.cnf -extensions ca_ext 2>/dev/null
-  openssl req -new -newkey rsa:2048 -nodes -keyout ds.key -out ds.csr -subj "/C=RU/O=Test PKI/CN=Crypto\\+ Download Service" 2>/dev/null
-  openssl x509 -req -in ds.csr -CA ds-ca.pem -CAkey ds-ca.key -set_serial 0x3001 -days 3650 -out ds.pem \
+  openssl genpkey -engine gost -algorithm gost2012_256 -pkeyopt paramset:A -out ds.key 2>/dev/null
+  openssl req -engine gost -new -key ds.key -out ds.csr -subj "/C=RU/O=Test PKI/CN=Crypto\\+ Download Service" 2>/dev/null
+  openssl x509 -engine gost -req -in ds.csr -CA ds-ca.pem -CAkey ds-ca.key -set_serial 0x3001 -days 3650 -out ds.pem \
     -extfile ca.cnf -extensions user_ext 2>/dev/null
-  openssl pkcs12 -export -in ds.pem -inkey ds.key -out ds.pfx -passout pass:test -name "Crypto+ Download Service" \
-    -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1
+  openssl x509 -in ds.pem -outform DER -out ds.cer
+  openssl pkey -engine gost -in ds.key -outform DER -out ds.p8 2>/dev/null
 fi
 
 crl() { # <ca> <crl file (DER)>
@@ -61,9 +63,13 @@ crl() { # <ca> <crl file (DER)>
 }
 crl ds-ca ds-ca.crl
 cp ds-ca.pem ds-ca.crt
-certmgr -add -c Trust ds-ca.crt > /dev/null
+certmgr -add -c -m Trust ds-ca.crt > /dev/null    # machine store: testpki's cert-sync --user empties the user's Trust
 certmgr -add -crl CA ds-ca.crl > /dev/null
-certmgr -add -c -p test My ds.pfx > /dev/null
+certmgr -list -c My | awk '/Subject Name:/ { s = $0 } /Unique Hash:/ && s ~ /Crypto\+ Download Service/ { print $3 }' |
+  while read -r hash; do certmgr -del -c My "$hash" > /dev/null; done
+certmgr -add -c My ds.cer > /dev/null
+mkdir -p "${XDG_CONFIG_HOME:-$HOME/.config}/.mono/gost-containers"
+cp ds.p8 "${XDG_CONFIG_HOME:-$HOME/.config}/.mono/gost-containers/crypto-de-download-service.p8"
 
 ski() { openssl x509 -in $1.pem -noout -ext subjectKeyIdentifier | tail -1 | tr -d ' :'; }
 ca() { # <ca> <short name> <registry number> <crl addresses...>
