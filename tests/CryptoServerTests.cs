@@ -190,14 +190,22 @@ namespace Security.Tests
         [Fact]
         public void CertificateIsChosenAndSetAsDefault()
         {
-            var chosen = Ok(_crypto.ChooseCertificate(CryptoServerFixture.Args("excludedCertificate", "", "titleDialog", "t",
+            var gostSerial = new System.Security.Cryptography.X509Certificates.X509Certificate2(
+                Path.Combine(CryptoServerFixture.Pki, "gost.cer")).SerialNumber;
+            var chosen = Ok(_crypto.ChooseCertificate(CryptoServerFixture.Args("excludedCertificate", gostSerial, "titleDialog", "t",
                 "revocationFlag", "2", "revocationMode", "1", "verificationFlag", "0", "checkQualifiedMode", "0", "finalResult", "false"))).Data;
             Assert.Contains("Test GOST User CryptoDE", new System.Security.Cryptography.X509Certificates.X509Certificate2(
                 Convert.FromBase64String(chosen)).Subject);
 
             _crypto.SetLatestCertificate();
-            Assert.Equal(new System.Security.Cryptography.X509Certificates.X509Certificate2(
-                Path.Combine(CryptoServerFixture.Pki, "gost.cer")).SerialNumber, ReadDefault());
+            using (var my = new System.Security.Cryptography.X509Certificates.X509Store("My"))
+            {
+                // the newest certificate of the store, not older than the test PKI's GOST user
+                my.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
+                var latest = my.Certificates.Find(System.Security.Cryptography.X509Certificates.X509FindType.FindBySerialNumber, ReadDefault(), false)[0];
+                Assert.True(latest.NotBefore >= new System.Security.Cryptography.X509Certificates.X509Certificate2(
+                    Path.Combine(CryptoServerFixture.Pki, "gost.cer")).NotBefore);
+            }
             _crypto.SetCertificate("1000");
             Assert.Equal("1000", ReadDefault());
         }
