@@ -767,6 +767,15 @@ namespace SelreRa.utils
         #endregion
 
         /// <summary>
+        /// Mono throws while building the chain of a GOST certificate whose issuer it can't find: such a certificate is dropped
+        /// </summary>
+        private static bool BuildsChain(X509Certificate2 cert)
+        {
+            try { return new X509Chain().Build(cert); }
+            catch (Exception) { return false; }
+        }
+
+        /// <summary>
         /// Возвращает фильтр для использования в диалоге выбора файла
         /// </summary>
         /// <param name="ext">желаемое расширение</param>
@@ -1186,7 +1195,7 @@ namespace SelreRa.utils
                 // Only certificates valid at the current local time are returned; certificates that
                 // fail basic chain validation are dropped (a chain is built: Verify() is always false on Mono).
                 return new X509Certificate2Collection(store.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false)
-                    .Cast<X509Certificate2>().Where(cert => new X509Chain().Build(cert)).ToArray());
+                    .Cast<X509Certificate2>().Where(BuildsChain).ToArray());
             }
             catch (Exception e)
             {
