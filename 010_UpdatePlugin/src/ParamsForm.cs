@@ -1,96 +1,23 @@
-using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Windows.Forms;
-using CrPluginAPI;
-using log4net;
+using CrPluginAPI.Implementation;
 
 namespace UpdatePlugin
 {
     /// <summary>
     /// Панель настроек плагина обновления: поля настроек, их чтение и сохранение
     /// </summary>
-    public class ParamsForm : Form, IPluginSettings
+    public class ParamsForm : SettingsFieldsForm
     {
-        private static readonly ILog Log = LogManager.GetLogger(typeof(UpdatePlugin));
-
         /// <summary>
         /// Настройки на панели: имя настройки - подпись поля
         /// </summary>
-        private static readonly Dictionary<string, string> Fields = new Dictionary<string, string>
+        public ParamsForm() : base(Properties.Settings.Default, new Dictionary<string, string>
         {
             { "updateUrl", "URL сервера обновления" }, { "showMessage", "Показывать сообщения" },
             { "useSchedule", "Обновлять по расписанию" }, { "updateInterval", "Интервал обновления, мин." },
             { "logLevel", "Уровень журнала" }
-        };
-
-        private readonly Panel _panel = new Panel { Dock = DockStyle.Fill, Width = 520, Height = 200 };
-        private readonly Dictionary<string, Control> _controls = new Dictionary<string, Control>();
-
-        public ParamsForm()
+        }, 200)
         {
-            var top = 5;
-            foreach (var field in Fields)
-            {
-                var isBool = Properties.Settings.Default.Properties[field.Key].PropertyType == typeof(bool);
-                Control control = isBool ? new CheckBox { Text = field.Value, Width = 480 } : (Control)new TextBox { Left = 250, Width = 240 };
-                if (!isBool)
-                    _panel.Controls.Add(new Label { Text = field.Value, Top = top, Width = 245 });
-                control.Top = top;
-                top += 26;
-                _panel.Controls.Add(control);
-                _controls.Add(field.Key, control);
-            }
-            Controls.Add(_panel);
-            SetSettings();
-        }
-
-        public Panel GetSettingsPanel()
-        {
-            SetSettings();
-            return _panel;
-        }
-
-        public TabControl GetSettingsTabControl()
-        {
-            return null;
-        }
-
-        /// <summary>
-        /// Записать значения полей в настройки и сохранить их
-        /// </summary>
-        public void UpdateAppSettings()
-        {
-            foreach (var control in _controls)
-            {
-                try
-                {
-                    var type = Properties.Settings.Default.Properties[control.Key].PropertyType;
-                    Properties.Settings.Default[control.Key] = control.Value is CheckBox box
-                        ? box.Checked
-                        : TypeDescriptor.GetConverter(type).ConvertFromInvariantString(control.Value.Text);
-                }
-                catch (Exception ex)
-                {
-                    Log.Error($"Некорректное значение настройки {control.Key}", ex);
-                }
-            }
-            Properties.Settings.Default.Save();
-        }
-
-        /// <summary>
-        /// Заполнить поля текущими значениями настроек
-        /// </summary>
-        public void SetSettings()
-        {
-            foreach (var control in _controls)
-            {
-                var value = Properties.Settings.Default[control.Key];
-                if (control.Value is CheckBox box)
-                    box.Checked = (bool)value;
-                else
-                    control.Value.Text = Convert.ToString(value);
-            }
         }
     }
 }
