@@ -80,10 +80,14 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
             File.WriteAllBytes(Path.Combine(_dir, "home/.config/.mono/certs/CA/ca.cer"), chain[1].Certificate.GetEncoded());
             File.WriteAllBytes(Path.Combine(_dir, "home/.config/.mono/certs/Trust/root.cer"), chain[2].Certificate.GetEncoded());
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            // HTTPS takes the next port: both must be free (an earlier test's connection may hold it)
+            for (TcpListener listener = null, next = null; next == null; listener.Stop(), next?.Stop())
+            {
+                listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                try { (next = new TcpListener(IPAddress.Loopback, Port + 1)).Start(); } catch (SocketException) { next = null; }
+            }
             // Mono reads user settings only from user.config, kept under a hash of the exe's URL
             string hash;
             using (var sha1 = SHA1.Create())
