@@ -49,11 +49,12 @@ namespace Security.Tests
             var done = new HashSet<string>(Windows().Keys); // windows of others, open before
             var reply = Task.Run(() => Get($"init?systemId=cloud&useDefault={useDefault}&useCloudSign=true&cloudLogin=cloud&cloudServer={_url}"));
             var logins = 0;
+            var seen = new HashSet<string>(); // a window is answered at the poll after it shows, once it is drawn
             while (!reply.Wait(300))
             {
                 var windows = Windows();
-                var login = windows.FirstOrDefault(w => w.Value == "Вход в сервис облачной подписи" && !done.Contains(w.Key)).Key;
-                var choice = windows.FirstOrDefault(w => w.Value == "Выбор сертификата" && !done.Contains(w.Key)).Key;
+                var login = windows.FirstOrDefault(w => w.Value == "Вход в сервис облачной подписи" && !done.Contains(w.Key) && !seen.Add(w.Key)).Key;
+                var choice = windows.FirstOrDefault(w => w.Value == "Выбор сертификата" && !done.Contains(w.Key) && !seen.Add(w.Key)).Key;
                 if (login != null)
                 {
                     labels.AddRange(windows.Values);

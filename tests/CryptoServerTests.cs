@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using CrPluginAPI;
 using CrPluginAPI.Implementation;
 using Newtonsoft.Json.Linq;
@@ -210,11 +212,44 @@ namespace Security.Tests
             Assert.Equal("1000", ReadDefault());
         }
 
-        private static string ReadDefault()
+        private static string ReadDefault() => (string)Settings["defaultCertificate"];
+
+        private static System.Configuration.ApplicationSettingsBase Settings => (System.Configuration.ApplicationSettingsBase)typeof(CryptoServer.CryptoServer)
+            .Assembly.GetType("CryptoServer.Properties.Settings").GetProperty("Default").GetValue(null);
+
+        [Fact]
+        public void TrayItemInstallsTheTrustedListWhenNoneIsLoaded()
         {
-            var settings = typeof(CryptoServer.CryptoServer).Assembly.GetType("CryptoServer.Properties.Settings");
-            var current = (System.Configuration.ApplicationSettingsBase)settings.GetProperty("Default").GetValue(null);
-            return (string)current["defaultCertificate"];
+            // the list served at tslUrl is signed with the test PKI's GOST key; an unreadable list leaves none loaded
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tsl-" + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(dir, "TSLExt.1.0.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><АккредитованныеУдостоверяющиеЦентры>" +
+                "<Дата>2026-12-10T00:00:00</Дата><Версия>2</Версия></АккредитованныеУдостоверяющиеЦентры>");
+            File.WriteAllText(Path.Combine(dir, "unreadable.xml"), "");
+            Process.Start("openssl", $"cms -sign -engine gost -binary -in {dir}/TSLExt.1.0.xml -signer {CryptoServerFixture.Pki}/gost.pem " +
+                $"-inkey {CryptoServerFixture.Pki}/gost.key -md md_gost12_256 -outform DER -out {dir}/TSLExt.1.0.xml.sig").WaitForExit();
+            var port = OnlineHost.FreePort();
+            var http = Process.Start(new ProcessStartInfo("python3", $"-m http.server --bind 127.0.0.1 {port}") { WorkingDirectory = dir, UseShellExecute = false });
+            for (var i = 0; i < 40; i++, Thread.Sleep(250))
+                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) break; } catch (System.Net.Sockets.SocketException) { }
+            var server = new CryptoServer.CryptoServer();
+            var balloons = new List<string>();
+            server.VisualDelegate.ShowBaloonTip += (title, message, icon, timeout) => balloons.Add(message);
+            Assert.ThrowsAny<Exception>(() => server.OnExecute(CrPlugin.SelreRaOperationEnum.loadConfigFiles,
+                CryptoServerFixture.Args("tslPath", Path.Combine(dir, "unreadable.xml"), "qualConfigPath", dir, "lock", "true"), false));
+            Settings["tslUrl"] = $"http://127.0.0.1:{port}/TSLExt.1.0.xml";
+            try
+            {
+                server.GetToolStripItems().First(i => i.Text.StartsWith("Обновление реестра")).OnClick(null, EventArgs.Empty);
+                for (var i = 0; i < 60 && !balloons.Any(b => b.Contains("Обновление реестра аккредитованных УЦ выполнено") || b.Contains("Не удалось")); i++)
+                    Thread.Sleep(500);
+                Assert.Contains("Обновление реестра аккредитованных УЦ выполнено, текущая версия: 2", string.Join("\n", balloons));
+                // installed beside the plugin (in the test run: its shadow copy)
+                Assert.Contains("<Версия>2</Версия>", File.ReadAllText(Path.Combine(Path.GetDirectoryName(server.GetType().Assembly.Location), "TSLExt.1.0.xml")));
+            }
+            finally
+            {
+                http.Kill();
+            }
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace Security.Tests
         public const string PoaId = "0f5e9b1c-1d2e-4c3b-9a8f-000000000001";
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "online-" + Guid.NewGuid().ToString("N"));
         public readonly int Port = FreePort(), ServicesPort = FreePort(), TslPort = FreePort();
-        public readonly string OcspSerial, RevokedSerial;
+        public readonly string OcspSerial, RevokedSerial, QualifiedSerial;
         private readonly Process[] _servers;
         private Process _client;
 
@@ -41,9 +41,10 @@ namespace Security.Tests
             var serials = Run("bash", $"../stubs/online/make-online-pki.sh \"{pki}\" {ServicesPort}", home).Split('\n');
             OcspSerial = serials.First(l => l.StartsWith("ocsp=")).Substring(5);
             RevokedSerial = serials.First(l => l.StartsWith("revoked=")).Substring(8);
+            QualifiedSerial = serials.First(l => l.StartsWith("qualified=")).Substring(10);
             File.WriteAllText(Path.Combine(pki, "attorneys.json"), "[{\"poaId\":\"" + PoaId + "\",\"holder\":{\"cn\":\"Test OCSP User CryptoDE\"}," +
                 "\"docTypes\":[\"ON_NSCHFDOPPR\"],\"validFrom\":\"2020-01-01T00:00:00Z\",\"validTo\":\"2099-01-01T00:00:00Z\"}]");
-            var ca = new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(pki, "ca.crt"));
+            var ca = new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(pki, "qca.crt"));
             File.WriteAllText(Path.Combine(tsl, "TSLExt.1.0.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><АккредитованныеУдостоверяющиеЦентры>" +
                 "<Дата>2026-12-10T00:00:00</Дата><Версия>2</Версия><УдостоверяющийЦентр><СтатусАккредитации><Статус>Действует</Статус>" +
                 "<ДействуетС>2020-01-01T00:00:00</ДействуетС></СтатусАккредитации><ПрограммноАппаратныеКомплексы><ПрограммноАппаратныйКомплекс>" +
@@ -205,6 +206,23 @@ namespace Security.Tests
             {
                 client.Kill();
             }
+        }
+
+        [Fact]
+        public void QualifiedCertificateIsCheckedAgainstTheLoadedList()
+        {
+            // the list loaded at start (version 2) names the qualified CA
+            for (var i = 0; i < 60 && (string)_host.Call("getQualifiedVersions")["tsl"] != "2"; i++)
+                Thread.Sleep(500);
+            var session = (string)_host.Call($"init?systemId=q&useDefault=true&verifyOnlyGost=false&checkQualifiedMode=1&defaultCertificate={_host.QualifiedSerial}")["Data"]["sessionId"];
+            Assert.Equal(0, (int)_host.Call($"CurrentCertificate?sessionId={session}")["chain"][0]["qualified_status"]["result"]);
+            // an RSA user's certificate from a CA not in the list, verified in that session
+            var report = _host.Call("verifydata", new JObject { ["sessionId"] = session, ["content"] = Content, ["contentType"] = "0",
+                ["signature"] = Sign(_host.Init(_host.OcspSerial), "0")["Data"], ["resultFormat"] = "15" });
+            var refused = report["Data"]["result"]["signatures"][0]["chain"][0]["qualified_status"];
+            Assert.Equal(-1, (int)refused["result"]);
+            Assert.Contains("Алгоритм (1.2.840.113549.1.1.11) не соответствует требованиям", refused.ToString());
+            Assert.Contains("не найден в перечне аккредитованных УЦ (версия #2", refused.ToString());
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace Security.Tests
 {
     /// <summary>
     /// Debian's slapd with 012's schema (directory + the domain of the logged-on user), the management service stand-in
-    /// (stubs/skzi) on 127.0.0.1:8080, and a SyncPlugin started the way the client starts it
+    /// (stubs/skzi) on 127.0.0.1:8080, and CryptoServer (GOST signer of stubs/tsl as its certificate) and a SyncPlugin started the way the client starts them
     /// </summary>
     public class SyncDirectory : IDisposable
     {
@@ -40,6 +40,7 @@ namespace Security.Tests
         public SyncDirectory()
         {
             Run("bash", $"012_SyncPlugin/ldap/start-slapd.sh {Work}/ldap {Port}");
+            var signer = Run("bash", $"stubs/tsl/make-test-tsl.sh {Work}/tsl http://127.0.0.1/").Trim();
             Run("bash", $"012_SyncPlugin/ldap/sample-data.sh domain {Port} {Work}");
             _skzi = Process.Start(new ProcessStartInfo("python3", $"stubs/skzi/skzi_server.py --ldap ldap://127.0.0.1:{Port}")
                 { WorkingDirectory = Repo, UseShellExecute = false });
@@ -61,6 +62,10 @@ namespace Security.Tests
             settings.enableSchedule = settings.disableApplyLdapSetting = false;
             settings.Save();
 
+            var cryptoServer = new CryptoServer.CryptoServer();
+            cryptoServer.OnStart(null);
+            cryptoServer.AfterStart();
+            new CrPluginAPI.Implementation.CryptoDelegate(typeof(SyncDirectory)).SetCertificate(signer);
             // As the client: create, MandatoryAction, OnStart (registration), AfterStart, MandatoryAction (tasks)
             Plugin = new SyncPlugin.SyncPlugin();
             Plugin.ActionDelegate.CallPluginMethod += (name, method, parameters) => method == CrPlugin.OpenMethod.ReadSettings ? "cid-test-012" : null;
@@ -200,10 +205,17 @@ namespace Security.Tests
         public void StoreRequestInstallsIssuerCertificateAndCrlFromTheRegistry()
         {
             var issuer = new X509Certificate2(Path.Combine(_dir.Work, "sub.der"));
+            var root = new X509Certificate2(Path.Combine(_dir.Work, "root.der"));
             var installed = _dir.Plugin.CallMethodFromThisPlugin(CrPlugin.OpenMethod.ExportCert,
                 new Dictionary<string, object> { ["cert"] = new X509Certificate2(Path.Combine(_dir.Work, "user.der")) });
 
             Assert.Equal(true, installed);
+            // the self-signed root only after VerifySign through CryptoServer found the "Crypto+ Download Service" signature
+            var trust = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            trust.Open(OpenFlags.ReadWrite);
+            Assert.Single(trust.Certificates.Find(X509FindType.FindByThumbprint, root.Thumbprint, false));
+            trust.Remove(root);
+            trust.Close();
             var store = new X509Store(StoreName.CertificateAuthority, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             Assert.Single(store.Certificates.Find(X509FindType.FindByThumbprint, issuer.Thumbprint, false));
@@ -213,6 +225,15 @@ namespace Security.Tests
             var caDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "certs", "CA");
             var installedCrl = Directory.GetFiles(caDir, "*.crl").Single(f => File.ReadAllBytes(f).SequenceEqual(crl));
             File.Delete(installedCrl);
+        }
+
+        [Fact]
+        public void VerifySignAcceptsOnlyTheNamedSigner()
+        {
+            var root = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(_dir.Work, "root.der")));
+            var signature = _dir.Values("dc=cryptoplusstore", "(cn=Test Root CA)", "signature").Single();
+            Assert.True(_dir.Plugin.VerifySign(0, root, 0, signature, "Crypto+ Download Service"));
+            Assert.False(_dir.Plugin.VerifySign(0, root, 0, signature, "Crypto+ Update Service"));
         }
 
         [Fact]

@@ -75,5 +75,87 @@ namespace Security.Tests
             Assert.Equal(-1, result.Success);
             Assert.StartsWith("Обновление сертификатов и CRL невозможно. Проверка ЭП не пройдена", result.Message);
         }
+
+        [Fact]
+        public void WebFunctionOverTheClientsHttpUpdatesFromTheRegistry()
+        {
+            using (var host = new UpdateClientHost())
+            {
+                var url = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(RegistryServers.Url + "pub/")));
+                var reply = Newtonsoft.Json.Linq.JObject.Parse(host.Http($"GET /updateplugin/SelreRaOperationExecuteTask?update_url={url} HTTP/1.0\r\n\r\n"));
+
+                Assert.Equal((0, "Обновление сертификатов и списков отзывов завершено"), ((int)reply["Success"], (string)reply["Message"]));
+                Assert.Contains("Установлено сертификатов - 2", (string)reply["Data"]);
+                Assert.Contains("Test CA Two", File.ReadAllText(Path.Combine(host.Dir, "plugins", "cryptoServer", "TSLExt.1.0.xml")));
+            }
+        }
+    }
+
+    /// <summary>
+    /// UpdatePlugin in LDAP mode: the client's own OnCallPluginMethod answers it, with SyncPlugin (SyncDirectory, slapd) loaded
+    /// </summary>
+    public class UpdatePluginLdapTests : IClassFixture<SyncDirectory>
+    {
+        private readonly SyncDirectory _dir;
+
+        public UpdatePluginLdapTests(SyncDirectory directory)
+        {
+            _dir = directory;
+        }
+
+        [Fact]
+        public void MenuItemInLdapModeInstallsTheIssuerAndCrlOfMyCertificateFromTheDirectory()
+        {
+            var user = new X509Certificate2(Path.Combine(_dir.Work, "user.der"));
+            var my = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            my.Open(OpenFlags.ReadWrite);
+            my.Add(user);
+            var balloons = new List<string>();
+            var plugin = new UpdatePlugin.UpdatePlugin();
+            plugin.VisualDelegate.ShowBaloonTip += (title, message, icon, timeout) => balloons.Add(message);
+            plugin.OnStart(new Dictionary<string, object> { ["useSchedule"] = "False" });
+            plugin.AfterStart();
+            var manager = System.Reflection.Assembly.LoadFrom(Path.Combine(OutTree.Root, "Crypto+DE.exe")).GetType("CrClient.CrManager");
+            plugin.ActionDelegate.CallPluginMethod += (ActionDelegate.CallPluginMethodHandler)Delegate.CreateDelegate(typeof(ActionDelegate.CallPluginMethodHandler),
+                System.Runtime.Serialization.FormatterServices.GetUninitializedObject(manager), "OnCallPluginMethod");
+            plugin.MandatoryAction();
+            try
+            {
+                plugin.GetToolStripItems()[0].OnClick(null, EventArgs.Empty);
+
+                Assert.Equal("Обновление сертификатов и CRL из ldap-каталога успешно завершено.", balloons.Last());
+                foreach (var (name, file) in new[] { (StoreName.CertificateAuthority, "sub.der"), (StoreName.Root, "root.der") })
+                {
+                    var store = new X509Store(name, StoreLocation.CurrentUser);
+                    store.Open(OpenFlags.ReadWrite);
+                    var certificate = new X509Certificate2(Path.Combine(_dir.Work, file));
+                    Assert.Single(store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false));
+                    store.Remove(certificate);
+                }
+                var crl = File.ReadAllBytes(Path.Combine(_dir.Work, "sub.crl.der"));
+                File.Delete(Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "certs", "CA"), "*.crl")
+                    .Single(f => File.ReadAllBytes(f).SequenceEqual(crl)));
+            }
+            finally
+            {
+                my.Remove(user);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The client with CryptoServer and UpdatePlugin; its user has the signer certificate of make-test-tsl.sh with its
+    /// key in My (the crypto session picks it) and its CA's CRL
+    /// </summary>
+    public sealed class UpdateClientHost : ClientHost
+    {
+        public UpdateClientHost() : base(new[] { "cryptoServer", "updatePlugin" })
+        {
+            var pki = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".crypto-de-tsl");
+            var certs = Path.Combine(Dir, "home/.config/.mono/certs");
+            File.Copy(Path.Combine(pki, "ds.cer"), Path.Combine(Directory.CreateDirectory(Path.Combine(certs, "My")).FullName, "ds.cer"));
+            File.Copy(Path.Combine(pki, "ds-ca.crl"), Path.Combine(certs, "CA", "ds-ca.crl"));
+            File.Copy(Path.Combine(pki, "ds.p8"), Path.Combine(Directory.CreateDirectory(Path.Combine(Dir, "home/.config/.mono/gost-containers")).FullName, "ds.p8"));
+        }
     }
 }

@@ -3,6 +3,7 @@
 # (dc=corp,dc=local) named like the logged-on user, a test PKI (root CA, sub CA, CRL) under the
 # certificate registry, and once the user is registered: plugin groups, per-user plugin settings and
 # one task of each kind. Usage: sample-data.sh domain|directory PORT WORKDIR [USER]
+# The root CA's entry is signed (GOST CMS) by "Crypto+ Download Service" of stubs/tsl/make-test-tsl.sh (run it first).
 set -euo pipefail
 what=$1; port=$2; work=$(mkdir -p "$3" && cd "$3" && pwd); user=${4:-$(id -un)}; pw=${LDAP_ADMIN_PW:-secret}
 add() { ldapadd -x -c -H "ldap://127.0.0.1:$port" -D "cn=admin,$1" -w "$pw" >/dev/null || true; }
@@ -54,6 +55,15 @@ st: Москва
 dn: $reg
 objectClass: locality
 l: Москва
+
+dn: cn=Test Root CA,$reg
+objectClass: crpCertificate
+o: Test PKI
+ski: $(hexid root.pem subjectKeyIdentifier)
+certBody: $(b64 root.der)
+userCertificate;binary:< file://$work/root.der
+signature: $(ds=$HOME/.crypto-de-tsl; openssl cms -sign -engine gost -binary -in root.der -signer $ds/ds.pem -inkey $ds/ds.key \
+  -md md_gost12_256 -outform DER 2>/dev/null | base64 -w0)
 
 dn: cn=Test Sub CA,$reg
 objectClass: crpCertificate
@@ -122,6 +132,12 @@ logicalStore: 2
 storeType: 1
 setAsDefault: FALSE
 refDN: cn=Test Sub CA,$reg
+
+$(task tsk_rootinstall crpTaskCertInstall "Установка корневого сертификата Test Root CA")
+logicalStore: 5
+storeType: 1
+setAsDefault: FALSE
+refDN: cn=Test Root CA,$reg
 
 $(task tsk_certrequest crpTaskCertRequest "Сформируйте запрос на сертификат")
 url: http://127.0.0.1:8080/skzi/certrequest
