@@ -6,8 +6,8 @@ using System.Security.Cryptography.Pkcs;
 using System.Text;
 using CrPluginAPI.Implementation;
 using SelreRa.Attorney;
+using SelreRa.Models.Abstract;
 using SelreRa.utils;
-using log4net;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Cms;
@@ -19,10 +19,8 @@ namespace SelreRa.Models
     /// Модель проверки ЭП (CMS/CAdES): параметры запроса, контент и подпись, результат проверки,
     /// дерево подписей и протокол для окна после операции.
     /// </summary>
-    public class VerifyModel : IVerifyControlModel, IItemActionModel, ISignatureListModel
+    public class VerifyModel : AbstractControlModel, IVerifyControlModel, IItemActionModel, ISignatureListModel
     {
-        internal static readonly ILog Log = LogManager.GetLogger(typeof(CryptoLogger));
-
         public CryptoBase CryptoBase { get; set; }
         public AttorneyValidator AttorneyValidator { get; set; }
         public VisualDelegate VisualDelegate { get; set; }
@@ -42,67 +40,18 @@ namespace SelreRa.Models
         public string PowerOfAttorneyId { get; set; }
         public string PowerOfAttorneyDocType { get; set; }
 
-        public string Content { get; set; }
-        public int ContentType { get; set; }
         public string Signature { get; set; }
         public int SignatureType { get; set; }
-        public string ContentDescription { get; set; }
 
-        private string _contentTitle;
-
-        public string ContentTitle
-        {
-            get
-            {
-                if (!string.IsNullOrEmpty(_contentTitle))
-                    return _contentTitle;
-                if (!string.IsNullOrEmpty(ContentName))
-                    return ContentName;
-                return SelreRaUtils.ContentTypeToContentTitle(ContentType);
-            }
-            set { _contentTitle = value; }
-        }
-
-        private string _contentExtension;
-
-        public string ContentExtension
-        {
-            get { return _contentExtension; }
-            set { _contentExtension = SelreRaUtils.NormalizationExtension(value); }
-        }
-
-        /// <summary>Путь к файлу или URL для типов 1 и 2.</summary>
-        public string ContentName
-        {
-            get
-            {
-                try
-                {
-                    return (ContentType == 1 || ContentType == 2) && !string.IsNullOrEmpty(Content)
-                        ? Encoding.UTF8.GetString(Convert.FromBase64String(Content))
-                        : "";
-                }
-                catch (FormatException)
-                {
-                    return "";
-                }
-            }
-        }
-
-        public virtual void SetContentItem(ContentItem contentItem)
+        public override void SetContentItem(ContentItem contentItem)
         {
             if (contentItem == null) return;
 
-            Content = contentItem.Content;
-            ContentType = contentItem.ContentType;
+            base.SetContentItem(contentItem);
             Signature = contentItem.Signature;
             SignatureType = contentItem.SignatureType;
-            ContentTitle = contentItem.ContentTitle;
-            ContentDescription = contentItem.ContentDescription;
-            ContentExtension = contentItem.ContentExtension;
         }
 
-        public byte[] ContentData { get; protected set; }
         public byte[] SignatureData { get; protected set; }
 
         /// <summary>.NET-контейнер подписи, который проверяется.</summary>
@@ -275,45 +224,6 @@ namespace SelreRa.Models
             if (!string.IsNullOrEmpty(ContentDescription))
                 items.Add(new DataGridItem("Описание контента", ContentDescription));
             return items;
-        }
-
-        private string _contentPreview;
-        private string _contentTempFile;
-
-        public string GetContentPreview(int maxLength)
-        {
-            if (_contentPreview != null)
-                return _contentPreview;
-            if (maxLength == 0 || ContentData == null)
-                return _contentPreview = "";
-            return _contentPreview = Encoding.UTF8.GetString(ContentData, 0, Math.Min(ContentData.Length, maxLength));
-        }
-
-        public bool SaveContentToFile()
-        {
-            string fileName = null;
-            var filter = "Все файлы | *.*";
-            if (!string.IsNullOrWhiteSpace(ContentExtension))
-                filter = $"Файл (*{ContentExtension})|*{ContentExtension}|" + filter;
-            return ContentManager.SaveFileOnDisk(filter, "Сохранение файла", ContentExtension,
-                ContentData, ref fileName, false, false, true);
-        }
-
-        public string SaveContentToTemp()
-        {
-            try
-            {
-                if (_contentTempFile == null)
-                    _contentTempFile = Path.GetTempFileName() + ContentExtension;
-                if (ContentData != null)
-                    File.WriteAllBytes(_contentTempFile, ContentData);
-                return _contentTempFile;
-            }
-            catch (Exception e)
-            {
-                Log.Error("Не удалось сохранить контент во временный файл", e);
-                return null;
-            }
         }
 
         public void ClearTempFile()

@@ -43,20 +43,22 @@ namespace SelreRa.Models.Abstract
             set { _contentExtension = SelreRaUtils.NormalizationExtension(value); }
         }
 
-        private string _contentName;
-
-        /// <summary>Путь к файлу или URL (для типов 1 и 2 Content - это base64 от UTF-8 строки).</summary>
+        /// <summary>Путь к файлу или URL для типов 1 и 2 (Content - это base64 от UTF-8 строки).</summary>
         public string ContentName
         {
             get
             {
-                if (_contentName == null)
-                    _contentName = (ContentType == 1 || ContentType == 2) && Content != null
+                try
+                {
+                    return (ContentType == 1 || ContentType == 2) && !string.IsNullOrEmpty(Content)
                         ? Encoding.UTF8.GetString(Convert.FromBase64String(Content))
                         : "";
-                return _contentName;
+                }
+                catch (FormatException)
+                {
+                    return "";
+                }
             }
-            set { _contentName = value; }
         }
 
         public byte[] ContentData { get; protected set; }
@@ -80,7 +82,7 @@ namespace SelreRa.Models.Abstract
         }
 
         private string _contentPreview;
-        private string _contentTempFile;
+        protected string _contentTempFile;
 
         public string GetContentPreview(int maxLength)
         {
