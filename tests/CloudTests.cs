@@ -73,7 +73,7 @@ namespace Security.Tests
             return reply.Result;
         }
 
-        internal static Dictionary<string, string> Windows()
+        private static Dictionary<string, string> Windows()
         {
             var info = new ProcessStartInfo("bash", "-c \"for w in $(xdotool search --name . 2>/dev/null); do echo $w $(xdotool getwindowname $w 2>/dev/null); done\"")
                 { UseShellExecute = false, RedirectStandardOutput = true };
@@ -82,7 +82,7 @@ namespace Security.Tests
                     .ToDictionary(l => l.Substring(0, l.IndexOf(' ')), l => l.Substring(l.IndexOf(' ') + 1).Trim());
         }
 
-        internal static void Xdo(params string[] commands)
+        private static void Xdo(params string[] commands)
         {
             foreach (var command in commands)
                 using (var process = Process.Start(new ProcessStartInfo("xdotool", command) { UseShellExecute = false, RedirectStandardError = true }))

@@ -36,7 +36,6 @@ namespace Security.Tests
         public readonly Dictionary<string, CrPlugin> Plugins = new Dictionary<string, CrPlugin>();
         public readonly SyncPlugin.SyncPlugin Plugin;
         private readonly Process _skzi;
-        private readonly System.Threading.Timer _answer;
 
         public SyncDirectory()
         {
@@ -63,10 +62,6 @@ namespace Security.Tests
             settings.enableSchedule = settings.disableApplyLdapSetting = false;
             settings.Save();
 
-            // Mono's Novell.Directory.Ldap now and then throws from a Disconnect (a race with its reader thread), and
-            // the plugin then asks the user what to do: answered as a user would, with the default (reactivation)
-            _answer = new System.Threading.Timer(_ => { foreach (var w in CloudHost.Windows().Where(w => w.Value == "Crypto+ DE - Синхронизация"))
-                CloudHost.Xdo($"key --window {w.Key} Return"); }, null, 2000, 2000);
             var cryptoServer = new CryptoServer.CryptoServer();
             cryptoServer.OnStart(null);
             cryptoServer.AfterStart();
@@ -83,7 +78,6 @@ namespace Security.Tests
 
         public void Dispose()
         {
-            _answer.Dispose();
             _skzi.Kill();
             Run("bash", $"-c \"kill $(cat {Work}/ldap/slapd.pid)\"");
         }

@@ -87,6 +87,7 @@ namespace Security.Tests
                 Assert.Equal((0, "Обновление сертификатов и списков отзывов завершено"), ((int)reply["Success"], (string)reply["Message"]));
                 Assert.Contains("Установлено сертификатов - 2", (string)reply["Data"]);
                 Assert.Contains("Test CA Two", File.ReadAllText(Path.Combine(host.Dir, "plugins", "cryptoServer", "TSLExt.1.0.xml")));
+                Assert.Contains("<Version>2</Version>", File.ReadAllText(Path.Combine(host.Dir, "plugins", "cryptoServer", "CheckConfig.xml")));
             }
         }
     }

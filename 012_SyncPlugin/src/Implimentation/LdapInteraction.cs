@@ -19,7 +19,9 @@ namespace SyncPlugin.Implimentation
 {
     public class LdapInteraction : ILdapInteraction, IDisposable
     {
-        private const int LdapBindTimeLimit = 5000;
+        // Mono's Novell.Directory.Ldap races with its reader thread after a time-limited Bind (the next Disconnect
+        // throws or kills that thread): there a bind waits without a limit
+        private static readonly int LdapBindTimeLimit = Type.GetType("Mono.Runtime") == null ? 5000 : 0;
 
         private const string CrpContainer = "crpContainer";
         private const string CrpName = "crpName";
