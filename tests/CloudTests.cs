@@ -25,10 +25,7 @@ namespace Security.Tests
 
         public CloudHost() : base(new[] { "cryptoServer" })
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            _url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-            listener.Stop();
+            _url = "http://127.0.0.1:" + OnlineHost.FreePort() + "/";
             _service = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(OutTree.Root, "stubs", "cloud", "CloudSignService.exe")}\" " +
                 new Uri(_url).Port + " cloud:secret") { UseShellExecute = false, RedirectStandardOutput = true });
             var ready = new ManualResetEventSlim();

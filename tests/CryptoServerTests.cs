@@ -229,8 +229,7 @@ namespace Security.Tests
                 $"-inkey {CryptoServerFixture.Pki}/gost.key -md md_gost12_256 -outform DER -out {dir}/TSLExt.1.0.xml.sig").WaitForExit();
             var port = OnlineHost.FreePort();
             var http = Process.Start(new ProcessStartInfo("python3", $"-m http.server --bind 127.0.0.1 {port}") { WorkingDirectory = dir, UseShellExecute = false });
-            for (var i = 0; i < 40; i++, Thread.Sleep(250))
-                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) break; } catch (System.Net.Sockets.SocketException) { }
+            RegistryServers.WaitFor(() => SyncDirectory.Listens(port), 10);
             var server = new CryptoServer.CryptoServer();
             var balloons = new List<string>();
             server.VisualDelegate.ShowBaloonTip += (title, message, icon, timeout) => balloons.Add(message);

@@ -23,7 +23,7 @@ namespace Security.Tests
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "crypto-de-registry");
         public static readonly string Published = Path.Combine(Root, "pub");
-        public static readonly int Port = FreePort(), SmtpPort = FreePort();
+        public static readonly int Port = OnlineHost.FreePort(), SmtpPort = OnlineHost.FreePort();
         public static string Url => $"http://127.0.0.1:{Port}/";
         public static readonly StringBuilder Mail = new StringBuilder();
         public static string Serial;
@@ -33,15 +33,6 @@ namespace Security.Tests
             Plugin.Value.GetToolStripItems()[0].OnClick(null, EventArgs.Empty);
             return WaitFor(() => Mail.ToString().Contains("END MESSAGE"), 300);
         });
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         public static bool WaitFor(Func<bool> condition, int seconds)
         {

@@ -82,7 +82,7 @@ namespace Security.Tests
             Run("bash", $"-c \"kill $(cat {Work}/ldap/slapd.pid)\"");
         }
 
-        private static bool Listens(int port)
+        internal static bool Listens(int port)
         {
             try { using (new TcpClient("127.0.0.1", port)) return true; }
             catch (SocketException) { return false; }

@@ -23,7 +23,7 @@ namespace Security.Tests
     public class TlsPluginTests : IDisposable
     {
         private static readonly string Dir = Path.GetDirectoryName(typeof(TunnelParam).Assembly.Location);
-        private readonly int _serverPort = FreePort();
+        private readonly int _serverPort = OnlineHost.FreePort();
         private readonly Process _server;
         private readonly TlsPlugin.Plugin.TlsPlugin _plugin = new TlsPlugin.Plugin.TlsPlugin();
         private readonly List<string> _balloons = new List<string>();
@@ -47,15 +47,6 @@ namespace Security.Tests
         {
             _plugin.OnStop();
             _server.Kill();
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private string Tunnel(int acceptPort, string host = "127.0.0.1") => TunnelParam.ToJson(new[]
@@ -92,7 +83,7 @@ namespace Security.Tests
         [Fact]
         public void TunnelFromTheSettingsReachesTheServer()
         {
-            var port = FreePort();
+            var port = OnlineHost.FreePort();
             Start(Tunnel(port));
             Assert.Contains("s_server -accept 127.0.0.1:" + _serverPort, Get(port));
         }
@@ -100,7 +91,7 @@ namespace Security.Tests
         [Fact]
         public void SavingChangedSettingsRestartsTheTunnels()
         {
-            int first = FreePort(), second = FreePort();
+            int first = OnlineHost.FreePort(), second = OnlineHost.FreePort();
             Start(Tunnel(first));
             Assert.NotNull(Get(first));
             _plugin.AfterStart();
@@ -114,7 +105,7 @@ namespace Security.Tests
         [Fact]
         public void StopEndsTheTunnels()
         {
-            var port = FreePort();
+            var port = OnlineHost.FreePort();
             Start(Tunnel(port));
             Assert.NotNull(Get(port));
             _plugin.OnStop();
@@ -125,7 +116,7 @@ namespace Security.Tests
         public void LogWindowShowsTheStunnelLog()
         {
             File.Delete(Path.Combine(Dir, "stunnel.log"));
-            var port = FreePort();
+            var port = OnlineHost.FreePort();
             Start(Tunnel(port));
             Assert.NotNull(Get(port));
 
@@ -147,7 +138,7 @@ namespace Security.Tests
         [Fact]
         public void TunnelWithoutHostGivesTheMessage()
         {
-            Start(Tunnel(FreePort(), ""));
+            Start(Tunnel(OnlineHost.FreePort(), ""));
             Assert.Contains("Не удалось запустить Tls-туннели: Не указан хост сервера для создания туннеля", _balloons.Single());
         }
     }

@@ -225,18 +225,5 @@ namespace SelreRa.Models
                 items.Add(new DataGridItem("Описание контента", ContentDescription));
             return items;
         }
-
-        public void ClearTempFile()
-        {
-            try
-            {
-                if (_contentTempFile != null && File.Exists(_contentTempFile))
-                    File.Delete(_contentTempFile);
-            }
-            catch (Exception e)
-            {
-                Log.Error(e);
-            }
-        }
     }
 }

@@ -82,7 +82,7 @@ namespace SelreRa.Models.Abstract
         }
 
         private string _contentPreview;
-        protected string _contentTempFile;
+        private string _contentTempFile;
 
         public string GetContentPreview(int maxLength)
         {
@@ -125,6 +125,19 @@ namespace SelreRa.Models.Abstract
             {
                 Log.Error("Не удалось сохранить контент во временный файл", e);
                 return null;
+            }
+        }
+
+        public void ClearTempFile()
+        {
+            try
+            {
+                if (_contentTempFile != null && File.Exists(_contentTempFile))
+                    File.Delete(_contentTempFile);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e);
             }
         }
     }
