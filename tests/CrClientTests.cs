@@ -20,19 +20,16 @@ namespace Security.Tests
 {
     /// <summary>
     /// The client (out/Crypto+DE.exe) running in a copy of out/ with one echo plugin, its own HOME (settings and
-    /// certificate stores, the PFX's CA and root trusted), TMPDIR (pipe) and a free port
+    /// certificate stores, the PFX's CA and root trusted), TMPDIR (pipe), a free port and a system tray
     /// </summary>
     public class ClientHost : IDisposable
     {
-        private const string EchoPlugin = @"using System; using System.Collections.Generic; using System.Configuration; using System.Linq;
+        /// <summary>A plugin named NAME with the MEMBERS; CrPlugin's other members do nothing</summary>
+        private const string PluginSource = @"using System; using System.Collections.Generic; using System.Configuration; using System.Linq;
 using System.Windows.Forms; using CrPluginAPI; using CrPluginAPI.Abstract; using Newtonsoft.Json.Linq;
-[assembly: System.Reflection.AssemblyProduct(""EchoPlugin"")]
-public class EchoPlugin : CrPlugin, IPipeMessageListener {
-  bool _enabled;
-  public override object OnExecute(SelreRaOperationEnum m, Dictionary<string, string> p, bool web) => new CrResult(0, m.ToString(), JObject.FromObject(p).ToString());
-  public CrResult ReceivePipeMessage(SelreRaOperationEnum m, Dictionary<string, string> p) => new CrResult(0, m + "" "" + p[""file""], """");
+[assembly: System.Reflection.AssemblyProduct(""NAME"")]
+public class NAME : CrPlugin MEMBERS
   protected override void InitFuncLists() { WebFuncList.Add(""checkSession"", new List<string> { ""sessionId"" }); }
-  public override bool IsEnabled() => _enabled; public override void SetEnabledValue(bool v) { _enabled = v; }
   public override string GetPluginDirectory() => ""echo""; public override void SettingsPanel(Panel v) { } public override Panel GettingsPanel() => null;
   public override void SettingsTabControl(TabControl v) { } public override TabControl GettingsTabControl() => null; protected override void Initialize() { }
   public override void AfterStart() { } protected override void InitActiveIcon() { } public override void OnStop() { }
@@ -42,7 +39,7 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
   protected override string[] GetFilesForCheck() => null; public override void SetOrderNumber() { } public override void ResetSettings() { } }";
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "crclient-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _process;
+        private Process _process;
         /// <summary>HTTP port; HTTPS is on the next one</summary>
         public readonly int Port;
 
@@ -53,10 +50,19 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
         {
         }
 
-        /// <summary>Also with copies of these plugins of out/plugins/</summary>
-        protected ClientHost(string[] plugins)
+        /// <summary>A desktop's system tray (Debian's trayer) on the test display, where the client draws its icon</summary>
+        public static readonly Lazy<Process> Tray = new Lazy<Process>(() =>
         {
-            foreach (var sub in new[] { "lib", "plugins/echo", "tmp", "home/.config/.mono/certs/Trust", "home/.config/.mono/certs/CA" })
+            var tray = Process.Start(new ProcessStartInfo("trayer", "--edge top --align right --widthtype pixel --width 200 --height 32") { UseShellExecute = false });
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => tray.Kill();
+            Thread.Sleep(1000);
+            return tray;
+        });
+
+        /// <summary>Also with copies of these plugins of out/plugins/; started here unless start is false</summary>
+        protected ClientHost(string[] plugins, bool start = true)
+        {
+            foreach (var sub in new[] { "lib", "tmp", "home/.config/.mono/certs/Trust", "home/.config/.mono/certs/CA" })
                 Directory.CreateDirectory(Path.Combine(_dir, sub));
             foreach (var plugin in plugins)
                 foreach (var file in Directory.GetFiles(Path.Combine(OutTree.Root, "plugins", plugin)))
@@ -66,12 +72,10 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
             foreach (var file in Directory.GetFiles(Path.Combine(OutTree.Root, "lib")))
                 File.Copy(file, Path.Combine(_dir, "lib", Path.GetFileName(file)));
 
-            var lib = Path.Combine(_dir, "lib");
-            var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters(new[] {
-                "System.dll", "System.Core.dll", "System.Configuration.dll", "System.Windows.Forms.dll",
-                Path.Combine(lib, "CrPluginAPI.dll"), Path.Combine(lib, "Newtonsoft.Json.dll") },
-                Path.Combine(_dir, "plugins", "echo", "EchoPlugin.dll")), EchoPlugin);
-            Assert.False(compiled.Errors.HasErrors, string.Join("\n", compiled.Output.Cast<string>()));
+            CompilePlugin("echo", "EchoPlugin", @", IPipeMessageListener { bool _enabled;
+  public override object OnExecute(SelreRaOperationEnum m, Dictionary<string, string> p, bool web) => new CrResult(0, m.ToString(), JObject.FromObject(p).ToString());
+  public CrResult ReceivePipeMessage(SelreRaOperationEnum m, Dictionary<string, string> p) => new CrResult(0, m + "" "" + p[""file""], """");
+  public override bool IsEnabled() => _enabled; public override void SetEnabledValue(bool v) { _enabled = v; }");
 
             var pfx = Path.Combine(OutTree.Root, "..", "003_CrClient", "Resources", "localhost.pfx");
             X509CertificateEntry[] chain;
@@ -96,6 +100,25 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
             Directory.CreateDirectory(settings);
             File.WriteAllText(Path.Combine(settings, "user.config"), "<configuration><userSettings><CrClient.Properties.Settings>" +
                 "<setting name=\"port\" serializeAs=\"String\"><value>" + Port + "</value></setting></CrClient.Properties.Settings></userSettings></configuration>");
+            if (start)
+                Start();
+        }
+
+        /// <summary>Compiles a plugin (PluginSource) into plugins/folder/name.dll</summary>
+        public void CompilePlugin(string folder, string name, string members)
+        {
+            var lib = Path.Combine(_dir, "lib");
+            var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters(new[] {
+                "System.dll", "System.Core.dll", "System.Configuration.dll", "System.Windows.Forms.dll",
+                Path.Combine(lib, "CrPluginAPI.dll"), Path.Combine(lib, "Newtonsoft.Json.dll") },
+                Path.Combine(Directory.CreateDirectory(Path.Combine(_dir, "plugins", folder)).FullName, name + ".dll")),
+                PluginSource.Replace("NAME", name).Replace("MEMBERS", members));
+            Assert.False(compiled.Errors.HasErrors, string.Join("\n", compiled.Output.Cast<string>()));
+        }
+
+        public void Start()
+        {
+            _ = Tray.Value;
             _process = Process.Start(Info("Crypto+DE.exe", false));
             for (var i = 0; i < 120 && !_process.HasExited; i++, Thread.Sleep(500))
                 try { using (new TcpClient("127.0.0.1", Port)) return; } catch (SocketException) { }
@@ -103,7 +126,7 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
             throw new Exception("The client did not serve HTTP on port " + Port + "; see " + _dir + "/logs");
         }
 
-        private ProcessStartInfo Info(string exeAndArgs, bool redirect = true)
+        public ProcessStartInfo Info(string exeAndArgs, bool redirect = true)
         {
             var info = new ProcessStartInfo("mono", exeAndArgs) { WorkingDirectory = _dir, UseShellExecute = false,
                 RedirectStandardOutput = redirect, RedirectStandardError = redirect };
@@ -142,6 +165,8 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
 
         private void Stop()
         {
+            if (_process == null)
+                return;
             if (!_process.HasExited)
                 _process.Kill();
             _process.WaitForExit();
@@ -203,6 +228,75 @@ public class EchoPlugin : CrPlugin, IPipeMessageListener {
             Assert.Contains("плагина cryptofile возникла ошибка", _host.Console("sign -file a.txt").Err);
         }
 
+    }
+
+    /// <summary>A client folder as ClientHost makes it, not started</summary>
+    public sealed class ClientFolder : ClientHost
+    {
+        public ClientFolder(params string[] plugins) : base(plugins, false)
+        {
+        }
+    }
+
+    public class InstalledClientTests
+    {
+        [Fact]
+        public void ConsoleStartsTheClientFromCommonApplicationDataAndIsAnswered()
+        {
+            // Where CrConsole and the context menu start the client: /usr/share/Crypto+DE under Mono
+            var installed = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Crypto+DE");
+            using (var host = new ClientFolder())
+            {
+                Process.Start("ln", $"-sfn \"{host.Dir}\" \"{installed}\"").WaitForExit();
+                try
+                {
+                    // The started client keeps the console's output open: it goes to a file
+                    var console = host.Info("", false);
+                    (console.FileName, console.Arguments) = ("sh", "-c \"mono CrConsole.exe sign -file a.txt --plugin echoplugin > console.txt\"");
+                    using (var process = Process.Start(console))
+                        Assert.True(process.WaitForExit(60000), "CrConsole did not exit");
+                    Assert.Contains("Sign a.txt", File.ReadAllText(Path.Combine(host.Dir, "console.txt")));
+                }
+                finally
+                {
+                    Process.Start("pkill", $"-f \"{installed.Replace("+", "[+]")}/Crypto[+]DE.exe\"").WaitForExit();
+                    Process.Start("rm", $"\"{installed}\"").WaitForExit();
+                }
+            }
+        }
+    }
+
+    public class PluginUpdateTests
+    {
+        private static void OpenSsl(string dir, string args) =>
+            Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false }).WaitForExit();
+
+        [Fact]
+        public void NewerPluginOfTheSyncPluginIsCheckedAndUnpackedIntoThePluginsOwnFolder()
+        {
+            using (var host = new ClientFolder("updatePlugin"))
+            {
+                // The sync plugin's answers: UpdatePlugin 99.0 with its archive and the detached signature of
+                // "Crypto+ Update Service" (self-signed, trusted in the client's HOME)
+                host.CompilePlugin("sync", "SyncPlugin", @"{ public override bool IsEnabled() => true; public override void SetEnabledValue(bool v) { }
+  public override object OnExecute(SelreRaOperationEnum m, Dictionary<string, string> p, bool web) => m == SelreRaOperationEnum.GetPluginList
+    ? (object)new List<LdapPlugin> { new LdapPlugin { Cn = ""UpdatePlugin"", Version = ""99.0"", EntryDn = ""cn=plg_UpdatePlugin"", Enabled = true } }
+    : (sbyte[])(Array)System.IO.File.ReadAllBytes(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), p[""binaryDataType""]));");
+                var sync = Path.Combine(host.Dir, "plugins", "sync");
+                using (var zip = new System.IO.Compression.ZipArchive(File.Create(Path.Combine(sync, "Plugin")), System.IO.Compression.ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(zip.CreateEntry("update.txt").Open()))
+                    writer.Write("99.0");
+                OpenSsl(sync, "req -x509 -newkey rsa:2048 -nodes -subj \"/CN=Crypto\\+ Update Service\" -keyout key.pem -out cert.pem -days 2");
+                OpenSsl(sync, "x509 -in cert.pem -outform DER -out ../../home/.config/.mono/certs/Trust/update.cer");
+                OpenSsl(sync, "cms -sign -binary -in Plugin -signer cert.pem -inkey key.pem -outform DER -out signature.der");
+                File.WriteAllText(Path.Combine(sync, "Signature"), Convert.ToBase64String(File.ReadAllBytes(Path.Combine(sync, "signature.der"))));
+
+                host.Start();
+                var folders = Directory.GetDirectories(Path.Combine(host.Dir, "plugins")).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal);
+                Assert.Equal(new[] { "echo", "sync", "updatePlugin" }, folders);
+                Assert.Equal("99.0", File.ReadAllText(Path.Combine(host.Dir, "plugins", "updatePlugin", "update.txt")));
+            }
+        }
     }
 
     public class CrPluginUtilsTests

@@ -187,6 +187,8 @@ namespace Security.Tests
             var file = Path.GetTempFileName();
             File.WriteAllText(file, Ok(_crypto.Sign(Args("content", Content, "contentType", "0", "attached", "false"))).Data);
             Assert.Equal("False", Ok(_crypto.IsAttachedSignature(Args("signature", file))).Data);
+            File.WriteAllText(file, Ok(_crypto.Sign(Args("content", Content, "contentType", "0", "attached", "true"))).Data);
+            Assert.Equal("True", Ok(_crypto.IsAttachedSignature(Args("signature", file))).Data);
         }
 
         [Fact]
@@ -309,6 +311,18 @@ namespace Security.Tests
             Assert.Equal(0, (int)Get("signdata?contentType=0&content=aGVsbG8%3D&sessionId=" + session)["Success"]);
             Raw("kill?systemId=web&sessionId=" + session);
             Assert.Equal(0, (int)Get("checkSession?sessionId=" + session)["Data"]["isAlive"]);
+        }
+
+        [Fact]
+        public void OperationsThatChangeTheTrayIconKeepBeingServed()
+        {
+            Raw("setDefaultCertificate?serial=1000");
+            var session = (string)Get("init?systemId=web&useDefault=true&verifyOnlyGost=false")["Data"]["sessionId"];
+            for (var i = 0; i < 20; i++)
+            {
+                var signature = Uri.EscapeDataString((string)Get("signdata?contentType=0&content=aGVsbG8%3D&sessionId=" + session)["Data"]);
+                Assert.Equal(0, (int)Get($"verifydata?contentType=0&content=aGVsbG8%3D&signature={signature}&sessionId={session}")["Success"]);
+            }
         }
     }
 }

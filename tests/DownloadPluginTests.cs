@@ -21,7 +21,7 @@ namespace Security.Tests
     /// </summary>
     public static class RegistryServers
     {
-        public static readonly string Root = Path.Combine(Path.GetTempPath(), "crypto-de-registry");
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "crypto-de-registry-" + Guid.NewGuid().ToString("N"));
         public static readonly string Published = Path.Combine(Root, "pub");
         public static readonly int Port = OnlineHost.FreePort(), SmtpPort = OnlineHost.FreePort();
         public static string Url => $"http://127.0.0.1:{Port}/";
@@ -135,6 +135,7 @@ namespace Security.Tests
         public void SignerWithoutTheDownloadServiceNameIsRefused()
         {
             var plugin = RegistryServers.Plugin.Value;
+            CryptoServerFixture.MakePki(Environment.GetEnvironmentVariable("HOME"));
             var crypto = new CrPluginAPI.Implementation.CryptoDelegate(typeof(DownloadPluginTests));
             var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadOnly);

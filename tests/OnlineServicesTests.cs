@@ -66,6 +66,7 @@ namespace Security.Tests
         public (string Dir, Process Client) Start(int port, string settings, Action<string> prepare = null)
         {
             var dir = Path.Combine(Dir, "client" + port);
+            _ = ClientHost.Tray.Value;
             foreach (var sub in new[] { "", "lib", "plugins/cryptoServer" })
                 foreach (var file in Directory.GetFiles(Path.Combine(OutTree.Root, sub)))
                     File.Copy(file, Path.Combine(Directory.CreateDirectory(Path.Combine(dir, sub)).FullName, Path.GetFileName(file)));

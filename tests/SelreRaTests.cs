@@ -163,8 +163,10 @@ public class SelreRaTests
         var verify = p.Verify(content, 0, Data(sign), 0, 3, false, false, "t", null, ".txt", false, false, false, false, null, null);
         Assert.Equal(0, (int)verify.JsonVerify["result"]["signatures"][0]["sign_info_status"]["verification_status"]);
         var counter = p.CounterSign(content, 0, Data(sign), 0, "1", false, false, 0, false, "t", null, ".txt", null, false, null);
-        var again = p.Verify(content, 0, Data(counter), 0, 3, false, false, "t", null, ".txt", false, false, false, false, null, null);
+        var again = p.Verify(content, 0, Data(counter), 0, 3, false, true, "t", null, ".txt", false, false, false, false, null, null);
         Assert.Single(again.JsonVerify["result"]["signatures"][0]["counter_signatures"]);
+        var form = Window("VerifyFormEx");
+        Assert.Equal("Подписей: 2, действительных: 2", On(form, () => { var text = All(form).First(c => c.Text.StartsWith("Подписей")).Text; form.Close(); return text; }));
     }
 
     [Fact]

@@ -16,7 +16,7 @@ namespace CrConsole
     internal class Program
     {
         private static readonly ILog Log = LogManager.GetLogger("CrConsoleLogger");
-        private const string CryptoDePath = @"Crypto+DE\Crypto+DE.exe";
+        private static readonly string CryptoDePath = Path.Combine("Crypto+DE", "Crypto+DE.exe");
         private const int TimeoutConnect = 1200000;
 
         private static void Main(string[] args)

@@ -29,7 +29,7 @@ namespace CryptoContextMenu {
         /// Relative to the common application data folder, where CheckRunCryptoDe looks for the
         /// app.
         /// </summary>
-        private const string CryptoDePath = @"Crypto+DE\Crypto+DE.exe";
+        private static readonly string CryptoDePath = Path.Combine("Crypto+DE", "Crypto+DE.exe");
         /// <summary>
         /// Sent as the Plugin of every request, together with the action name of the menu item.
         /// </summary>

@@ -63,7 +63,10 @@ crl() { # <ca> <crl file (DER)>
 }
 crl ds-ca ds-ca.crl
 cp ds-ca.pem ds-ca.crt
-certmgr -add -c -m Trust ds-ca.crt > /dev/null    # machine store: testpki's cert-sync --user empties the user's Trust
+# machine store (testpki's cert-sync --user empties the user's Trust); a CA of that name made in another HOME goes first
+certmgr -list -c -m Trust | awk '/Subject Name:/ { s = $0 } /Unique Hash:/ && s ~ /Test CA Download Service/ { print $3 }' |
+  while read -r hash; do certmgr -del -c -m Trust "$hash" > /dev/null; done
+certmgr -add -c -m Trust ds-ca.crt > /dev/null
 certmgr -add -crl CA ds-ca.crl > /dev/null
 certmgr -list -c My | awk '/Subject Name:/ { s = $0 } /Unique Hash:/ && s ~ /Crypto\+ Download Service/ { print $3 }' |
   while read -r hash; do certmgr -del -c My "$hash" > /dev/null; done

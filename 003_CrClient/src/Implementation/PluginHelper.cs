@@ -173,7 +173,7 @@ namespace CrClient.Implementation
         }
 
         /// <summary>
-        /// Unpacks a zip archive into plugins/&lt;lowercased name&gt;. Returns true even if some
+        /// Unpacks a zip archive into the plugin's folder under plugins/ (else plugins/&lt;lowercased name&gt;). Returns true even if some
         /// entries were skipped or failed; false only on a bad name, null data, or an archive-level
         /// error.
         /// </summary>
@@ -187,7 +187,11 @@ namespace CrClient.Implementation
 
                 // The plugin name comes from directory data, so the combined path is checked to
                 // stay under the plugins folder. A name like "..\\x" or a rooted path is rejected.
-                var extractPath = Path.Combine(appPath, PluginsDir, pluginName.ToLower());
+                // The plugin's existing folder whatever its case (one folder on Windows), else the lower-cased name.
+                var pluginsPath = Path.Combine(appPath, PluginsDir);
+                var extractPath = (Directory.Exists(pluginsPath) ? Directory.GetDirectories(pluginsPath) : new string[0])
+                    .FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), pluginName, StringComparison.OrdinalIgnoreCase))
+                    ?? Path.Combine(pluginsPath, pluginName.ToLower());
                 if (!IsInsideDirectory(Path.Combine(appPath, PluginsDir), extractPath))
                 {
                     Log.ErrorFormat("Недопустимое имя плагина {0}.", pluginName);

@@ -91,7 +91,26 @@ namespace CrClient.Implementation
 
         private static void HandleOnShowBaloonTip(string title, string message, ToolTipIcon icon, int timeOut)
         {
-            _clientForm.ShowBalloonTip(title, message, icon, timeOut);
+            OnFormThread(() => _clientForm.ShowBalloonTip(title, message, icon, timeOut));
+        }
+
+        /// <summary>
+        /// Plugins call from their worker threads: the tray icon is changed on the form's thread (where it is
+        /// drawn), and a failure there is logged, not passed to the operation that asked for it.
+        /// </summary>
+        private static void OnFormThread(Action action)
+        {
+            try
+            {
+                if (_clientForm.InvokeRequired)
+                    _clientForm.BeginInvoke(new Action(() => OnFormThread(action)));
+                else
+                    action();
+            }
+            catch (Exception e)
+            {
+                Log.Error(e);
+            }
         }
 
         /// <summary>
@@ -100,8 +119,11 @@ namespace CrClient.Implementation
         /// </summary>
         private static void HandleOnCleanIcon()
         {
-            _clientForm.GetNotifyIcon().Icon = Resources.green;
-            _clientForm.GetNotifyIcon().Text = "Crypto+ DE";
+            OnFormThread(() =>
+            {
+                _clientForm.GetNotifyIcon().Icon = Resources.green;
+                _clientForm.GetNotifyIcon().Text = "Crypto+ DE";
+            });
         }
 
         private static void HandleOnSetIcon(ActiveIcon activeIcon)
@@ -112,10 +134,13 @@ namespace CrClient.Implementation
                 return;
             }
 
-            _clientForm.GetNotifyIcon().Icon = activeIcon.Icon;
-            // NotifyIcon text longer than the platform limit of 63 characters throws
-            // ArgumentException.
-            _clientForm.GetNotifyIcon().Text = activeIcon.Text;
+            OnFormThread(() =>
+            {
+                _clientForm.GetNotifyIcon().Icon = activeIcon.Icon;
+                // NotifyIcon text longer than the platform limit of 63 characters throws
+                // ArgumentException.
+                _clientForm.GetNotifyIcon().Text = activeIcon.Text;
+            });
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Security.Cryptography.Pkcs;
 using System.Text;
 using CrPluginAPI.Implementation;
@@ -85,7 +86,8 @@ namespace SelreRa.Models
                 var count = 0;
                 var signatures = VerifyJson?["result"]?["signatures"] as JArray;
                 if (signatures == null) return 0;
-                foreach (var signature in signatures)
+                // As GetTotalSignCount: the signatures and their first level of countersignatures.
+                foreach (var signature in signatures.Concat(signatures.SelectMany(s => s["counter_signatures"] ?? new JArray())))
                     if (signature["signature_status"]?.ToObject<int>() == 0)
                         count++;
                 return count;

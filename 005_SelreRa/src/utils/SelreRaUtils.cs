@@ -221,10 +221,9 @@ namespace SelreRa.utils
 
             Log.Info("Получен только контент");
             Log.Info("Тип ЭП: " + (attached ? "присоединенная" : "отделенная"));
-            // A generator with no signers is used, so the container holds the content but no
-            // signatures, and attached only changes the log line. The generated container always
-            // embeds the content.
-            var res = new CmsSignedDataGenerator().Generate(new CmsProcessableByteArray(content));
+            // A generator with no signers is used, so the container holds no signatures; attached
+            // decides whether it embeds the content.
+            var res = new CmsSignedDataGenerator().Generate(new CmsProcessableByteArray(content), attached);
             return res;
         }
 
