@@ -320,7 +320,9 @@ namespace Security.Tests
             var session = (string)Get("init?systemId=web&useDefault=true&verifyOnlyGost=false")["Data"]["sessionId"];
             for (var i = 0; i < 20; i++)
             {
-                var signature = Uri.EscapeDataString((string)Get("signdata?contentType=0&content=aGVsbG8%3D&sessionId=" + session)["Data"]);
+                var signed = Get("signdata?contentType=0&content=aGVsbG8%3D&sessionId=" + session);
+                Assert.Equal(0, (int)signed["Success"]);
+                var signature = Uri.EscapeDataString((string)signed["Data"]);
                 Assert.Equal(0, (int)Get($"verifydata?contentType=0&content=aGVsbG8%3D&signature={signature}&sessionId={session}")["Success"]);
             }
         }

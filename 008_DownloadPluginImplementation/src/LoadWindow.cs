@@ -13,7 +13,9 @@ namespace DownloadPlugin.Implementation
     public class LoadWindow : Form
     {
         private readonly VisualDelegate _visualDelegate;
-        private readonly TextBox _log = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
+        // Без фокуса у журнала нет каретки: под Mono (X11) она одна на процесс, её прячет и показывает при отрисовке и главный
+        // поток клиента, а поток окна освобождает её при закрытии окна (SIGSEGV в XDrawLine)
+        private readonly TextBox _log = new TextBox { Multiline = true, ReadOnly = true, TabStop = false, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
         private readonly ProgressBar _progressBar = new ProgressBar { Dock = DockStyle.Bottom };
         private readonly List<Action> _pending = new List<Action>();
 

@@ -173,9 +173,9 @@ namespace CrClient.Implementation
         }
 
         /// <summary>
-        /// Unpacks a zip archive into the plugin's folder under plugins/ (else plugins/&lt;lowercased name&gt;). Returns true even if some
-        /// entries were skipped or failed; false only on a bad name, null data, or an archive-level
-        /// error.
+        /// Unpacks a zip archive into the plugin's folder under plugins/ (else plugins/&lt;lowercased
+        /// name&gt;). Returns true even if some entries were skipped or failed; false only on a bad
+        /// name, null data, or an archive-level error.
         /// </summary>
         public bool UpdatePluginFile(string pluginName, sbyte[] binaryData)
         {
