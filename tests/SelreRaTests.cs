@@ -31,7 +31,9 @@ public class SelreRaTests
     {
         var gen = new RsaKeyPairGenerator();
         gen.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
-        var keys = gen.GenerateKeyPair();
+        AsymmetricCipherKeyPair keys;
+        // Mono's store (certmgr -importKey) keeps no key whose private exponent is shorter than the modulus
+        do keys = gen.GenerateKeyPair(); while (((Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters)keys.Private).Exponent.BitLength <= 2040);
         var c = new X509V3CertificateGenerator();
         c.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks & 0x7FFFFFFF));
         c.SetSubjectDN(new X509Name("CN=" + cn));

@@ -51,9 +51,15 @@ ca_certificate = UTF8:Test CA software certificate
 [crl_ext]
 authorityKeyIdentifier = keyid
 CNF
+# An RSA key whose private exponent has the modulus' full length: Mono's store (certmgr -add -c -p) keeps no shorter one
+rsa_key() { # <file>
+  until openssl genpkey -algorithm RSA -pkeyopt rsa_keygen_bits:2048 -out "$1" 2>/dev/null && [ "$(openssl rsa -in "$1" -noout -text |
+    awk '/privateExponent/ { f = 1; next } /prime1/ { f = 0 } f' | tr -d ' :\n' | sed 's/^00//' | wc -c)" -eq 512 ]; do :; done
+}
 issue() { # name subject extension
   if [ ! -f "$1.pem" ]; then
-    openssl req -new -newkey rsa:2048 -nodes -keyout "$1.key" -out "$1.csr" -subj "$2" 2>/dev/null
+    rsa_key "$1.key"
+    openssl req -new -key "$1.key" -out "$1.csr" -subj "$2" 2>/dev/null
     openssl ca -batch -config ca.cnf -cert ca.crt -keyfile ca.key -extfile online.cnf -extensions "$3" -in "$1.csr" \
       -out "$1.pem" -startdate "$(date -u -d '-1 day' +%Y%m%d%H%M%SZ)" -notext 2>/dev/null
     openssl pkcs12 -export -in "$1.pem" -inkey "$1.key" -out "$1.pfx" -passout pass:test -name "$2" \

@@ -8,6 +8,11 @@ set -euo pipefail
 dir="${1:-$HOME/.crypto-de-testpki}"
 mkdir -p "$dir" && cd "$dir"
 
+# An RSA key whose private exponent has the modulus' full length: Mono's store (certmgr -add -c -p) keeps no shorter one
+rsa_key() { # <file>
+  until openssl genpkey -algorithm RSA -pkeyopt rsa_keygen_bits:2048 -out "$1" 2>/dev/null && [ "$(openssl rsa -in "$1" -noout -text |
+    awk '/privateExponent/ { f = 1; next } /prime1/ { f = 0 } f' | tr -d ' :\n' | sed 's/^00//' | wc -c)" -eq 512 ]; do :; done
+}
 if [ ! -f user.pfx ]; then
   cat > ca.cnf <<'CNF'
 [ca]
@@ -42,7 +47,8 @@ CNF
   : > index.txt; echo 1000 > serial; echo 01 > crlnumber
   openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 3650 -sha256 \
     -subj "/CN=Test CA CryptoDE/O=Test PKI/C=RU" -config ca.cnf -extensions ca_ext 2>/dev/null
-  openssl req -new -newkey rsa:2048 -nodes -keyout user.key -out user.csr \
+  rsa_key user.key
+  openssl req -new -key user.key -out user.csr \
     -subj "/CN=Test User CryptoDE/O=Test PKI/C=RU" 2>/dev/null
   openssl ca -batch -config ca.cnf -cert ca.crt -keyfile ca.key -extensions user_ext -in user.csr -out user.pem \
     -startdate "$(date -u -d '-1 day' +%Y%m%d%H%M%SZ)" -notext 2>/dev/null
