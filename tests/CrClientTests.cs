@@ -268,9 +268,6 @@ public class NAME : CrPlugin MEMBERS
 
     public class PluginUpdateTests
     {
-        private static void OpenSsl(string dir, string args) =>
-            Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false }).WaitForExit();
-
         [Fact]
         public void NewerPluginOfTheSyncPluginIsCheckedAndUnpackedIntoThePluginsOwnFolder()
         {
@@ -286,9 +283,9 @@ public class NAME : CrPlugin MEMBERS
                 using (var zip = new System.IO.Compression.ZipArchive(File.Create(Path.Combine(sync, "Plugin")), System.IO.Compression.ZipArchiveMode.Create))
                 using (var writer = new StreamWriter(zip.CreateEntry("update.txt").Open()))
                     writer.Write("99.0");
-                OpenSsl(sync, "req -x509 -newkey rsa:2048 -nodes -subj \"/CN=Crypto\\+ Update Service\" -keyout key.pem -out cert.pem -days 2");
-                OpenSsl(sync, "x509 -in cert.pem -outform DER -out ../../home/.config/.mono/certs/Trust/update.cer");
-                OpenSsl(sync, "cms -sign -binary -in Plugin -signer cert.pem -inkey key.pem -outform DER -out signature.der");
+                SelreRaTests.OpenSsl(sync, "req -x509 -newkey rsa:2048 -nodes -subj \"/CN=Crypto\\+ Update Service\" -keyout key.pem -out cert.pem -days 2");
+                SelreRaTests.OpenSsl(sync, "x509 -in cert.pem -outform DER -out ../../home/.config/.mono/certs/Trust/update.cer");
+                SelreRaTests.OpenSsl(sync, "cms -sign -binary -in Plugin -signer cert.pem -inkey key.pem -outform DER -out signature.der");
                 File.WriteAllText(Path.Combine(sync, "Signature"), Convert.ToBase64String(File.ReadAllBytes(Path.Combine(sync, "signature.der"))));
 
                 host.Start();

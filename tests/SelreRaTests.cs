@@ -131,7 +131,7 @@ public class SelreRaTests
             KeyUsage.GetInstance(ext.GetExtension(X509Extensions.KeyUsage).GetParsedValue()).IntValue);
     }
 
-    static string OpenSsl(string dir, string args)
+    internal static string OpenSsl(string dir, string args)
     {
         var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
         var output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();

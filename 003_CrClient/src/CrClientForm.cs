@@ -89,17 +89,11 @@ namespace CrClient
         }
 
         /// <summary>
-        /// Плагины вызывают из рабочих потоков, поэтому показ переносится в поток формы;
+        /// Вызывается в потоке формы (VisualLayer переносит туда вызовы плагинов);
         /// при timeOut 0 сообщение показывается 5 секунд
         /// </summary>
         public void ShowBalloonTip(string title, string message, ToolTipIcon icon, int timeOut)
         {
-            if (InvokeRequired)
-            {
-                BeginInvoke(new Action(() => ShowBalloonTip(title, message, icon, timeOut)));
-                return;
-            }
-
             _notifyIcon.ShowBalloonTip(timeOut > 0 ? timeOut : 5000, title, message, icon);
         }
     }
