@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
@@ -18,7 +19,8 @@ namespace CrClient.Balloon
         private void Hyperlink_OnRequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // Goes through the shell, so the link opens in its default handler.
-            Process.Start(e.Uri.OriginalString);
+            if (e.Uri.IsAbsoluteUri && (e.Uri.Scheme == Uri.UriSchemeHttp || e.Uri.Scheme == Uri.UriSchemeHttps || e.Uri.Scheme == Uri.UriSchemeMailto))
+                Process.Start(e.Uri.AbsoluteUri);
             // Stops any further navigation handling of this link.
             e.Handled = true;
         }
