@@ -262,8 +262,10 @@ namespace CrClient
                         // In that case personalCertificate stays null and the certificate is
                         // reinstalled from the resource.
                         if (keyCollection[0].PrivateKey!=null)
+                        {
                             Log.Info("Приватный ключ доступен.");
-                        personalCertificate = keyCollection[0];
+                            personalCertificate = keyCollection[0];
+                        }
                     }
                     catch (Exception ex)
                     {
