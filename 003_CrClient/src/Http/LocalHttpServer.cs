@@ -135,7 +135,7 @@ namespace CrClient.Http
 
         public void StartHttpListen()
         {
-            if (_httpListener == null)
+            if (_httpListener == null || !_httpListener.Server.IsBound)
             {
                 _httpListener = new TcpListener(IPAddress.Loopback, Port);
                 _httpListener.Start();
@@ -148,7 +148,7 @@ namespace CrClient.Http
 
         public void StartHttpsListen()
         {
-            if (_httpsListener == null)
+            if (_httpsListener == null || !_httpsListener.Server.IsBound)
             {
                 _httpsListener = new TcpListener(IPAddress.Loopback, Port + 1);
                 _httpsListener.Start();
