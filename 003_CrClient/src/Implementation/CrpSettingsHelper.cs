@@ -156,6 +156,10 @@ namespace CrClient.Implementation
                 Log.DebugFormat("Создается файл по пути : {0}", _resFName);
                 // File.Create truncates an existing file, so a forced recreate wipes any earlier
                 // content before WriteSettings fills it.
+                if (File.Exists(_resFName))
+                {
+                    File.SetAttributes(_resFName, File.GetAttributes(_resFName) & ~FileAttributes.Hidden);
+                }
                 using (FileStream fs = File.Create(_resFName))
                 {
                     File.SetAttributes(_resFName, FileAttributes.Hidden);
