@@ -77,7 +77,7 @@ namespace CrClient.Implementation
             bool returnedValue = false;
             try
             {
-                returnedValue = MoveFileEx(busyFile, newFileName, MoveFileFlags.MOVEFILE_DELAY_UNTIL_REBOOT);
+                returnedValue = MoveFileEx(busyFile, newFileName, MoveFileFlags.MOVEFILE_DELAY_UNTIL_REBOOT | MoveFileFlags.MOVEFILE_REPLACE_EXISTING);
             }
             catch (Exception exc)
             {
@@ -236,11 +236,18 @@ namespace CrClient.Implementation
 
                             // An extract failure is treated as a locked file: the current file is
                             // scheduled for a move at reboot and extraction is retried once. A
-                            // failure on that retry escapes to the outer catch and aborts the rest
-                            // of the archive. The entry is never counted in extracted either way.
+                            // failure on that retry is logged and the rest of the archive is still
+                            // processed. The entry is never counted in extracted either way.
                             if (MoveFile(dest))
                             {
-                                e.Extract(extractPath);
+                                try
+                                {
+                                    e.Extract(extractPath);
+                                }
+                                catch (Exception retryExc)
+                                {
+                                    Log.Error(retryExc.Message);
+                                }
                             }
                             else
                             {
@@ -289,13 +296,20 @@ namespace CrClient.Implementation
             {
                 var dllPath = Directory.GetFiles(dllDir, "PluginLoader.dll").First();
                 // Plugins are enumerated in a separate domain, and the loader reports back through
-                // the domain data slot "pluginList". This domain is never unloaded here.
+                // the domain data slot "pluginList". The domain is unloaded once that is done.
                 AppDomain secondaryAppDomain = AppDomain.CreateDomain("pluginLoader");
-                var loader = (PluginLoader.PluginLoader)secondaryAppDomain.CreateInstanceFromAndUnwrap(dllPath, typeof(PluginLoader.PluginLoader).ToString());
-                Log.Debug("Загрузка существующих плагинов в домен приложения...");
-                secondaryAppDomain.DoCallBack(loader.LoadCurrentPlugins);
-                Log.Debug("Загрузка существующих плагинов в домен приложения успешно завершена.");
-                pluginsVersions = (Dictionary<string, string>)secondaryAppDomain.GetData("pluginList");
+                try
+                {
+                    var loader = (PluginLoader.PluginLoader)secondaryAppDomain.CreateInstanceFromAndUnwrap(dllPath, typeof(PluginLoader.PluginLoader).ToString());
+                    Log.Debug("Загрузка существующих плагинов в домен приложения...");
+                    secondaryAppDomain.DoCallBack(loader.LoadCurrentPlugins);
+                    Log.Debug("Загрузка существующих плагинов в домен приложения успешно завершена.");
+                    pluginsVersions = (Dictionary<string, string>)secondaryAppDomain.GetData("pluginList");
+                }
+                finally
+                {
+                    AppDomain.Unload(secondaryAppDomain);
+                }
             }
             catch (Exception ex)
             {
