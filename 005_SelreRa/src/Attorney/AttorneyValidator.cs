@@ -223,11 +223,14 @@ namespace SelreRa.Attorney
                 string[] pair = part.Split(new []{'='});
                 if (pair.Length == 2)
                 {
-                    // Dictionary.Add throws on a repeated key, so a subject holding the same
-                    // attribute twice (case-insensitively, after ToUpper and Trim) makes the
-                    // request build fail; inside ValidateAttorney that ends as Invalid. Parts with
+                    // A subject holding the same attribute twice (case-insensitively, after
+                    // ToUpper and Trim) keeps the first value of that attribute. Parts with
                     // no '=' or with more than one '=' are skipped.
-                    parts.Add(pair[0].ToUpper().Trim(), pair[1].Trim());
+                    string key = pair[0].ToUpper().Trim();
+                    if (!parts.ContainsKey(key))
+                    {
+                        parts.Add(key, pair[1].Trim());
+                    }
                 }
             }
 
