@@ -244,6 +244,7 @@ namespace SelreRa
 			{
 				Log.ErrorFormat("Ошибка при сохранении файла {0}.", fileName);
 				Log.Error(ex);
+				return false;
 			}
 			return true;
 		}
@@ -268,6 +269,7 @@ namespace SelreRa
 			{
 				Log.ErrorFormat("Ошибка при сохранении файла {0}.", fileName);
 				Log.Error(ex);
+				return false;
 			}
 			return true;
 		}
@@ -288,6 +290,7 @@ namespace SelreRa
 			{
 				Log.ErrorFormat("Ошибка при сохранении файла {0}.", fileName);
 				Log.Error(ex);
+				return false;
 			}
 			return true;
 		}
@@ -307,6 +310,7 @@ namespace SelreRa
 					{
 						Log.ErrorFormat("Ошибка при сохранении файла {0}.", fileName);
 						Log.Error(ex);
+						return false;
 					}
 					return true;
 				}
@@ -319,6 +323,7 @@ namespace SelreRa
 			{
 				Log.ErrorFormat("Ошибка при сохранении файла {0}.", fileName);
 				Log.Error(ex);
+				return false;
 			}
 			return true;
 		}
