@@ -1436,7 +1436,7 @@ namespace SelreRa.CryptoApiProvider {
 				var bRawData = model.DecryptedData;
 				byte[] bSign = null;
 				if (!string.IsNullOrWhiteSpace(signature)) {
-					bSign = ContentManager.LoadData(signature, signatureType, out res, Cookies, true);
+					bSign = ContentManager.LoadData(signature, signatureType, out var _, Cookies, true);
 				}
 				else {
 					var findedFileName = ContentManager.GetSignFileName(SignExts, content, contentType, signature, signatureType, searchFile, true, ref bSign, bRawData);
