@@ -425,8 +425,8 @@ namespace SelreRa.CryptoApiProvider
                     Log.Debug(sb.ToString());
                 }
 
-                // Only the algorithm and key usage are checked here, not the private key period.
-                var certResult = CheckValidAlgCertificate();
+                // Algorithm, key usage and the private key period are checked here.
+                var certResult = CheckBeforeSign();
                 if (certResult != null)
                 {
                     return certResult;
@@ -573,7 +573,7 @@ namespace SelreRa.CryptoApiProvider
                     return certResult;
                 }
 
-                // Unlike single countersign, the private key period is checked here as well.
+                // As in single countersign, the private key period is checked here as well.
                 if (_hasActualPrivateKey.ResultType != ResultType.Success)
                 {
                     Log.Error(_hasActualPrivateKey.Message);
