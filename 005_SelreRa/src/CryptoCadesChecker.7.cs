@@ -134,7 +134,7 @@ namespace SelreRa
         }
         private bool UnsignedAttrExist(SignerInformation info, DerObjectIdentifier oid)
         {
-            return info.UnsignedAttributes[oid] != null;
+            return info.UnsignedAttributes != null && info.UnsignedAttributes[oid] != null;
         }
     }
 }
