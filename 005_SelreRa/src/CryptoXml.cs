@@ -210,7 +210,8 @@ namespace SelreRa
                         existValidSign = false;
                     }
                     res.result.signatures.Add(jsonResult);
-                    certificate2Collection.Add(cert);
+                    if (cert != null)
+                        certificate2Collection.Add(cert);
                 }
             }
             res.result.signatures_number = signaturesNumber;
