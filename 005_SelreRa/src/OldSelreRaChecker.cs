@@ -96,12 +96,16 @@ namespace SelreRa
         }
         /// <summary>
         /// Signatures are checked and listed from all signers, or from GOST signers only when
-        /// verifyOnlyGost is set; json must already hold a result object, as GetJsonVerifyResult
-        /// builds.
+        /// verifyOnlyGost is set; when json holds no result object, as from GetJsonVerifyResult,
+        /// a new one replaces its result.
         /// </summary>
         public JObject FullCheckSignature(SignerInfoCollection sInfos, int resultFormat, dynamic json, bool getCerts, SignedCms signedCms, bool verifyOnlyGost)
         {
             
+            if (!(json.result is JObject))
+            {
+                json.result = new JObject();
+            }
             json.result.signatures = new JArray();
             json.certificates = new JArray();
             
