@@ -338,6 +338,8 @@ namespace SelreRa.Securty
                 return true;
             }
 
+            public static bool CryptDestroyHash(IntPtr hHash) => Objects.TryRemove(hHash, out _);
+
             /// <summary>ALG_ID to OID: a kept ANSI string, or zero for an unknown id.</summary>
             public static IntPtr CertAlgIdToOID(uint dwAlgId)
             {

@@ -301,9 +301,9 @@ namespace SelreRa.Securty
                 return null;
             }
 
+            IntPtr hHash = IntPtr.Zero;
             try
             {
-                IntPtr hHash;
                 if (!CAPIUnsafe.CryptCreateHash(hCryptProv, algId, IntPtr.Zero, 0, out hHash))
                 {
                     return null;
@@ -335,6 +335,13 @@ namespace SelreRa.Securty
             {
                 Log.Error(ex);
                 errMsg = ex.Message;
+            }
+            finally
+            {
+                if (hHash != IntPtr.Zero)
+                {
+                    CAPIUnsafe.CryptDestroyHash(hHash);
+                }
             }
             return null;
         }
