@@ -104,10 +104,10 @@ namespace SelreRa
                             oResp.cert_id.issuer_name_hash = SelreRaUtils.ByteArrayToString(singleObject.CertId.IssuerNameHash.GetOctets());
                             oResp.cert_id.serial_number = SerialToHexString(singleObject.CertId.SerialNumber.Value);
                             
-                            // A null status in BouncyCastle's CertStatus marks the "good" choice,
+                            // Tag 0 in BouncyCastle's CertStatus marks the "good" choice,
                             // which carries no body, so it is shown as "OK"; revoked and unknown
                             // statuses fall through to the ASN.1 text of their body.
-                            oResp.cert_id.status = singleObject.CertStatus.Status == null ? "OK" : singleObject.CertStatus.Status.ToString();
+                            oResp.cert_id.status = singleObject.CertStatus.TagNo == 0 ? "OK" : singleObject.CertStatus.Status.ToString();
 
                             // NextUpdate is optional in a status response, so next_update is
                             // omitted when the responder gives none.
