@@ -27,6 +27,8 @@ namespace SelreRa
                         c.Insert(0, temp.Replace("\\", ""));
                     }
                 }
+                else if (c.Count == 0)
+                    c.Insert(0, k.Replace("\\", ""));
                 else
                     c[0] = c[0]+k.Replace("\\", "");
             }
