@@ -52,12 +52,12 @@ namespace SelreRa
 
                         dynamic crs = new JObject();
                         crs.crl = new JObject();
-                        crs.crl.crl_number = crl.CrlIdentifier.CrlNumber != null ?
+                        crs.crl.crl_number = crl.CrlIdentifier?.CrlNumber != null ?
                             SelreRaElemToString.SerialToHexString(crl.CrlIdentifier.CrlNumber) : null;
-                        crs.crl.crl_issuer = crl.CrlIdentifier.CrlIssuer?.ToString(); // An object can be null! https://stackoverflow.com/questions/14366856/understanding-object-null-when-using-the-is-operator
+                        crs.crl.crl_issuer = crl.CrlIdentifier?.CrlIssuer?.ToString(); // An object can be null! https://stackoverflow.com/questions/14366856/understanding-object-null-when-using-the-is-operator
                         // The issued time is converted to the local time zone of the machine that
                         // runs this, so the same data can print differently on different hosts.
-                        crs.crl.crl_issued_time = crl.CrlIdentifier.CrlIssuedTime.ToLocalTime().ToString(Constants.CrDateTimeF);
+                        crs.crl.crl_issued_time = crl.CrlIdentifier?.CrlIssuedTime.ToLocalTime().ToString(Constants.CrDateTimeF);
 
                         crs.crl_hash = new JObject();
                         // The hash algorithm is given by its friendly name from SelreRaOids,
@@ -127,10 +127,9 @@ namespace SelreRa
                 // other than CRLs or OCSP responses but simply ignore values that they do not recognize.
                 if (revRef.GetCrlOcspRefs()[i].OtherRev != null)
                     {
-                    // OtherRev is added as the raw object rather than converted to a JObject, so
-                    // this array can mix plain JObjects with whatever JSON the serializer makes of
-                    // it.
-                    temp.crl_ocsp_refs.Add(revRef.GetCrlOcspRefs()[i].OtherRev);
+                    // OtherRev is added as its ASN.1 text form rather than converted to a JObject, so
+                    // this array can mix plain JObjects with strings.
+                    temp.crl_ocsp_refs.Add(revRef.GetCrlOcspRefs()[i].OtherRev.ToAsn1Object().ToString());
                     }
                 #endregion
                 }
