@@ -77,7 +77,7 @@ namespace SelreRa
             // The issuer plus serial search covers signers that are identified only by
             // IssuerAndSerialNumber, where SignerID.Certificate is null.
             var signedData = Org.BouncyCastle.Asn1.Pkcs.SignedData.GetInstance(signedCms.ContentInfo.Content);
-            foreach (var bcCert in signedData.Certificates)
+            foreach (var bcCert in signedData.Certificates ?? new DerSet())
             {
                 var certificate = new Org.BouncyCastle.X509.X509Certificate(X509CertificateStructure.GetInstance(bcCert));
                 if (certificate.IssuerDN.Equivalent(info.SignerID.Issuer) &&
