@@ -318,6 +318,7 @@ namespace SelreRa.ViewModel
                 // Any model that is not a VerifyModel, including null, clears every displayed
                 // value.
                 _model = value as Models.VerifyModel;
+                ProtocolPath = null;
                 if (_model == null)
                 {
                     ClearModel();
