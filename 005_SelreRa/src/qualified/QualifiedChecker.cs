@@ -225,15 +225,14 @@ namespace SelreRa.qualified
 				}
 
 			}
-			// When both fields are valid, INNLE is evaluated second, so its status wins. Ten
-			// digits never start with "00" unless they really do, so INNLE is usually Individual
-			// by IsLegalEntityInn's rule.
+			// When both fields are valid, INNLE is evaluated second, so its status wins. A valid
+			// INNLE always means a legal entity.
 			if (!string.IsNullOrWhiteSpace(valueLe))
 			{
 				result = CheckAvailable(valueLe, 10,-1);
 				if (result == CheckSumReturn.Ok)
 				{
-					legalStatus = IsLegalEntityInn(valueLe);
+					legalStatus = LegalStatus.Legal;
 				}
 				else
 				{
