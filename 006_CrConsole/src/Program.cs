@@ -153,6 +153,7 @@ cryptoplusde verifyhash -algorithm 1.2.643.2.2.9 -file text.txt -hash 9E7558DB6E
 
                 IFormatter streamFormatter = new BinaryFormatter();
                 streamFormatter.Serialize(clientStream, req);
+                streamFormatter.Binder = new ResponseBinder();
 
                 var res = (CrNamedPipeResponse) streamFormatter.Deserialize(clientStream);
                 if (res.Success == 0)
@@ -191,6 +192,20 @@ cryptoplusde verifyhash -algorithm 1.2.643.2.2.9 -file text.txt -hash 9E7558DB6E
                 default:
                     Console.WriteLine(response.Message);
                     break;
+            }
+        }
+
+        private sealed class ResponseBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var allowedAssembly = typeof(CrNamedPipeResponse).Assembly;
+                Type type = null;
+                if (new System.Reflection.AssemblyName(assemblyName).Name == allowedAssembly.GetName().Name)
+                    type = allowedAssembly.GetType(typeName);
+                if (type == null)
+                    throw new SerializationException("Недопустимый тип в ответе: " + typeName);
+                return type;
             }
         }
     }
