@@ -152,10 +152,10 @@ namespace CryptoServer.Implementation {
                 if (hashCalcs.Count == 0) {
                     Log.Error($"Файл не содержит строк, пригодных для проверки хэшей.");
                     _errors.Add(f.Key, errors);
-                    return false;
+                    continue;
                 }
 
-                HashCalcs.Add(f.Key, hashCalcs);
+                HashCalcs[f.Key] = hashCalcs;
 
                 // True only when every line had an existing file and an empty hash. A single
                 // malformed or missing line keeps this false.
@@ -202,7 +202,10 @@ namespace CryptoServer.Implementation {
                     }
                 }
 
-                var hashCalcs = HashCalcs[file.Key];
+                List<HashCalc> hashCalcs;
+                if (!HashCalcs.TryGetValue(file.Key, out hashCalcs)) {
+                    continue;
+                }
                 var sb = new StringBuilder();
                 for (var i = 0; i < hashCalcs.Count; i++) {
                     var data = hashCalcs[i];
