@@ -178,15 +178,15 @@ namespace DownloadPlugin.Implementation
                             .Cast<XmlNode>()
                             .Where(element =>
                             {
-                                // When the list is present, only authorities whose registry number
-                                // is in it are counted. An authority without a registry number is
-                                // never counted then.
+                                // When the list is present, authorities whose registry number is
+                                // in it are skipped. An authority without a registry number is
+                                // always counted.
                                 if (_registryManager.IgnoredList == null)
                                 {
                                     return true;
                                 }
                                 var caRegistryNumber = element.SelectSingleNode("РеестровыйНомер");
-                                return caRegistryNumber != null && _registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
+                                return caRegistryNumber == null || !_registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
                             })
                              .Sum(item => item.SelectNodes(descendantCertData).Count);
                 const string descendantCrlAdresses = "descendant::АдресаСписковОтзыва";
@@ -201,7 +201,7 @@ namespace DownloadPlugin.Implementation
                                  return true;
                              }
                              var caRegistryNumber = element.SelectSingleNode("РеестровыйНомер");
-                             return caRegistryNumber != null && _registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
+                             return caRegistryNumber == null || !_registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
                          })
                          .Sum(item => item.SelectNodes(descendantCrlAdresses).Count);
                     _registryManager.AllCaCount =
@@ -215,7 +215,7 @@ namespace DownloadPlugin.Implementation
                                 return true;
                             }
                             var caRegistryNumber = element.SelectSingleNode("РеестровыйНомер");
-                            return caRegistryNumber != null && _registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
+                            return caRegistryNumber == null || !_registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
                         }).Count();
             }
             catch (Exception ex)
