@@ -22,7 +22,7 @@ public partial class RegistryBuilder : IRegistryBuilder
             _registryManager.IgnoredList.Count > 0)
         {
             var registryNumber = caNode.SelectSingleNode("РеестровыйНомер");
-            if (registryNumber != null && !_registryManager.IgnoredList.Contains(registryNumber.InnerText))
+            if (registryNumber != null && _registryManager.IgnoredList.Contains(registryNumber.InnerText))
             {
                 OnProgressAppend();
                 return;
