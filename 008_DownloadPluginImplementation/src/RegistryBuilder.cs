@@ -64,7 +64,7 @@ namespace DownloadPlugin.Implementation
                 var result = _cryptoDelegate.GetCrlData(parameters);
                 var msg = "Отсутствуют данные о загруженном crl";
                 
-                if (result != null && result.Data != null)
+                if (result != null && (result.Data != null || result.Success == -1))
                 {
                     // A Success of -1 marks a failed reply, and its Message is passed back to the
                     // caller.
