@@ -385,8 +385,9 @@ namespace DownloadPlugin.Implementation
             if (regXml != null)
             {
                 Log.DebugFormat("Получена XML для {0} : {1}", "Registry.2.0.xml", regXml.InnerXml);
-                shouldCopy = SaveRegistryXml(regXml, "Registry.2.0.xml");
-                if (!shouldCopy)
+                var saved = SaveRegistryXml(regXml, "Registry.2.0.xml");
+                shouldCopy = shouldCopy && saved;
+                if (!saved)
                 {
                     string msg = string.Format("Не удалось создать файл {0}", "Registry.2.0.xml");
                     Log.Error(msg);
