@@ -126,6 +126,7 @@ namespace CryptoContextMenu {
                 var threat = new Thread(() => SendToCryptoDe(req));
                 threat.Start();
             } catch (Exception ex) {
+                MessageBox.Show(ex.Message, "Crypto+DE - Ошибка");
             }
         }
 
