@@ -204,7 +204,14 @@ namespace UpdatePlugin.Implementation
 
             foreach (XmlNode caNode in certificationNodes)
             {
-                ProcessingCa(caNode, caStore,rootStore, isOnlyCrlUpdate );
+                try
+                {
+                    ProcessingCa(caNode, caStore,rootStore, isOnlyCrlUpdate );
+                }
+                catch (Exception e)
+                {
+                    Log.Error("Ошибка при обработке записи УЦ.", e);
+                }
                 
                 // Each CA can create many certificate objects and native handles; forcing
                 // collection and finalizers after each one releases them before the next CA.
@@ -234,7 +241,14 @@ namespace UpdatePlugin.Implementation
             Log.Info("Выполняется обработка дополнительных сертификатов и CRL.");
             // The custom registry is processed after the main registry has been installed, using
             // the same open stores and counters.
-            ProcessingCustomRegistry(document, caStore, rootStore, isOnlyCrlUpdate);
+            try
+            {
+                ProcessingCustomRegistry(document, caStore, rootStore, isOnlyCrlUpdate);
+            }
+            catch (Exception e)
+            {
+                Log.Error("Ошибка при обработке дополнительных сертификатов и CRL.", e);
+            }
 
             caStore.Close();
             rootStore.Close();
@@ -910,7 +924,7 @@ namespace UpdatePlugin.Implementation
                 unManagedHandler.CbData = (uint)rawData.Length;
 
                 // Only the blob structure is copied into this buffer, not the name bytes.
-                IntPtr memory = Marshal.AllocHGlobal(rawData.Length);
+                IntPtr memory = Marshal.AllocHGlobal(Marshal.SizeOf(unManagedHandler));
                 Marshal.StructureToPtr(unManagedHandler, memory, false);
 
                 string subjectName;
