@@ -399,9 +399,12 @@ namespace SyncPlugin.Implimentation
                             Log.DebugFormat("Результат: {0}", ldapEntry);
 
                             // Enabled stays at its default when the user has no entry for this
-                            // plugin. A missing "Enabled" attribute throws NullReferenceException,
-                            // which is not caught by the LdapException handler.
-                            plg.Enabled = Convert.ToBoolean(ldapEntry.getAttribute("Enabled").StringValue);
+                            // plugin or the entry has no "Enabled" attribute.
+                            var enabledAttr = ldapEntry.getAttribute("Enabled");
+                            if (enabledAttr != null)
+                            {
+                                plg.Enabled = Convert.ToBoolean(enabledAttr.StringValue);
+                            }
                         }
                         catch (LdapException e)
                         {
@@ -429,6 +432,12 @@ namespace SyncPlugin.Implimentation
                 if (allSettingsDictionary == null)
                     return false;
 
+                if (_userEntry == null)
+                {
+                    Log.Error("Пользователь не найден в LDAP, отправка настроек невозможна.");
+                    return false;
+                }
+
                 var computerFilter = $"cid={EscapeFilterValue(Сid)}";
 
                 LdapSearchResults searchResults;
@@ -455,9 +464,8 @@ namespace SyncPlugin.Implimentation
                         throw new LdapLocalException("Соединение с LDAP отсутствует.", LdapException.CONNECT_ERROR);
                     }
                     // _userEntry is static and set only by a successful lookup in
-                    // UpdateLdapConnection. Before that it is null, and this line throws
-                    // NullReferenceException, which the LdapException handler below does not
-                    // catch.
+                    // UpdateLdapConnection. Before that it is null, and the method returns false
+                    // above.
                     searchResults = _ldapConnection.Search(cmp.DN, LdapConnection.SCOPE_ONE, "(cn=" + EscapeFilterValue(_userEntry.getAttribute("cn").StringValue) + ")", null, false);
                 }
                 // Short-circuit: CreatePluginContainer runs only when no container with the user's
@@ -1771,8 +1779,8 @@ namespace SyncPlugin.Implimentation
             while (searchResults.hasMore())
             {
                 // crlBody is stored as Base64 text and decoded to raw bytes. An entry without
-                // crlBody throws here, because getAttribute returns null.
-                var crlBody = searchResults.next().getAttribute(CrlBody).StringValue;
+                // crlBody is skipped, because getAttribute returns null.
+                var crlBody = searchResults.next().getAttribute(CrlBody)?.StringValue;
                 if (crlBody != null)
                 {
                     body.Add(Convert.FromBase64String(crlBody));
