@@ -128,7 +128,7 @@ namespace SyncPlugin
 				if (_updater == null && _ldapInteraction != null && _deInteraction != null)
 				{
 					_updater = _kernel.Get<IUpdater>(new ConstructorArgument("ILdapInteraction", _ldapInteraction),
-						new ConstructorArgument("IDeInteraction", _meInteraction));
+						new ConstructorArgument("IDeInteraction", _deInteraction));
 				}
 			}
 			catch (Exception e)
@@ -757,9 +757,9 @@ namespace SyncPlugin
 
 			Log.DebugFormat("URL для создания запроса на сертификат: {0}", getUrl);
 
-			// The blank check runs after the parameters are appended, so it only catches a null
-			// URL when encoding failed before anything was added.
-			if (string.IsNullOrWhiteSpace(getUrl))
+			// The check runs after the parameters are appended, so a URL that is only the appended
+			// query string also counts as not configured.
+			if (string.IsNullOrWhiteSpace(getUrl) || getUrl.StartsWith("?"))
 			{
 				MessageBox.Show(@"URL для формирования запроса на сертификат не задан!", AppName + @" - " + Title, MessageBoxButtons.OK,
 					MessageBoxIcon.Hand);
@@ -799,6 +799,11 @@ namespace SyncPlugin
 			if (String.IsNullOrWhiteSpace(Settings.Default.uid))
 			{
 				return "Не задан uid пользователя";
+			}
+
+			if (_deInteraction == null)
+			{
+				return "Объект для взаимодействия с клиентом не был создан.";
 			}
 
 			// This re-registers with the directory on every call instead of trusting a cached
