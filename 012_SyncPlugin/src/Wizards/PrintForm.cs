@@ -55,7 +55,7 @@ namespace SyncPlugin.Wizards
             }
 
             // The document is written out while the template stream is still open.
-            using (var fs = new FileStream(_templatePath, FileMode.Open))
+            using (var fs = new FileStream(_templatePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var doc = new XWPFDocument(fs);
                 var replacements = Utils.GetReplacements(_customAttributes, DateTimeFormat);
