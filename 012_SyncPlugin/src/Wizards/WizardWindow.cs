@@ -31,9 +31,17 @@ namespace SyncPlugin.Wizards
         public IWizardPage CurrentPage { get; private set; }
         public List<IWizardPage> ChainPages { get; private set; }
 
+        private readonly List<IWizardPage> _savedPages = new List<IWizardPage>();
+
         private void NotifyWizardCompleted()
         {
             WizardCompleted?.Invoke();
+        }
+
+        private void SaveCurrentPage()
+        {
+            CurrentPage.SavePage();
+            if (!_savedPages.Contains(CurrentPage)) _savedPages.Add(CurrentPage);
         }
 
         /// <summary>
@@ -107,14 +115,14 @@ namespace SyncPlugin.Wizards
         private void btnPrevious_Click(object sender, EventArgs e)
         {
             // Going back saves without validating, so partly entered data is kept.
-            CurrentPage.SavePage();
+            SaveCurrentPage();
             MoveToPreviousPage();
         }
 
         private void btnNext_Click(object sender, EventArgs e)
         {
             if (!CheckPageIsValid()) return;
-            CurrentPage.SavePage();
+            SaveCurrentPage();
             MoveToNextPage(CurrentPage.GetNextPage());
         }
 
@@ -129,8 +137,8 @@ namespace SyncPlugin.Wizards
         private void btnCancel_Click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.Cancel;
-            // Only pages in the history get Cancel. The current page is not in ChainPages.
-            foreach (var page in ChainPages)
+            // Pages in the history and every page saved so far get Cancel.
+            foreach (var page in ChainPages.Union(_savedPages))
             {
                 page.Cancel();
             }
