@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 
 namespace CrPluginAPI
@@ -31,6 +32,16 @@ namespace CrPluginAPI
                     DirectoryCopy(subDir.FullName, Path.Combine(destDirName, subDir.Name), true, false);
             if (deleteSource)
                 dir.Delete(true);
+        }
+
+        /// <summary>
+        /// Переносит настройки предыдущей версии, пока эта версия не сохранила свои (их секция в user.config)
+        /// </summary>
+        public static void UpgradeSettings(ApplicationSettingsBase settings)
+        {
+            if (ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal)
+                    .GetSectionGroup("userSettings")?.Sections[settings.GetType().FullName] == null)
+                settings.Upgrade();
         }
     }
 

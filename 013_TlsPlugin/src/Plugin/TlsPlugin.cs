@@ -45,7 +45,7 @@ namespace TlsPlugin.Plugin
 
 			try
 			{
-				Settings.Default.Upgrade();
+				CrUtils.UpgradeSettings(Settings.Default);
 				Version = Assembly.GetAssembly(GetType()).GetName().Version.ToString();
 				Settings.Default.Save();
 			}
@@ -104,7 +104,7 @@ namespace TlsPlugin.Plugin
 		/// </summary>
 		protected override void Initialize()
 		{
-			Settings.Default.Upgrade();
+			CrUtils.UpgradeSettings(Settings.Default);
             Log.Debug("Инициализация TLS-плагина");
 
             Title = @"TLS-плагин";
