@@ -147,7 +147,7 @@ namespace CryptoServer {
         /// Инициализация плагина при загрузке приложения
         /// </summary>
         protected override void Initialize() {
-            Properties.Settings.Default.Upgrade();
+            CrUtils.UpgradeSettings(Properties.Settings.Default);
             try {
                 Version = Assembly.GetAssembly(GetType()).GetName().Version.ToString();
                 Properties.Settings.Default.Save();

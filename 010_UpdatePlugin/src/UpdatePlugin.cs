@@ -62,7 +62,7 @@ namespace UpdatePlugin
             Log.Debug("Синхронизация настроек");
             try
             {
-                Properties.Settings.Default.Upgrade();
+                CrUtils.UpgradeSettings(Properties.Settings.Default);
                 Version = Assembly.GetAssembly(GetType()).GetName().Version.ToString();
                 Properties.Settings.Default.Save();
             }
@@ -148,7 +148,7 @@ namespace UpdatePlugin
         /// <returns></returns>
         protected override void Initialize()
         {
-            Properties.Settings.Default.Upgrade();
+            CrUtils.UpgradeSettings(Properties.Settings.Default);
             Log.Debug("Инициализация плагина обновления сертификатов");
             Title = "Обновление сертификатов, CRL";
             SetLevel(Properties.Settings.Default.logLevel);

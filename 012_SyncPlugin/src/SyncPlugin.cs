@@ -55,9 +55,9 @@ namespace SyncPlugin
 			try
 			{
 				// Upgrade runs before any setting is read, so values saved by an earlier assembly
-				// version are carried over. If any of these steps throws, Version stays unset and
-				// the constructor returns early.
-				Settings.Default.Upgrade();
+				// version are carried over until this version has saved its own. If any of these
+				// steps throws, Version stays unset and the constructor returns early.
+				CrUtils.UpgradeSettings(Settings.Default);
 				Settings.Default.enabled = IsEnabled();
 				Version = Assembly.GetAssembly(GetType()).GetName().Version.ToString();
 				Settings.Default.Save();
