@@ -146,6 +146,24 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void FilesAreDecryptedAndVerifiedOnDiskAndAFailedSaveIsAnError()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var recipient = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(CryptoServerFixture.Pki, "user.cer")));
+            File.WriteAllText(Path.Combine(dir, "doc.txt.enc"), Ok(_crypto.Encrypt(Args("content", Content, "contentType", "0", "certificates", recipient))).Data);
+            var signature = Ok(_crypto.Sign(Args("content", Content, "contentType", "0"))).Data;
+            var report = JObject.Parse(Ok(_crypto.DecryptVerify(Args("content", CryptoServerFixture.B64(Path.Combine(dir, "doc.txt.enc")), "contentType", "2",
+                "signature", signature, "saveOnDisk", "true", "resultFormat", "15"))).Data);
+            Assert.Equal(0, (int)report["result"]["signatures"][0]["signature_status"]);
+            Assert.Equal("signed text", File.ReadAllText(Path.Combine(dir, "doc.txt")));
+
+            Directory.CreateDirectory(Path.Combine(dir, "doc.txt.enc.enc"));
+            var res = _crypto.Encrypt(Args("content", CryptoServerFixture.B64(Path.Combine(dir, "doc.txt.enc")), "contentType", "2",
+                "saveOnDisk", "true", "certificates", recipient));
+            Assert.Equal(-1, res.Success);
+        }
+
+        [Fact]
         public void HashIsCreatedAndChecked()
         {
             var hash = Ok(_crypto.CalcHash(Args("content", Content, "contentType", "0", "hashAlgorithm", "1.2.643.7.1.1.2.2"))).Data;

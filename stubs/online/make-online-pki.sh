@@ -2,7 +2,7 @@
 # Test PKI for the online-services stand-in (stubs/online): in the folder of stubs/testpki/make-test-pki.sh, its CA
 # issues the time-stamp authority's certificate (tsa.pem/tsa.key, critical EKU timeStamping), the OCSP responder's
 # (responder.pem/responder.key, EKU OCSPSigning not critical: Mono's chain rejects a critical EKU; ocsp-nocheck) and two user certificates
-# whose AIA names the OCSP stand-in at http://127.0.0.1:<port>/ocsp: "Test OCSP User CryptoDE" (ocsp.pfx) and
+# whose AIA names the OCSP stand-in at http://127.0.0.1:<port>/ocsp: "Test OCSP User CryptoDE" (ocsp.pfx, two OU in its name) and
 # "Test Revoked User CryptoDE" (revoked.pfx, then revoked in the CA's database that the responder reads). Both go with
 # their keys into the current user's My store (password "test"). For the qualified-signature check (005 qualified/QualifiedChecker):
 # "Test Qualified CA CryptoDE" (qca.crt, INN in its name, issued by the test CA; into the CA store with its CRL) and its GOST R 34.10-2012
@@ -68,7 +68,7 @@ issue() { # name subject extension
 }
 issue tsa "/CN=Test TSA CryptoDE/O=Test PKI/C=RU" tsa_ext
 issue responder "/CN=Test OCSP Responder CryptoDE/O=Test PKI/C=RU" responder_ext
-issue ocsp "/CN=Test OCSP User CryptoDE/O=Test PKI/C=RU" ocsp_user_ext
+issue ocsp "/CN=Test OCSP User CryptoDE/OU=Signing/OU=Sales/O=Test PKI/C=RU" ocsp_user_ext
 issue revoked "/CN=Test Revoked User CryptoDE/O=Test PKI/C=RU" ocsp_user_ext
 grep -q "^R.*CN=Test Revoked User" index.txt || openssl ca -config ca.cnf -cert ca.crt -keyfile ca.key -revoke revoked.pem 2>/dev/null
 for name in ocsp revoked; do certmgr -add -c -p test My $name.pfx > /dev/null; done

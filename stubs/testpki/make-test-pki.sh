@@ -31,6 +31,7 @@ copy_extensions = none
 unique_subject = no
 [any]
 commonName = supplied
+organizationalUnitName = optional
 [ca_ext]
 basicConstraints = critical, CA:true
 keyUsage = critical, keyCertSign, cRLSign
