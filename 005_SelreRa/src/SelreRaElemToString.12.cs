@@ -1,6 +1,0 @@
-namespace SelreRa
-{
-  public static partial class SelreRaElemToString
-  {
-  }
-}
