@@ -193,7 +193,7 @@ public class SelreRaTests
         Assert.Equal(-1, (int)tampered.JsonVerify["result"]["signatures"][0]["sign_info_status"]["verification_status"]);
     }
 
-    // Windows (issue 8): a helper thread waits for the window, checks it and answers like the user.
+    // Windows: a helper thread waits for the window, checks it and answers like the user.
     static Form Window(string type)
     {
         for (var i = 0; i < 300; i++, Thread.Sleep(100))

@@ -123,8 +123,8 @@ namespace CryptoContextMenu {
 
                 // The pipe work runs on its own thread so the Explorer menu click returns at once
                 // while Connect waits for the app to open its pipe.
-                var threat = new Thread(() => SendToCryptoDe(req));
-                threat.Start();
+                var thread = new Thread(() => SendToCryptoDe(req));
+                thread.Start();
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message, "Crypto+DE - Ошибка");
             }
