@@ -31,13 +31,13 @@ public class CryptoFileTests
     {
         var builder = new ParametersBuilder(null);
         var start = new StartPage(builder);
-        Field<RadioButton>(start, "rdbСounterSign").Checked = true;
+        Field<RadioButton>(start, "rdbCounterSign").Checked = true;
         start.SavePage();
         var session = start.GetNextPage();
         session.LoadPage();
         session.SavePage();
         var page = session.GetNextPage();
-        Assert.Equal("СounterSignPageFirst", page.GetType().Name);
+        Assert.Equal("CounterSignPageFirst", page.GetType().Name);
         Assert.Equal(new[] { SelreRaOperationEnum.CounterSign, SelreRaOperationEnum.InitSession }, builder.Parameters.Keys.ToArray());
         page.LoadPage();
         page.SavePage();

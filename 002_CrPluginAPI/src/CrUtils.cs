@@ -64,7 +64,7 @@ namespace CrPluginAPI
 
 namespace CrPluginAPI.Misc
 {
-    public enum CrErrorCode { СrOk = 0 }
+    public enum CrErrorCode { CrOk = 0 }
 
     /// <summary>
     /// Формат результата проверки (resultFormat)

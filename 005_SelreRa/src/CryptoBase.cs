@@ -139,7 +139,7 @@ namespace SelreRa
 
         #region reg
 
-        #region Поля класса на которые ccssылаются 
+        #region Поля класса на которые ссылаются 
         
         /// <summary>
         /// Возвращаем выбранный сертификат для подписи.
@@ -149,7 +149,7 @@ namespace SelreRa
             return NetSigner.SigningCert;
         }
 
-        #endregion Поля класса на которые ccssылаются 
+        #endregion Поля класса на которые ссылаются 
 
         #region Методы для получения проверки сертификата
 

@@ -465,7 +465,7 @@ namespace SyncPlugin
 				result = _cryptoDelegate.Verify(verifyParams);
 			}
 
-			if (result.Success != (int) CrErrorCode.СrOk)
+			if (result.Success != (int) CrErrorCode.CrOk)
 			{
 				Log.ErrorFormat("Проверка ЭП не пройдена: {0}", result.Message ?? "");
 				return false;
@@ -562,7 +562,7 @@ namespace SyncPlugin
 
 				var cryptoSessionResult = _cryptoDelegate.CryptoInit(param);
 
-				if (cryptoSessionResult.Success != (int) CrErrorCode.СrOk)
+				if (cryptoSessionResult.Success != (int) CrErrorCode.CrOk)
 				{
 					throw new Exception(cryptoSessionResult.Message);
 				}
@@ -599,7 +599,7 @@ namespace SyncPlugin
 
 				var cryptoSessionResult = _cryptoDelegate.KillSession(param);
 
-				if (cryptoSessionResult != null && cryptoSessionResult.Success == (int) CrErrorCode.СrOk)
+				if (cryptoSessionResult != null && cryptoSessionResult.Success == (int) CrErrorCode.CrOk)
 				{
 					Log.Info(string.Format("Сессия с идентификатором {0} успешно завершена.", _cryptoSession));
 				}
@@ -621,7 +621,7 @@ namespace SyncPlugin
 				Log.InfoFormat("Выполняется операция проверки сессии с идентификатором {0}", _cryptoSession);
 
 				var result = _cryptoDelegate.CheckSession(_cryptoSession);
-				if (result.Success != (int) CrErrorCode.СrOk)
+				if (result.Success != (int) CrErrorCode.CrOk)
 				{
 					Log.Error(result.Message);
 					return false;

@@ -15,7 +15,7 @@ namespace CrPluginAPI.Abstract
         /// The parameter name begins with a non-Latin letter that only looks like "c", so searching
         /// for "chooseParams" in Latin letters will not find it.
         /// </summary>
-        CrResult ChooseCertificate(Dictionary<string, string> сhooseParams);
+        CrResult ChooseCertificate(Dictionary<string, string> chooseParams);
         CrResult CryptoInit(Dictionary<string, string> initParams);
         /// <summary>
         /// Only this call and SetCertificate take a bare string instead of a parameter dictionary.

@@ -133,13 +133,13 @@ namespace CrPluginAPI.Implementation
             return res;
         }
 
-        public CrResult ChooseCertificate(Dictionary<string, string> сhooseParams)
+        public CrResult ChooseCertificate(Dictionary<string, string> chooseParams)
         {
             var res = new CrResult(-1, "Ошибка при выборе сертификата.", string.Empty);
 
             _log.Info("Вызвана функция выбора сертификата.");
 
-            object[] paramsArr = { Crplugin.SelreRaOperationEnum.ChooseCertificate, сhooseParams, false };
+            object[] paramsArr = { Crplugin.SelreRaOperationEnum.ChooseCertificate, chooseParams, false };
 
             res = ExecuteMethod(res, paramsArr);
 

@@ -224,7 +224,7 @@ namespace SyncPlugin.Implimentation
             if (string.IsNullOrWhiteSpace(checkSum))
             {
                 Log.Info("Контрольная сумма не задана, необходимо выполнить активацию.");
-                if (_meInteraction.ActivateUser(Settings.Default.uid, LdapInteraction.Сid))
+                if (_meInteraction.ActivateUser(Settings.Default.uid, LdapInteraction.Cid))
                 {
                     return RegActStatus.ActSuccess;
                 }
@@ -254,7 +254,7 @@ namespace SyncPlugin.Implimentation
 
         /// <summary>
         /// Returns a JObject whose uid is always Environment.UserName and whose description is
-        /// LdapInteraction.Сid. Name, company, department, title and email are added from the
+        /// LdapInteraction.Cid. Name, company, department, title and email are added from the
         /// domain principal. It returns null when no domain controller is reachable, the user is
         /// not found, or any lookup throws. A missing attribute becomes an empty string, not an
         /// absent key.
@@ -267,7 +267,7 @@ namespace SyncPlugin.Implimentation
             dynamic userInfo = new JObject();
 
             userInfo.uid = userName;
-            userInfo.description = LdapInteraction.Сid;
+            userInfo.description = LdapInteraction.Cid;
 
             try
             {

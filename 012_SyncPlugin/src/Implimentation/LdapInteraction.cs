@@ -43,7 +43,7 @@ namespace SyncPlugin.Implimentation
         /// Static, so all instances share the last non-blank cid given to a constructor. A blank
         /// cid keeps the earlier value.
         /// </summary>
-        public static string Сid;
+        public static string Cid;
 
         private readonly string[] _attrs;
         private readonly ActionDelegate _actionDelegate;
@@ -66,7 +66,7 @@ namespace SyncPlugin.Implimentation
 
             if (!string.IsNullOrWhiteSpace(cid))
             {
-                Сid = cid;
+                Cid = cid;
             }
             UpdateLdapConnection();
         }
@@ -438,7 +438,7 @@ namespace SyncPlugin.Implimentation
                     return false;
                 }
 
-                var computerFilter = $"cid={EscapeFilterValue(Сid)}";
+                var computerFilter = $"cid={EscapeFilterValue(Cid)}";
 
                 LdapSearchResults searchResults;
                 lock (_ldapLock)

@@ -28,7 +28,7 @@ namespace SyncPlugin.Implimentation
         private const string ErrorCode = "error_code";
 
         // тэг контрольной суммы
-        private const string СheckSum = "checkSum";
+        private const string CheckSum = "checkSum";
 
         // URL для отправки данных
         private string _url;
@@ -191,7 +191,7 @@ namespace SyncPlugin.Implimentation
                         Settings.Default.Save();
                         break;
                     case ActivationErrorCode.CheckSumEarned:
-                        var checkSum = jObject[СheckSum].ToString();
+                        var checkSum = jObject[CheckSum].ToString();
                         Settings.Default.checkSum = checkSum;
                         Settings.Default.Save();
                         return true;
@@ -202,7 +202,7 @@ namespace SyncPlugin.Implimentation
                         return false;
                     case ActivationErrorCode.AllowReActivate:
                         Log.Info("Пользователю разрешена повторная активация.");
-                        var newCheckSum = jObject[СheckSum].ToString();
+                        var newCheckSum = jObject[CheckSum].ToString();
                         Settings.Default.checkSum = newCheckSum;
                         Settings.Default.Save();
                         return true;

@@ -430,7 +430,7 @@ namespace SyncPlugin.Implimentation
         {
             Log.Info("Выполняется отправка данных о компьютере в LDAP.");
             // A false result is only logged; the sync goes on to the next step.
-            if (_deInteraction.SendComputerInfo(LdapInteraction.Сid))
+            if (_deInteraction.SendComputerInfo(LdapInteraction.Cid))
             {
                 Log.Info("Отправка данных о компьютере в LDAP успешно завершена.");
             }

@@ -34,7 +34,7 @@ namespace SyncPlugin.Wizards.Pages.StatementCert
             // This must come after tboxNumberDoc is filled, because a changed UID fires
             // tboxUid_TextChanged, which rewrites the number's prefix.
             tboxUid.Text = uid;
-            tboxUserCode.Text = (string)Utils.GetValueOrDefault(Parameters[SkziDocumentType.StatementCert], "userCode") ?? LdapInteraction.Сid;
+            tboxUserCode.Text = (string)Utils.GetValueOrDefault(Parameters[SkziDocumentType.StatementCert], "userCode") ?? LdapInteraction.Cid;
         }
 
         public override void SavePage()

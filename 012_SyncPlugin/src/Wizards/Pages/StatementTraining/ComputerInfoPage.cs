@@ -70,7 +70,7 @@ namespace SyncPlugin.Wizards.Pages.StatementTraining
 
             if (string.IsNullOrEmpty(_boxes.GetValueOrDefault(SkziDocumentConst.Cid)?.Text ?? "-"))
             {
-                _boxes[SkziDocumentConst.Cid].Text = LdapInteraction.Сid;
+                _boxes[SkziDocumentConst.Cid].Text = LdapInteraction.Cid;
             }
         }
 

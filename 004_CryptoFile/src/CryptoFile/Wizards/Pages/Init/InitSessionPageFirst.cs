@@ -275,7 +275,7 @@ namespace CryptoFile.Wizards.Pages.Init
             // страница заверения
             if (Parameters.ContainsKey(SelreRaOperationEnum.CounterSign))
             {
-                return new СounterSign.СounterSignPageFirst(Parameters, Parameters[SelreRaOperationEnum.CounterSign]);
+                return new CounterSign.CounterSignPageFirst(Parameters, Parameters[SelreRaOperationEnum.CounterSign]);
             }
 
             // страница подписания xml для СМЭВ 3

@@ -15,7 +15,7 @@ namespace CryptoFile.Wizards.Pages.Init
         private System.Windows.Forms.RadioButton rdbVerify;
         private System.Windows.Forms.RadioButton rdbEncrypt;
         private System.Windows.Forms.RadioButton rdbDecrypt;
-        private System.Windows.Forms.RadioButton rdbСounterSign;
+        private System.Windows.Forms.RadioButton rdbCounterSign;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -53,7 +53,7 @@ namespace CryptoFile.Wizards.Pages.Init
             this.rdbDecrypt = new System.Windows.Forms.RadioButton();
             this.rdbSignEncrypt = new System.Windows.Forms.RadioButton();
             this.rdbDecryptVerify = new System.Windows.Forms.RadioButton();
-            this.rdbСounterSign = new System.Windows.Forms.RadioButton();
+            this.rdbCounterSign = new System.Windows.Forms.RadioButton();
             this.rdbSignXml = new System.Windows.Forms.RadioButton();
             this.rdbSignXmlSmev = new System.Windows.Forms.RadioButton();
             this.rdbVerifyXml = new System.Windows.Forms.RadioButton();
@@ -150,7 +150,7 @@ namespace CryptoFile.Wizards.Pages.Init
             this.flpnlList.Controls.Add(this.rdbDecrypt);
             this.flpnlList.Controls.Add(this.rdbSignEncrypt);
             this.flpnlList.Controls.Add(this.rdbDecryptVerify);
-            this.flpnlList.Controls.Add(this.rdbСounterSign);
+            this.flpnlList.Controls.Add(this.rdbCounterSign);
             this.flpnlList.Controls.Add(this.rdbSignXml);
             this.flpnlList.Controls.Add(this.rdbSignXmlSmev);
             this.flpnlList.Controls.Add(this.rdbVerifyXml);
@@ -227,16 +227,16 @@ namespace CryptoFile.Wizards.Pages.Init
             this.rdbDecryptVerify.Text = "Расшифровать и Проверить ЭП файла";
             this.rdbDecryptVerify.UseVisualStyleBackColor = true;
             // 
-            // rdbСounterSign
+            // rdbCounterSign
             // 
-            this.rdbСounterSign.AutoSize = true;
-            this.rdbСounterSign.Location = new System.Drawing.Point(3, 141);
-            this.rdbСounterSign.Name = "rdbСounterSign";
-            this.rdbСounterSign.Size = new System.Drawing.Size(162, 17);
-            this.rdbСounterSign.TabIndex = 5;
-            this.rdbСounterSign.TabStop = true;
-            this.rdbСounterSign.Text = "Добавить заверяющую ЭП";
-            this.rdbСounterSign.UseVisualStyleBackColor = true;
+            this.rdbCounterSign.AutoSize = true;
+            this.rdbCounterSign.Location = new System.Drawing.Point(3, 141);
+            this.rdbCounterSign.Name = "rdbCounterSign";
+            this.rdbCounterSign.Size = new System.Drawing.Size(162, 17);
+            this.rdbCounterSign.TabIndex = 5;
+            this.rdbCounterSign.TabStop = true;
+            this.rdbCounterSign.Text = "Добавить заверяющую ЭП";
+            this.rdbCounterSign.UseVisualStyleBackColor = true;
             // 
             // rdbSignXml
             // 

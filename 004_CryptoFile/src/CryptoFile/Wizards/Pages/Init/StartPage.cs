@@ -103,7 +103,7 @@ namespace CryptoFile.Wizards.Pages.Init
             {
                 cryptoOperation = SelreRaOperationEnum.DecryptVerify;
             }
-            else if (rdbСounterSign.Checked)
+            else if (rdbCounterSign.Checked)
             {
                 cryptoOperation = SelreRaOperationEnum.CounterSign;
             }

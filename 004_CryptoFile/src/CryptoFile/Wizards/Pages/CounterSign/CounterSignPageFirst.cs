@@ -4,16 +4,16 @@ using System.Windows.Forms;
 using CryptoFile.Wizards.Pages.Sign;
 using static CrPluginAPI.CrPlugin;
 
-namespace CryptoFile.Wizards.Pages.СounterSign {
+namespace CryptoFile.Wizards.Pages.CounterSign {
 	/// <summary>
 	/// Countersign wizard page that reuses the sign page's controls and overrides only the title
 	/// texts and the file-name checks.
 	/// </summary>
-	public class СounterSignPageFirst : SignPageFirst {
+	public class CounterSignPageFirst : SignPageFirst {
 		private const string TitleText = "Добавление заверяющей ЭП";
 		private const string SubTitleText = "Укажите файл и необходимые параметры для добавления заверяющей ЭП";
 
-		public СounterSignPageFirst(Dictionary<SelreRaOperationEnum, Dictionary<string, string>> parameters, Dictionary<string, string> pageParams)
+		public CounterSignPageFirst(Dictionary<SelreRaOperationEnum, Dictionary<string, string>> parameters, Dictionary<string, string> pageParams)
 			: base(parameters, pageParams) { }
 
 		public override string Title {
