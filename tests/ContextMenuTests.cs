@@ -13,7 +13,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// CryptoContextMenu (009) driven as Explorer would (SharpShell stand-in): select files, build the menu, click
+    /// CryptoContextMenu driven as Explorer would (SharpShell stand-in): select files, build the menu, click
     /// </summary>
     public class ContextMenuTests
     {

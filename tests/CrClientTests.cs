@@ -77,7 +77,7 @@ public class NAME : CrPlugin MEMBERS
   public CrResult ReceivePipeMessage(SelreRaOperationEnum m, Dictionary<string, string> p) => new CrResult(0, m + "" "" + p[""file""], """");
   public override bool IsEnabled() => _enabled; public override void SetEnabledValue(bool v) { _enabled = v; }");
 
-            var pfx = Path.Combine(OutTree.Root, "..", "003_CrClient", "Resources", "localhost.pfx");
+            var pfx = Path.Combine(OutTree.Root, "..", "CrClient", "Resources", "localhost.pfx");
             X509CertificateEntry[] chain;
             using (var stream = File.OpenRead(pfx))
                 chain = new Pkcs12Store(stream, "<pfx-password>".ToCharArray()).GetCertificateChain("localhost");

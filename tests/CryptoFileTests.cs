@@ -11,7 +11,7 @@ using CryptoFile.Wizards.Pages.SignEncrypt;
 using Xunit;
 using static CrPluginAPI.CrPlugin;
 
-// CryptoFile plugin (004): the wizard's page chain, the pipe command entry and its rules.
+// CryptoFile plugin (CryptoFile): the wizard's page chain, the pipe command entry and its rules.
 public class CryptoFileTests
 {
     static T Field<T>(object o, string name)
@@ -75,7 +75,7 @@ public class CryptoFileTests
     }
 }
 
-// CryptoFile's jobs with CryptoServer (007) loaded as in the client and the test PKI (RSA user, serial 1000).
+// CryptoFile's jobs with CryptoServer loaded as in the client and the test PKI (RSA user, serial 1000).
 public class CryptoFileJobTests : IClassFixture<Security.Tests.CryptoServerFixture>
 {
     static readonly Lazy<CryptoFile.CryptoFile> Started = new Lazy<CryptoFile.CryptoFile>(() =>

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-// CryptoGrapher (004): the console program run as its own process, as `mono CryptoGrapher.exe`.
+// CryptoGrapher (CryptoFile): the console program run as its own process, as `mono CryptoGrapher.exe`.
 public class CryptoGrapherTests
 {
     static (int code, string output) Run(params string[] args)

@@ -14,7 +14,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// CryptoServer (007) started as the client starts a plugin and reached as the plugins reach it (CryptoDelegate),
+    /// CryptoServer started as the client starts a plugin and reached as the plugins reach it (CryptoDelegate),
     /// with the test PKI of stubs/testpki (RSA user "Test User CryptoDE", serial 1000, and a GOST user certificate)
     /// in the current user's Mono stores.
     /// </summary>

@@ -14,7 +14,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// The servers of DownloadPlugin (008) and UpdatePlugin (010): the test TSL, CA certificates and CRLs of
+    /// The servers of DownloadPlugin and UpdatePlugin: the test TSL, CA certificates and CRLs of
     /// stubs/tsl/make-test-tsl.sh and the publication folder, served by `python3 -m http.server` on 127.0.0.1; mail to
     /// Debian's aiosmtpd on 127.0.0.1; crypto through the real CryptoServer plugin with the "Crypto+ Download Service"
     /// test certificate as its default. The DownloadPlugin run publishes the registry the UpdatePlugin tests read.

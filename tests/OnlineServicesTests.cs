@@ -33,7 +33,7 @@ namespace Security.Tests
             var pki = Directory.CreateDirectory(Path.Combine(Dir, "pki")).FullName;
             var tsl = Directory.CreateDirectory(Path.Combine(Dir, "tsl")).FullName;
             X509CertificateEntry[] chain;
-            using (var stream = File.OpenRead(Path.Combine(OutTree.Root, "..", "003_CrClient", "Resources", "localhost.pfx")))
+            using (var stream = File.OpenRead(Path.Combine(OutTree.Root, "..", "CrClient", "Resources", "localhost.pfx")))
                 chain = new Pkcs12Store(stream, "<pfx-password>".ToCharArray()).GetCertificateChain("localhost");
             File.WriteAllBytes(Directory.CreateDirectory(Path.Combine(home, ".config/.mono/certs/CA")).FullName + "/lh.cer", chain[1].Certificate.GetEncoded());
             File.WriteAllBytes(Directory.CreateDirectory(Path.Combine(home, ".config/.mono/certs/Trust")).FullName + "/lh.cer", chain[2].Certificate.GetEncoded());

@@ -23,7 +23,7 @@ using SelreRa.Params;
 using SelreRa.Securty;
 using Xunit;
 
-// SelreRa (005): the checker/parser on a CMS the test makes, the hash rules, base64 input, and the
+// SelreRa: the checker/parser on a CMS the test makes, the hash rules, base64 input, and the
 // jobs through ICryptoApiProvider with an RSA test certificate put into the Mono store by certmgr.
 public class SelreRaTests
 {

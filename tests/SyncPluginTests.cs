@@ -24,7 +24,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Debian's slapd with 012's schema (directory + the domain of the logged-on user), the management service stand-in
+    /// Debian's slapd with SyncPlugin's schema (directory + the domain of the logged-on user), the management service stand-in
     /// (stubs/skzi) on 127.0.0.1:8080, and CryptoServer (GOST signer of stubs/tsl as its certificate) and a SyncPlugin started the way the client starts them
     /// </summary>
     public class SyncDirectory : IDisposable
@@ -39,9 +39,9 @@ namespace Security.Tests
 
         public SyncDirectory()
         {
-            Run("bash", $"012_SyncPlugin/ldap/start-slapd.sh {Work}/ldap {Port}");
+            Run("bash", $"SyncPlugin/ldap/start-slapd.sh {Work}/ldap {Port}");
             var signer = Run("bash", $"stubs/tsl/make-test-tsl.sh {Work}/tsl http://127.0.0.1/").Trim();
-            Run("bash", $"012_SyncPlugin/ldap/sample-data.sh domain {Port} {Work}");
+            Run("bash", $"SyncPlugin/ldap/sample-data.sh domain {Port} {Work}");
             _skzi = Process.Start(new ProcessStartInfo("python3", $"stubs/skzi/skzi_server.py --ldap ldap://127.0.0.1:{Port}")
                 { WorkingDirectory = Repo, UseShellExecute = false });
             for (var i = 0; i < 50 && !Listens(8080); i++) Thread.Sleep(200);

@@ -17,7 +17,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// TlsPlugin (013) in the test process, with the client's CrManager (out/Crypto+DE.exe, no cryptoserver loaded)
+    /// TlsPlugin in the test process, with the client's CrManager (out/Crypto+DE.exe, no cryptoserver loaded)
     /// where the plugin looks for it; tunnels run through Debian's stunnel4 to a local `openssl s_server`.
     /// </summary>
     public class TlsPluginTests : IDisposable

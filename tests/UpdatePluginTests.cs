@@ -10,7 +10,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// UpdatePlugin (010) as the client starts it, reading the registry DownloadPlugin published (RegistryServers) from
+    /// UpdatePlugin as the client starts it, reading the registry DownloadPlugin published (RegistryServers) from
     /// its update server (python3 -m http.server on 127.0.0.1) into Mono's certificate stores of the current user.
     /// </summary>
     public class UpdatePluginTests

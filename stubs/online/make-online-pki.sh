@@ -4,7 +4,7 @@
 # (responder.pem/responder.key, EKU OCSPSigning not critical: Mono's chain rejects a critical EKU; ocsp-nocheck) and two user certificates
 # whose AIA names the OCSP stand-in at http://127.0.0.1:<port>/ocsp: "Test OCSP User CryptoDE" (ocsp.pfx, two OU in its name) and
 # "Test Revoked User CryptoDE" (revoked.pfx, then revoked in the CA's database that the responder reads). Both go with
-# their keys into the current user's My store (password "test"). For the qualified-signature check (005 qualified/QualifiedChecker):
+# their keys into the current user's My store (password "test"). For the qualified-signature check (SelreRa qualified/QualifiedChecker):
 # "Test Qualified CA CryptoDE" (qca.crt, INN in its name, issued by the test CA; into the CA store with its CRL) and its GOST R 34.10-2012
 # user "Test Qualified User CryptoDE" (qualified.cer: INN, issuerSignTool, a KC1 policy, key usage, AKI; into My, key kept in
 # qualified.key). Prints their serial numbers.

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the directory management HTTP service that SyncPlugin (012) calls at
+"""Stand-in for the directory management HTTP service that SyncPlugin calls at
 http://{syncSkziUrl}:8080/skzi/ (register, activate, print forms, statement pages).
 It keeps users in the real directory (slapd, through ldap-utils): register adds or updates the
 user entry, activate issues a new checksum and sets it as the user's LDAP password, print forms

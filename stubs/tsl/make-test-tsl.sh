@@ -1,6 +1,6 @@
 #!/bin/bash
 # STAND-IN for the accredited-CA list (TSLExt.1.0.xml) and the CAs' CRL distribution points that DownloadPlugin
-# (008) reads. Made once with openssl into ~/.crypto-de-tsl: two test CAs ("Test CA One", self-signed, and
+# (DownloadPlugin) reads. Made once with openssl into ~/.crypto-de-tsl: two test CAs ("Test CA One", self-signed, and
 # "Test CA Two", issued by it), and the GOST R 34.10-2012 signer certificate "Crypto+ Download Service" with its own CA
 # ("Test CA Download Service", put into the machine's Trust store, its CRL into the user's CA store), the certificate in the My store and
 # its key in the GOST key containers of stubs/CryptoApi (openssl's gost engine, Debian libengine-gost-openssl).
@@ -106,5 +106,5 @@ crl one "$dir/crl/one.crl"; crl two "$dir/crl/two.crl"
   echo '</АккредитованныеУдостоверяющиеЦентры>'
 } > "$dir/TSLExt.1.0.xml"
 cp one.pem two.pem "$dir/"
-sed 's#<Version>1</Version>#<Version>2</Version>#' "$here/../../007_CryptoServer/src/Resources/CheckConfig.xml" > "$dir/CheckConfig.xml"
+sed 's#<Version>1</Version>#<Version>2</Version>#' "$here/../../CryptoServer/src/Resources/CheckConfig.xml" > "$dir/CheckConfig.xml"
 openssl x509 -in ds.pem -noout -serial | cut -d= -f2

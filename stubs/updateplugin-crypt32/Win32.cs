@@ -1,6 +1,6 @@
 // STAND-IN for crypt32.dll (Windows CryptoAPI) as UpdatePlugin's Updater calls it. The Windows declarations are
-// 012_SyncPlugin/src/Win32.cs; Mono has no crypt32 and its X509Store.StoreHandle is always zero. This class keeps
-// their names, constants and structures for the members 010 calls and does the work on Mono's certificate stores
+// SyncPlugin/src/Win32.cs; Mono has no crypt32 and its X509Store.StoreHandle is always zero. This class keeps
+// their names, constants and structures for the members UpdatePlugin calls and does the work on Mono's certificate stores
 // (Mono.Security X509StoreManager, files under ~/.config/.mono/certs): certificates are found by SHA-1 hash or key
 // identifier, CRLs are parsed, stored (CERT_STORE_ADD_NEWER) and found by issuer signature. Store and certificate
 // handles are GCHandles of the managed objects; CRL contexts are real CRL_CONTEXT/CRL_INFO blocks in native memory.
