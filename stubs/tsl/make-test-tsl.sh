@@ -1,6 +1,6 @@
 #!/bin/bash
 # STAND-IN for the accredited-CA list (TSLExt.1.0.xml) and the CAs' CRL distribution points that DownloadPlugin
-# (DownloadPlugin) reads. Made once with openssl into ~/.crypto-de-tsl: two test CAs ("Test CA One", self-signed, and
+# reads. Made once with openssl into ~/.crypto-de-tsl: two test CAs ("Test CA One", self-signed, and
 # "Test CA Two", issued by it), and the GOST R 34.10-2012 signer certificate "Crypto+ Download Service" with its own CA
 # ("Test CA Download Service", put into the machine's Trust store, its CRL into the user's CA store), the certificate in the My store and
 # its key in the GOST key containers of stubs/CryptoApi (openssl's gost engine, Debian libengine-gost-openssl).

@@ -11,10 +11,6 @@ namespace CrPluginAPI.Abstract
         CrResult GetExtensions();
         CrResult DecryptVerify(Dictionary<string, string> operationParameters);
         CrResult GetCurrentCertificate(Dictionary<string, string> operationParameters);
-        /// <summary>
-        /// The parameter name begins with a non-Latin letter that only looks like "c", so searching
-        /// for "chooseParams" in Latin letters will not find it.
-        /// </summary>
         CrResult ChooseCertificate(Dictionary<string, string> chooseParams);
         CrResult CryptoInit(Dictionary<string, string> initParams);
         /// <summary>
