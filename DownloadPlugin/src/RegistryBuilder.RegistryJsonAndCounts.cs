@@ -169,54 +169,28 @@ namespace DownloadPlugin.Implementation
 
             try
             {
+                // When the list is present, authorities whose registry number is in it are skipped.
+                // An authority without a registry number is always counted.
+                var countedCas = hCaXml
+                    .SelectNodes("УдостоверяющийЦентр")
+                    .Cast<XmlNode>()
+                    .Where(element =>
+                    {
+                        if (_registryManager.IgnoredList == null)
+                        {
+                            return true;
+                        }
+                        var caRegistryNumber = element.SelectSingleNode("РеестровыйНомер");
+                        return caRegistryNumber == null || !_registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
+                    })
+                    .ToList();
                 // The descendant axis counts certificate data at any depth under each authority,
                 // not only direct children.
                 const string descendantCertData = "descendant::ДанныеСертификата";
-                _registryManager.AllCertificatesCount =
-                         hCaXml
-                            .SelectNodes("УдостоверяющийЦентр")
-                            .Cast<XmlNode>()
-                            .Where(element =>
-                            {
-                                // When the list is present, authorities whose registry number is
-                                // in it are skipped. An authority without a registry number is
-                                // always counted.
-                                if (_registryManager.IgnoredList == null)
-                                {
-                                    return true;
-                                }
-                                var caRegistryNumber = element.SelectSingleNode("РеестровыйНомер");
-                                return caRegistryNumber == null || !_registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
-                            })
-                             .Sum(item => item.SelectNodes(descendantCertData).Count);
+                _registryManager.AllCertificatesCount = countedCas.Sum(item => item.SelectNodes(descendantCertData).Count);
                 const string descendantCrlAdresses = "descendant::АдресаСписковОтзыва";
-                _registryManager.AllCrlsCount =
-                      hCaXml
-                         .SelectNodes("УдостоверяющийЦентр")
-                         .Cast<XmlNode>()
-                         .Where(element =>
-                         {
-                             if (_registryManager.IgnoredList == null)
-                             {
-                                 return true;
-                             }
-                             var caRegistryNumber = element.SelectSingleNode("РеестровыйНомер");
-                             return caRegistryNumber == null || !_registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
-                         })
-                         .Sum(item => item.SelectNodes(descendantCrlAdresses).Count);
-                    _registryManager.AllCaCount =
-                        hCaXml
-                        .SelectNodes("УдостоверяющийЦентр")
-                        .Cast<XmlNode>()
-                        .Where(element =>
-                        {
-                            if (_registryManager.IgnoredList == null)
-                            {
-                                return true;
-                            }
-                            var caRegistryNumber = element.SelectSingleNode("РеестровыйНомер");
-                            return caRegistryNumber == null || !_registryManager.IgnoredList.Contains(caRegistryNumber.InnerText);
-                        }).Count();
+                _registryManager.AllCrlsCount = countedCas.Sum(item => item.SelectNodes(descendantCrlAdresses).Count);
+                _registryManager.AllCaCount = countedCas.Count;
             }
             catch (Exception ex)
             {
