@@ -192,7 +192,7 @@ namespace CrClient.Implementation
                 var extractPath = (Directory.Exists(pluginsPath) ? Directory.GetDirectories(pluginsPath) : new string[0])
                     .FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), pluginName, StringComparison.OrdinalIgnoreCase))
                     ?? Path.Combine(pluginsPath, pluginName.ToLower());
-                if (!IsInsideDirectory(Path.Combine(appPath, PluginsDir), extractPath))
+                if (!IsInsideDirectory(pluginsPath, extractPath))
                 {
                     Log.ErrorFormat("Недопустимое имя плагина {0}.", pluginName);
                     return false;
