@@ -268,6 +268,10 @@ namespace Security.Tests
             finally
             {
                 http.Kill();
+                // back to the lists the server loads at its start, which UpdatePlugin's tests compare with the registry
+                var own = Path.GetDirectoryName(new Uri(server.GetType().Assembly.CodeBase).LocalPath);
+                server.OnExecute(CrPlugin.SelreRaOperationEnum.loadConfigFiles, CryptoServerFixture.Args("tslPath", Path.Combine(own, "TSLExt.1.0.xml"),
+                    "qualConfigPath", Path.Combine(own, "CheckConfig.xml"), "lock", "true"), false);
             }
         }
 
