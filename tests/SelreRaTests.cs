@@ -32,8 +32,10 @@ public class SelreRaTests
         var gen = new RsaKeyPairGenerator();
         gen.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
         AsymmetricCipherKeyPair keys;
-        // Mono's store (certmgr -importKey) keeps no key whose private exponent is shorter than the modulus
-        do keys = gen.GenerateKeyPair(); while (((Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters)keys.Private).Exponent.BitLength <= 2040);
+        // Mono's store (certmgr -importKey) keeps no key whose private exponent is shorter than the modulus, or a CRT part than half of it
+        Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters key;
+        do key = (Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)(keys = gen.GenerateKeyPair()).Private;
+        while (key.Exponent.BitLength <= 2040 || new[] { key.P, key.Q, key.DP, key.DQ, key.QInv }.Any(part => part.BitLength <= 1016));
         var c = new X509V3CertificateGenerator();
         c.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks & 0x7FFFFFFF));
         c.SetSubjectDN(new X509Name("CN=" + cn));

@@ -8,10 +8,13 @@ set -euo pipefail
 dir="${1:-$HOME/.crypto-de-testpki}"
 mkdir -p "$dir" && cd "$dir"
 
-# An RSA key whose private exponent has the modulus' full length: Mono's store (certmgr -add -c -p) keeps no shorter one
+# An RSA key whose private exponent has the modulus' full length and each CRT part half of it: Mono's store (certmgr -add -c -p)
+# keeps no shorter one
 rsa_key() { # <file>
   until openssl genpkey -algorithm RSA -pkeyopt rsa_keygen_bits:2048 -out "$1" 2>/dev/null && [ "$(openssl rsa -in "$1" -noout -text |
-    awk '/privateExponent/ { f = 1; next } /prime1/ { f = 0 } f' | tr -d ' :\n' | sed 's/^00//' | wc -c)" -eq 512 ]; do :; done
+    awk '/^[a-zA-Z]/ { f = $1; next } { v[f] = v[f] $0 } END { for (f in v) { gsub(/[ :]/, "", v[f]); sub(/^00/, "", v[f]) }
+      ok = length(v["privateExponent:"]) == 512; split("prime1: prime2: exponent1: exponent2: coefficient:", crt, " ")
+      for (i in crt) ok = ok && length(v[crt[i]]) == 256; print ok }')" = 1 ]; do :; done
 }
 if [ ! -f user.pfx ]; then
   cat > ca.cnf <<'CNF'
