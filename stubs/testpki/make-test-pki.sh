@@ -5,17 +5,10 @@
 # (certmgr -add -c of the PKCS#12, password "test", keeps the key with the certificate). Re-running reuses the files in the output folder,
 # and My keeps one test user certificate. Usage: make-test-pki.sh [output folder]
 set -euo pipefail
+. "$(dirname "$0")/rsa-key.sh"
 dir="${1:-$HOME/.crypto-de-testpki}"
 mkdir -p "$dir" && cd "$dir"
 
-# An RSA key whose private exponent has the modulus' full length and each CRT part half of it: Mono's store (certmgr -add -c -p)
-# keeps no shorter one
-rsa_key() { # <file>
-  until openssl genpkey -algorithm RSA -pkeyopt rsa_keygen_bits:2048 -out "$1" 2>/dev/null && [ "$(openssl rsa -in "$1" -noout -text |
-    awk '/^[a-zA-Z]/ { f = $1; next } { v[f] = v[f] $0 } END { for (f in v) { gsub(/[ :]/, "", v[f]); sub(/^00/, "", v[f]) }
-      ok = length(v["privateExponent:"]) == 512; split("prime1: prime2: exponent1: exponent2: coefficient:", crt, " ")
-      for (i in crt) ok = ok && length(v[crt[i]]) == 256; print ok }')" = 1 ]; do :; done
-}
 if [ ! -f user.pfx ]; then
   cat > ca.cnf <<'CNF'
 [ca]
