@@ -268,13 +268,15 @@ public class NAME : CrPlugin MEMBERS
 
     public class PluginUpdateTests
     {
-        [Fact]
-        public void NewerPluginOfTheSyncPluginIsCheckedAndUnpackedIntoThePluginsOwnFolder()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void NewerPluginOfTheSyncPluginIsCheckedAndUnpackedIntoThePluginsOwnFolder(bool revoked)
         {
             using (var host = new ClientFolder("updatePlugin"))
             {
                 // The sync plugin's answers: UpdatePlugin 99.0 with its archive and the detached signature of
-                // "Crypto+ Update Service" (self-signed, trusted in the client's HOME)
+                // "Crypto+ Update Service" (issued by a CA trusted in the client's HOME, whose CRL lists it when revoked)
                 host.CompilePlugin("sync", "SyncPlugin", @"{ public override bool IsEnabled() => true; public override void SetEnabledValue(bool v) { }
   public override object OnExecute(SelreRaOperationEnum m, Dictionary<string, string> p, bool web) => m == SelreRaOperationEnum.GetPluginList
     ? (object)new List<LdapPlugin> { new LdapPlugin { Cn = ""UpdatePlugin"", Version = ""99.0"", EntryDn = ""cn=plg_UpdatePlugin"", Enabled = true } }
@@ -283,15 +285,21 @@ public class NAME : CrPlugin MEMBERS
                 using (var zip = new System.IO.Compression.ZipArchive(File.Create(Path.Combine(sync, "Plugin")), System.IO.Compression.ZipArchiveMode.Create))
                 using (var writer = new StreamWriter(zip.CreateEntry("update.txt").Open()))
                     writer.Write("99.0");
-                SelreRaTests.OpenSsl(sync, "req -x509 -newkey rsa:2048 -nodes -subj \"/CN=Crypto\\+ Update Service\" -keyout key.pem -out cert.pem -days 2");
-                SelreRaTests.OpenSsl(sync, "x509 -in cert.pem -outform DER -out ../../home/.config/.mono/certs/Trust/update.cer");
+                SelreRaTests.OpenSsl(sync, "req -x509 -newkey rsa:2048 -nodes -subj /CN=UpdateCA -keyout ca.key -out ca.pem -days 2");
+                SelreRaTests.OpenSsl(sync, "req -newkey rsa:2048 -nodes -subj \"/CN=Crypto\\+ Update Service\" -keyout key.pem -out req.pem");
+                SelreRaTests.OpenSsl(sync, "x509 -req -in req.pem -CA ca.pem -CAkey ca.key -set_serial 5 -days 2 -out cert.pem");
+                File.WriteAllText(Path.Combine(sync, "ca.cnf"), "[ca]\ndefault_ca=d\n[d]\ndatabase=index.txt\ndefault_md=sha256\ndefault_crl_days=2\ncrl_extensions=e\n[e]\nauthorityKeyIdentifier=keyid:always\n");
+                File.WriteAllText(Path.Combine(sync, "index.txt"), revoked ? "R\t301231000000Z\t261201000000Z\t05\tunknown\t/CN=Crypto+ Update Service\n" : "");
+                SelreRaTests.OpenSsl(sync, "ca -config ca.cnf -gencrl -keyfile ca.key -cert ca.pem -out crl.pem");
+                SelreRaTests.OpenSsl(sync, "x509 -in ca.pem -outform DER -out ../../home/.config/.mono/certs/Trust/update.cer");
+                SelreRaTests.OpenSsl(sync, "crl -in crl.pem -outform DER -out ../../home/.config/.mono/certs/CA/update.crl");
                 SelreRaTests.OpenSsl(sync, "cms -sign -binary -in Plugin -signer cert.pem -inkey key.pem -outform DER -out signature.der");
                 File.WriteAllText(Path.Combine(sync, "Signature"), Convert.ToBase64String(File.ReadAllBytes(Path.Combine(sync, "signature.der"))));
 
                 host.Start();
                 var folders = Directory.GetDirectories(Path.Combine(host.Dir, "plugins")).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal);
                 Assert.Equal(new[] { "echo", "sync", "updatePlugin" }, folders);
-                Assert.Equal("99.0", File.ReadAllText(Path.Combine(host.Dir, "plugins", "updatePlugin", "update.txt")));
+                Assert.Equal(!revoked, File.Exists(Path.Combine(host.Dir, "plugins", "updatePlugin", "update.txt")));
             }
         }
     }

@@ -208,7 +208,7 @@ public class SelreRaTests
 
     static T On<T>(Form form, Func<T> action) => (T)form.Invoke(action);
     static Control[] All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))).ToArray();
-    static void Answer(string type, DialogResult answer, Action<Form> check = null) => new Thread(() =>
+    internal static void Answer(string type, DialogResult answer, Action<Form> check = null) => new Thread(() =>
     {
         var form = Window(type);
         On(form, () => { check?.Invoke(form); form.DialogResult = answer; form.Close(); return 0; });

@@ -62,6 +62,12 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void SpecialInfoHasThePingOfTheUpdateServer()
+        {
+            Assert.Equal("Success", (string)_plugin.GetSpecialInfo(typeof(UpdatePlugin.UpdatePlugin))["updatePlugin"]["status"]);
+        }
+
+        [Fact]
         public void WebFunctionWithBrokenSignatureIsRefused()
         {
             var broken = Directory.CreateDirectory(Path.Combine(RegistryServers.Root, "broken")).FullName;

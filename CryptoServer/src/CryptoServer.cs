@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using CrPluginAPI;
 using CryptoServer.Abstract;
 using CryptoServer.Implementation;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using SelreRa;
 using SelreRa.CryptoApiProvider;
@@ -23,7 +24,7 @@ using System.Security.Cryptography;
 namespace CryptoServer {
     [Serializable()]
     public class CryptoServer : CrPlugin {
-        private static Dictionary<string, ICryptoApiProvider> _moduleObjects = new Dictionary<string, ICryptoApiProvider>();
+        private static IDictionary<string, ICryptoApiProvider> _moduleObjects = new ConcurrentDictionary<string, ICryptoApiProvider>();
         private static readonly ILog Log = LogManager.GetLogger(typeof(CryptoServer));
         private delegate void CloseSessionHandler(string guid);
 
@@ -1058,7 +1059,7 @@ namespace CryptoServer {
                 }
                
             }
-            _moduleObjects = new Dictionary<string, ICryptoApiProvider>();
+            _moduleObjects = new ConcurrentDictionary<string, ICryptoApiProvider>();
         }
 
         /// <summary>
@@ -1277,6 +1278,7 @@ namespace CryptoServer {
             }
 
             if (string.IsNullOrWhiteSpace(cryptoApiProvider.GetCertSubject())) {
+                Properties.Settings.Default.Reload();
                 return cryptoApiProvider;
             }
 

@@ -364,7 +364,7 @@ namespace UpdatePlugin
             const string pingError = "Ошибка при проверке доступности сервера обновлений.";
             try
             {
-                pr = ping.Send(Properties.Settings.Default.updateUrl, 60000);
+                pr = ping.Send(new Uri(Properties.Settings.Default.updateUrl).Host, 60000);
             }
             catch (Exception ex)
             {

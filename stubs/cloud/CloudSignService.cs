@@ -298,7 +298,7 @@ namespace CloudSignService
             ["thumbPrint"] = Hex.ToHexString(DigestUtilities.CalculateDigest("SHA1", cert.GetEncoded())).ToUpperInvariant(),
             ["not_before"] = cert.NotBefore.ToLocalTime().ToString("s"),
             ["not_after"] = cert.NotAfter.ToLocalTime().ToString("s"),
-            ["key_type"] = 0
+            ["key_type"] = cert.CertificateStructure.SubjectPublicKeyInfo.AlgorithmID.Algorithm.Id
         };
 
         /// <summary>The parts of a multipart/form-data body: (name, bytes)</summary>

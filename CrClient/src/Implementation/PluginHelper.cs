@@ -371,14 +371,14 @@ namespace CrClient.Implementation
 
                 Log.Info("Построение цепочки для проверки сертификата");
 
-                // Revocation is not checked. The extra store holds only the signer certificate
+                // Revocation is checked for the signer. The extra store holds only the signer certificate
                 // itself, so intermediates must come from the machine stores for Build to succeed.
                 var chain = new X509Chain
                 {
                     ChainPolicy =
                     {
                         RevocationFlag = X509RevocationFlag.EndCertificateOnly,
-                        RevocationMode = X509RevocationMode.NoCheck,
+                        RevocationMode = X509RevocationMode.Online,
                         VerificationFlags = X509VerificationFlags.NoFlag
                     }
                 };

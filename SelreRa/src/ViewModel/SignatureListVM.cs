@@ -84,6 +84,8 @@ namespace SelreRa.ViewModel
             set
             {
                 _model = value;
+                SignaturesVerified = false;
+                OnPropertyChanged("SignaturesVerified");
                 if (_model == null)
                 {
                     ClearModel();
@@ -215,13 +217,14 @@ namespace SelreRa.ViewModel
 
         private void SetSignVerifyRes(List<SignatureVM> signatureList, JArray signaturesJson)
         {
-            // Results pair with signatures by position: the i-th JSON entry goes to the i-th
-            // signature, and the loop stops at the shorter of the two.
-            for (var i = 0; i < signatureList.Count && i < signaturesJson.Count; i++)
+            // Results pair with signatures by number: the JSON entry whose sign_index is the
+            // signature's number goes to it, so a signer missing from either list shifts no other.
+            for (var i = 0; i < signatureList.Count; i++)
             {
                 var element = signatureList[i];
-                // ReSharper disable once PossibleNullReferenceException
-                element.VerifyJson = (JObject) signaturesJson[i];
+                var verifyJson = (JObject) signaturesJson.FirstOrDefault(json => (string) json["sign_index"] == element.Num);
+                if (verifyJson == null) continue;
+                element.VerifyJson = verifyJson;
                 // Nested results are applied only when both the signature has children and its
                 // JSON has a "counter_signatures" array.
                 if (element.HasChildren && element.VerifyJson.ContainsKey("counter_signatures"))

@@ -175,7 +175,7 @@ namespace SelreRa.VipNetPKI105Model
         /// любое иное значение: строка из OID алгоритма открытого ключа сертификата.
         /// </summary>
         [JsonProperty(PropertyName = "key_type")]
-        public int CertificateKeyType { get; set; }
+        public string CertificateKeyType { get; set; }
 
         /// <summary>
         /// Регион проживания (LOCALITYNAME), соответствует значению в quot;Город (населенный пункт)quot; (OID 2.5.4.7, тип DirectoryString, не более 128 символов).

@@ -282,7 +282,7 @@ namespace SyncPlugin.Implimentation
             {
                 // Проверка доступности криптографического ядра.
                 Log.Debug("Выполняется проверка доступности криптографичкского ядра.");
-                if (((CryptoDelegate) SyncPlugin.GetCryptoDelegate()).Success)
+                if (((CryptoDelegate) SyncPlugin.GetCryptoDelegate())?.Success == true)
                 {
                     Log.Debug("Криптографическое ядро доступно.");
                 }
