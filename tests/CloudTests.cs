@@ -26,12 +26,19 @@ namespace Security.Tests
         public CloudHost() : base(new[] { "cryptoServer" })
         {
             _url = "http://127.0.0.1:" + OnlineHost.FreePort() + "/";
-            _service = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(OutTree.Root, "stubs", "cloud", "CloudSignService.exe")}\" " +
-                new Uri(_url).Port + " cloud:secret") { UseShellExecute = false, RedirectStandardOutput = true });
+            _service = StartService(new Uri(_url).Port);
+        }
+
+        /// <summary>The cloud signing stand-in on the port, once it listens</summary>
+        public static Process StartService(int port)
+        {
+            var service = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(OutTree.Root, "stubs", "cloud", "CloudSignService.exe")}\" " +
+                port + " cloud:secret") { UseShellExecute = false, RedirectStandardOutput = true });
             var ready = new ManualResetEventSlim();
-            _service.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("ready") == true) ready.Set(); };
-            _service.BeginOutputReadLine();
+            service.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("ready") == true) ready.Set(); };
+            service.BeginOutputReadLine();
             Assert.True(ready.Wait(60000), "The cloud signing stand-in did not start");
+            return service;
         }
 
         /// <summary>A session for the operations, opened once</summary>

@@ -299,7 +299,8 @@ public class NAME : CrPlugin MEMBERS
                 host.Start();
                 var folders = Directory.GetDirectories(Path.Combine(host.Dir, "plugins")).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal);
                 Assert.Equal(new[] { "echo", "sync", "updatePlugin" }, folders);
-                Assert.Equal(!revoked, File.Exists(Path.Combine(host.Dir, "plugins", "updatePlugin", "update.txt")));
+                var update = Path.Combine(host.Dir, "plugins", "updatePlugin", "update.txt");
+                Assert.Equal(revoked ? null : "99.0", File.Exists(update) ? File.ReadAllText(update) : null);
             }
         }
     }

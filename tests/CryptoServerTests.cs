@@ -102,10 +102,8 @@ namespace Security.Tests
         public void InitParametersAreUndoneWhenNoCloudCertificateIsChosen()
         {
             var port = OnlineHost.FreePort();
-            using (var service = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(OutTree.Root, "stubs", "cloud", "CloudSignService.exe")}\" {port} cloud:secret")
-                { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (var service = CloudHost.StartService(port))
             {
-                while (service.StandardOutput.ReadLine()?.StartsWith("ready") == false) { }
                 SelreRaTests.Answer("SelectCloudCertificateForm", System.Windows.Forms.DialogResult.Cancel);
                 _crypto.CryptoInit(CryptoServerFixture.Args("systemId", "tests", "useCloudSign", "true",
                     "cloudServer", $"http://127.0.0.1:{port}/", "cloudLogin", "cloud", "cloudPassword", "secret"));
